@@ -1,0 +1,10 @@
+namespace WELVAVEX.Api
+{
+	public interface IFpgaVersion
+	{
+		/// <summary>
+		/// Returned as text, unlike the integer FirmwareVersion in IFirmware.
+		/// </summary>
+		string FpgaVersion				{ get; }
+	}
+}

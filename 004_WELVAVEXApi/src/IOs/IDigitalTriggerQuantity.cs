@@ -1,0 +1,10 @@
+namespace WELVAVEX.Api.IOs
+{
+	public interface IDigitalTriggerQuantity
+	{
+		/// <summary>
+		/// Read-only flag.
+		/// </summary>
+		bool IsTriggerActive		{ get; }
+	}
+}

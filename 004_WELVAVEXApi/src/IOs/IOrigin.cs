@@ -1,0 +1,21 @@
+using System;
+
+namespace WELVAVEX.Api.IOs
+{
+    /// <summary>
+    /// Where the zero of a range lies.
+    /// </summary>
+    public enum Origin { Left, Center, Right }
+
+    /// <summary>
+    /// The measurement kind and the origin together choose the active Range, and RangeChanged
+    /// follows a change.
+    /// </summary>
+    public interface IOrigin
+    {
+        CASSYRange Range { get; }
+        Measurement Measurement { get; set; }
+        Origin Origin { get; set; }
+        event EventHandler RangeChanged;
+    }
+}

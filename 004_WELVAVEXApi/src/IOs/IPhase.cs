@@ -1,0 +1,10 @@
+namespace WELVAVEX.Api.IOs
+{
+    /// <summary>
+    /// Says whether this input measures phase U.
+    /// </summary>
+    public interface IPhase
+    {
+        bool IsPhaseU { get; }
+    }
+}

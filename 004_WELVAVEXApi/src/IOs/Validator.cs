@@ -1,0 +1,7 @@
+namespace WELVAVEX.Api.IOs
+{
+    /// <summary>
+    /// Returns true when the checked state is valid.
+    /// </summary>
+    public delegate bool Validator();
+}

@@ -1,0 +1,10 @@
+namespace WELVAVEX.Api
+{
+	public interface ISource : IRateSound
+	{
+		/// <summary>
+		/// Inherits SetSourceRateSound from IRateSound.
+		/// </summary>
+		double Source					{ get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace WELVAVEX.Api.Ports
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public static class NativeMethods
+	{
+	}
+}
