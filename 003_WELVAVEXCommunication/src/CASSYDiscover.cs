@@ -57,7 +57,7 @@ namespace WELVAVEX.Communication
                 // Returning true keeps the timer running for the whole process; Dispose neither
                 // stops it nor closes udpClient.
                 Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(5000), () => {
-                    udpClient.SendToAsync(Encoding.UTF8.GetBytes("CASSY?"), "255.255.255.255", 9002);
+                    udpClient.SendToAsync(Encoding.UTF8.GetBytes("CASSY?"), Environment.GetEnvironmentVariable("CASSY_DISCOVER_ADDRESS") ?? "255.255.255.255", 9002);
                     return true;
                 });
             }
