@@ -17,7 +17,8 @@ namespace WELVAVEX.Communication
         USB_NOT_SUPPORTED,
         NETWORK_NOT_SUPPORTED,
         SERVER_CONNECTION_CLOSED,
-        TIMEOUT
+        TIMEOUT,
+        CassyCommunicationFailed
     }
 
     /// <summary>

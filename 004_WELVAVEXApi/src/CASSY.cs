@@ -246,6 +246,15 @@ namespace WELVAVEX.Api
         { }
 
 
+        /// <summary>
+        /// Appends this device's IOs at the end of cassyios.
+        /// </summary>
+        internal void InsertAllCASSYIO(CASSYIOs cassyios)
+        {
+            InsertAllCASSYIO(cassyios, null);
+        }
+
+
         public void DrawGraphic(Graphics graphics, Font font, Size size) 
         {
             DrawGraphic(new CASSYGraphics(graphics, font, size, this));
@@ -917,10 +926,10 @@ namespace WELVAVEX.Api
 
                 // PowerAnalyser
                 case 0x0800:
-                    // The offset, correction and validation flags are masked out before matching,
+                    // The input, offset, correction and validation flags are masked out before matching,
                     // so they do not change the scale. Full scale is 32000 counts; for example,
                     // 16000 on PowerAnalyser100V gives 50 V.
-                    switch (range & ~(CASSYRanges.PowerAnalyserDisableOffsetCorrection | CASSYRanges.PowerAnalyserOffset | CASSYRanges.PowerAnalyserOffset2 |  CASSYRanges.PowerAnalyserDisableSessionValidation))
+                    switch (range & ~(CASSYRanges.PowerAnalyserInputMask | CASSYRanges.PowerAnalyserDisableOffsetCorrection | CASSYRanges.PowerAnalyserOffset | CASSYRanges.PowerAnalyserOffset2 |  CASSYRanges.PowerAnalyserDisableSessionValidation))
                     {
                         case CASSYRanges.PowerAnalyser1000V: return ad / 32000 * 1000;
                         case CASSYRanges.PowerAnalyser100V: return ad / 32000 * 100;
@@ -1043,7 +1052,7 @@ namespace WELVAVEX.Api
 
                 // PowerAnalyser
                 case 0x0800:
-                    switch (range & ~(CASSYRanges.PowerAnalyserDisableOffsetCorrection | CASSYRanges.PowerAnalyserOffset | CASSYRanges.PowerAnalyserOffset2 |  CASSYRanges.PowerAnalyserDisableSessionValidation))
+                    switch (range & ~(CASSYRanges.PowerAnalyserInputMask | CASSYRanges.PowerAnalyserDisableOffsetCorrection | CASSYRanges.PowerAnalyserOffset | CASSYRanges.PowerAnalyserOffset2 |  CASSYRanges.PowerAnalyserDisableSessionValidation))
                     {
                         case CASSYRanges.PowerAnalyser1000V: return (int)Math.Round(value * 32000 / 1000);
                         case CASSYRanges.PowerAnalyser100V: return (int)Math.Round(value * 32000 / 100);

@@ -72,6 +72,7 @@ namespace WELVAVEX.Api
 		Sensor					= 0x01,
 		Power					= 0x02,
 		Sensor2					= 0x03,
+		Sensor3					= 0x04,
 		Profi					= 0x07,
 		Display					= 0x0B,
 		Mobile					= 0x0C,
@@ -109,6 +110,7 @@ namespace WELVAVEX.Api
 		Ascii					= 0x100,
 		Balance					= 0x104,
 		Irpd					= 0x108,
+		Level					= 0x10C,
 
 		VideoCom				= 0x180,
 
@@ -119,6 +121,7 @@ namespace WELVAVEX.Api
 		TempLogger				= 0x300,
 		Photometer6673491		= 0x304,
 		Photometer6673493		= 0x308,
+		Hygrophil				= 0x30C,
 	}
 
 	public enum DacInput
@@ -236,6 +239,12 @@ namespace WELVAVEX.Api
 		SD20 = 0x05,
 		SD21 = 0x06,
 		SD210 = 0x07,
+		SD3 = 0x08,
+		/// <summary>
+		/// Single range bits n = 1 &lt;&lt; n, for boxes that switch one line of the range byte.
+		/// </summary>
+		Range0 = 0x01,
+		Range4 = 0x10,
 
 		TypeK1V = 0x478,
 		TypeK0V1 = 0x470,
@@ -286,6 +295,18 @@ namespace WELVAVEX.Api
 		PowerAnalyserInternalInputA3V3 = 0x900,
 		PowerAnalyserInternalInputB3V3 = 0x901,
 		PowerAnalyserInternalInputC3V3 = 0x902,
+		/// <summary>
+		/// The SPI inputs (internal, external, DAC C) share the 3.3 V codes of the internal inputs.
+		/// </summary>
+		SpiIntern = PowerAnalyserInternalInputA3V3,
+		SpiExternDacC = PowerAnalyserInternalInputC3V3,
+		/// <summary>
+		/// Flags kept above the 16-bit range code: they leave the range block (0xFF00) and the range
+		/// byte sent to the device unchanged and are masked out before the range is scaled.
+		/// </summary>
+		PowerAnalyserOffset2 = 0x10000,
+		PowerAnalyserDisableSessionValidation = 0x20000,
+		DisableOverrangeProtection = 0x40000,
 	}
 
 	[Flags]
@@ -327,6 +348,12 @@ namespace WELVAVEX.Api
 		FStopped	= 2,
 		Stopped		= 3,
 		Invalid		= 4,
+		/// <summary>
+		/// Names for state 0: the timer is armed and has not stopped.
+		/// </summary>
+		Running		= Run,
+		Started		= Run,
+		Ready		= Run,
 	}
 
 	public enum TimerEdges
@@ -393,6 +420,13 @@ namespace WELVAVEX.Api
 		SetSource		= 0x080,
 		UipScope		= 0x0080,
 		DacScope		= 0x0080,
+
+		/// <summary>
+		/// Power analyser: 4*AB selects the input, 0x10 triggers on its analog signal and 0x20 puts
+		/// it into the fast oscilloscope.
+		/// </summary>
+		AnalogTriggerChannel1	= PowerAnalyserTrigger,
+		FastOscilloscopeChannel1	= 0x020,
 	}
 
 	[Flags]
@@ -407,6 +441,23 @@ namespace WELVAVEX.Api
 		/// 15 = InputA|InputB|SensorA|SensorB.
 		/// </summary>
 		All = 15,
+		/// <summary>
+		/// Power analyser: two bits per input, U1 and I1 for input A, shifted by 2*AB.
+		/// </summary>
+		U1 = 1,
+		I1 = 2,
+	}
+
+	/// <summary>
+	/// What the inputs of a CASSYIOs are doing: not recording (Off), recording at the regular
+	/// measuring interval, or recording in the slow or fast oscilloscope.
+	/// </summary>
+	public enum OscilloscopeMode
+	{
+		Off				= 0,
+		Regulated		= 1,
+		SlowOscilloscope	= 2,
+		FastOscilloscope	= 3,
 	}
 
 	public enum OscilloscopeStates
@@ -569,6 +620,10 @@ namespace WELVAVEX.Api
 		/// equality.
 		/// </summary>
 		SaveZero		= 0xFFFF,
+		/// <summary>
+		/// No mode given. It lies outside the 16 bits that are sent, so it is never written.
+		/// </summary>
+		Unset			= 0x10000,
 	}
 
     [Flags]
@@ -661,6 +716,10 @@ namespace WELVAVEX.Api
 		Waiting			= 1,
 		Approved		= 2,
 		Active			= 3,
+		/// <summary>
+		/// No clearance, the same as Reset.
+		/// </summary>
+		NONE			= Reset,
 	}
 
 	public enum CcFunction

@@ -2,6 +2,7 @@ using WELVAVEX.Api.IOs;
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Resources;
 
@@ -125,9 +126,16 @@ namespace WELVAVEX.Api
         /// <value>The peek parameter count.</value>
         public int PeekParameterCount
         {
-            // This peek member and the ones below it return fixed values and do not read the
-            // stream.
-            get{ return 0;}
+            get { PeekLine(); return peekedParameters.Length; }
+        }
+
+        /// <summary>
+        /// Peeks the first parameter as integer.
+        /// </summary>
+        /// <returns>The integer parameter.</returns>
+        public int PeekParameterAsInt()
+        {
+            return PeekParameterAsInt(0);
         }
 
         /// <summary>
@@ -137,7 +145,7 @@ namespace WELVAVEX.Api
         /// <param name="index">The index.</param>
         public int PeekParameterAsInt(int index)
         {
-            return 0;
+            return (int)Math.Round(PeekParameterAsDouble(index));
         }
 
         /// <summary>
@@ -147,7 +155,8 @@ namespace WELVAVEX.Api
         /// <param name="index">The index.</param>
         public double PeekParameterAsDouble(int index)
         {
-            return 0;
+            double value;
+            return double.TryParse(PeekParameterAsString(index), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
         /// <summary>
@@ -157,28 +166,52 @@ namespace WELVAVEX.Api
         /// <param name="index">The index.</param>
         public bool PeekParameterAsBoolean(int index)
         {
-            return false;
+            bool value;
+            return bool.TryParse(PeekParameterAsString(index), out value) ? value : PeekParameterAsDouble(index) != 0;
         }
 
         /// <summary>
         /// Peeks the parameter as string.
         /// </summary>
-        /// <returns>The parameter as string.</returns>
+        /// <returns>The parameter as string, or an empty string past the last parameter.</returns>
         /// <param name="index">The index.</param>
         public string PeekParameterAsString(int index)
         {
-            return null;
+            PeekLine();
+            return index >= 0 && index < peekedParameters.Length ? peekedParameters[index] : string.Empty;
         }
         
         /// <summary>
-        /// Peeks the line.
+        /// Peeks the line. Its parameters are separated by blanks; a parameter in double quotes may
+        /// hold blanks, with "" for a quote.
         /// </summary>
-        /// <returns>The line.</returns>
+        /// <returns>The line, or null at the end of the stream.</returns>
         public string PeekLine()
         {
-            return null;
+            if (peekedParameters == null)
+            {
+                peekedLine = base.ReadLine();
+                peekedParameters = System.Text.RegularExpressions.Regex.Matches(peekedLine ?? string.Empty, "\"((?:[^\"]|\"\")*)\"|\\S+")
+                    .Cast<System.Text.RegularExpressions.Match>()
+                    .Select(m => m.Groups[1].Success ? m.Groups[1].Value.Replace("\"\"", "\"") : m.Value).ToArray();
+            }
+            return peekedLine;
+        }
+
+        /// <summary>
+        /// Reads the line, the peeked one if there is one.
+        /// </summary>
+        /// <returns>The line, or null at the end of the stream.</returns>
+        public override string ReadLine()
+        {
+            string line = PeekLine();
+            peekedParameters = null;
+            return line;
         }
         #endregion
+
+        private string peekedLine;
+        private string[] peekedParameters;
     }
 
     /// <summary>

@@ -15,7 +15,10 @@ namespace WELVAVEX.Api
 		int CanSkipped					{ get; }
 
 		bool GetTimerInput(int ab, int ef);
-		void ResetTimer(int ab, TimerModes mode, bool run, double gateTime, int count, TimerEdges eEdge, TimerEdges fEdge);
+		/// <summary>
+		/// Modes with a gate (Counter, Mca, GMCoincidence) need no count and no edges.
+		/// </summary>
+		void ResetTimer(int ab, TimerModes mode, bool run, double gateTime, int count = 0, TimerEdges eEdge = TimerEdges.Off, TimerEdges fEdge = TimerEdges.Off);
 		void ResetMcaCoincidenceTimer(int ab, int e1, int e2, int dt1, int dt2);
 		void StartTimer(bool all);
 		void StopTimer(bool all);

@@ -21,6 +21,11 @@ namespace WELVAVEX.Api
 		/// Values 1 to 4 match MtsStatus, but MtsStatus has no 0 (Reset).
 		/// </summary>
 		Synchronized		= 4,
+		/// <summary>
+		/// Waiting for clearance is the last level without clearance; Clearance and above are
+		/// greater than Ok.
+		/// </summary>
+		Ok					= WaitingClearance,
 	}
 
 	/// <summary>

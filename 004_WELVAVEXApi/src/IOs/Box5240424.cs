@@ -155,7 +155,7 @@ namespace WELVAVEX.Api.IOs
                         DataRate rate;
                         // In regulated mode the rate is always 10 Hz; otherwise it follows the
                         // interval, e.g. 0.02 s gives 50 Hz.
-                        if (OscilloscopeMode == OscilloscopeMode.Regulated)
+                        if (OscilloscopeMode == MeasurementMode.Regulated)
                             rate = DataRate.Rate10Hz;
                         else
                         {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Xml;
-using Communication;
-using WELVAVEX.Api.Settings;
 using WELVAVEX.Components;
 
 namespace WELVAVEX.Api.IOs
@@ -979,7 +977,7 @@ namespace WELVAVEX.Api.IOs
           lastTime = System.DateTime.Now;
           restart = false;
           stop = false;
-          if(OscilloscopeMode == OscilloscopeMode.Off)
+          if(OscilloscopeMode == MeasurementMode.Off)
           {
             ResetTimerCASSY();
           }
@@ -1101,7 +1099,7 @@ namespace WELVAVEX.Api.IOs
             // on, only the end comb is marked.
             if((TimerCASSY.TimerStatus & TimerStates.EStopped) != 0)
             {
-              if(OscilloscopeMode == OscilloscopeMode.Off)
+              if(OscilloscopeMode == MeasurementMode.Off)
               {
                 InitRange();
               }
@@ -1400,7 +1398,7 @@ namespace WELVAVEX.Api.IOs
 
       private void N524058_OscilloscopeModeChanged(object sender, System.EventArgs e)
       {
-        if(Selected && OscilloscopeMode == OscilloscopeMode.Off)
+        if(Selected && OscilloscopeMode == MeasurementMode.Off)
         {
           // When the oscilloscope is switched off, the settings are copied, so later changes do
           // not alter the stored run's settings.

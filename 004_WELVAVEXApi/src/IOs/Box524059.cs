@@ -346,7 +346,7 @@ namespace WELVAVEX.Api.IOs
 		internal override Rectangle DrawGraphic(BoxGraphics g)
 		{
 			g.DrawSensorS(base.SensorBoxValid);
-			g.DrawSymbol(g.SocketS, CASSYIO.SymbolStyle.Left, this);
+			g.DrawSymbol(g.SocketS, SymbolStyle.Left, this);
 			g.DrawSocket(g.SocketS1, Sockets.Red3mm, this.QuantityUExternal.Selected || this.QuantityFExternal.Selected || this.QuantityDT.Selected);
 			g.DrawSocket(g.SocketS2, Sockets.Red3mm, this.QuantityUInternal.Selected || this.QuantityFInternal.Selected || this.QuantityDT.Selected || this.QuantityL.Selected);
 			return g.SmallBox;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Text;
-using Communication;
 using WELVAVEX.Api.Properties;
 using WELVAVEX.Components;
 

@@ -309,7 +309,7 @@ namespace WELVAVEX.Api.IOs
                     return;
                 }
                 InitRangeForNewSensorBox();
-                if (TimerCASSY.TimerStatus != TimerStatuses.Off) InitRange();
+                if (TimerCASSY.TimerStatus != TimerStates.Run) InitRange();
                 // Position is treated as degrees per revolution and scaled by the full-turn scale
                 // of range 0. Example for the path quantity: a position of 180 gives 180 / 360 *
                 // 5π ≈ 7.85 cm.
@@ -320,14 +320,14 @@ namespace WELVAVEX.Api.IOs
         private class a524082 : Alpha524082
         {
             public a524082(Box524082 input)
-                : base(input, Properties.Resources.QuantityAngle, "&a", WELVAVEX.Api.IOs.Units.Degree)
+                : base(input, Properties.Resources.QuantityAngle, "&a", WELVAVEX.Api.Units.Degree)
             {
                 // The ranges are in descending order, which SetRangeMax depends on. Index 2 (±90°)
                 // is the default.
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 360, -360, 360, 90, 1, WELVAVEX.Api.IOs.Units.Degree));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 180, -180, 180, 45, 1, WELVAVEX.Api.IOs.Units.Degree));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 90, -90, 90, 45, 1, WELVAVEX.Api.IOs.Units.Degree));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 45, -45, 45, 10, 1, WELVAVEX.Api.IOs.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 360, -360, 360, 90, 1, WELVAVEX.Api.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 180, -180, 180, 45, 1, WELVAVEX.Api.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 90, -90, 90, 45, 1, WELVAVEX.Api.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 45, -45, 45, 10, 1, WELVAVEX.Api.Units.Degree));
                 RangeIndex = 2;
             }
         }
@@ -335,14 +335,14 @@ namespace WELVAVEX.Api.IOs
         private class arad524082 : Alpha524082
         {
             public arad524082(Box524082 input)
-                : base(input, Properties.Resources.QuantityAngle, "&a", WELVAVEX.Api.IOs.Units.Radian)
+                : base(input, Properties.Resources.QuantityAngle, "&a", WELVAVEX.Api.Units.Radian)
             {
                 // The first argument is the exact scale in radians; the later bounds are rounded
                 // display limits, for example ±6 for 2π.
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 2 * Math.PI, -2 * 3, 2 * 3, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, Math.PI, -3, 3, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, Math.PI / 2, -1.5, 1.5, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, Math.PI / 4, -0.75, 0.75, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 2 * Math.PI, -2 * 3, 2 * 3, 1, 2, WELVAVEX.Api.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, Math.PI, -3, 3, 1, 2, WELVAVEX.Api.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, Math.PI / 2, -1.5, 1.5, 1, 2, WELVAVEX.Api.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, Math.PI / 4, -0.75, 0.75, 1, 2, WELVAVEX.Api.Units.Radian));
                 RangeIndex = 2;
             }
         }
@@ -354,10 +354,10 @@ namespace WELVAVEX.Api.IOs
             {
                 // Range 0 scale 5π cm per full turn; the path quantity keeps the default range
                 // index.
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI, -5 * 3, 5 * 3, 5, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI / 2, -8, 8, 5, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI / 4, -4, 4, 1, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI / 8, -2, 2, 1, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI, -5 * 3, 5 * 3, 5, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI / 2, -8, 8, 5, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI / 4, -4, 4, 1, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | SD, 5 * Math.PI / 8, -2, 2, 1, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
             }
         }
 
@@ -454,12 +454,12 @@ namespace WELVAVEX.Api.IOs
         private class A524082 : Amplitude524082
         {
             public A524082(CASSYIO input)
-                : base(input, Properties.Resources.QuantityAmplitude, "A", WELVAVEX.Api.IOs.Units.Degree)
+                : base(input, Properties.Resources.QuantityAmplitude, "A", WELVAVEX.Api.Units.Degree)
             {
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD2, 180, 0, 180, 45, 1, WELVAVEX.Api.IOs.Units.Degree));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD20, 90, 0, 90, 45, 1, WELVAVEX.Api.IOs.Units.Degree));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD21, 45, 0, 45, 10, 1, WELVAVEX.Api.IOs.Units.Degree));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 22.5, 0, 22.5, 10, 1, WELVAVEX.Api.IOs.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD2, 180, 0, 180, 45, 1, WELVAVEX.Api.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD20, 90, 0, 90, 45, 1, WELVAVEX.Api.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD21, 45, 0, 45, 10, 1, WELVAVEX.Api.Units.Degree));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 22.5, 0, 22.5, 10, 1, WELVAVEX.Api.Units.Degree));
                 RangeIndex = 2;
             }
         }
@@ -467,12 +467,12 @@ namespace WELVAVEX.Api.IOs
         private class Arad524082 : Amplitude524082
         {
             public Arad524082(CASSYIO input)
-                : base(input, Properties.Resources.QuantityAmplitude, "A", WELVAVEX.Api.IOs.Units.Radian)
+                : base(input, Properties.Resources.QuantityAmplitude, "A", WELVAVEX.Api.Units.Radian)
             {
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD2, Math.PI, 0, 3, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD20, Math.PI / 2, 0, 1.5, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD21, Math.PI / 4, 0, 0.75, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, Math.PI / 8, 0, 0.375, 1, 2, WELVAVEX.Api.IOs.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD2, Math.PI, 0, 3, 1, 2, WELVAVEX.Api.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD20, Math.PI / 2, 0, 1.5, 1, 2, WELVAVEX.Api.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD21, Math.PI / 4, 0, 0.75, 1, 2, WELVAVEX.Api.Units.Radian));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, Math.PI / 8, 0, 0.375, 1, 2, WELVAVEX.Api.Units.Radian));
                 RangeIndex = 2;
             }
         }
@@ -482,10 +482,10 @@ namespace WELVAVEX.Api.IOs
             public Acm524082(CASSYIO input)
                 : base(input, Properties.Resources.QuantityAmplitude, "A", Units.Centi + Units.Meter)
             {
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD2, 5 * Math.PI / 2, 0, 8, 5, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD20, 5 * Math.PI / 4, 0, 4, 1, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD21, 5 * Math.PI / 8, 0, 2, 1, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 5 * Math.PI / 16, 0, 1, 0.5, 2, WELVAVEX.Api.IOs.Units.Centi + WELVAVEX.Api.IOs.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD2, 5 * Math.PI / 2, 0, 8, 5, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD20, 5 * Math.PI / 4, 0, 4, 1, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD21, 5 * Math.PI / 8, 0, 2, 1, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 5 * Math.PI / 16, 0, 1, 0.5, 2, WELVAVEX.Api.Units.Centi + WELVAVEX.Api.Units.Meter));
             }
         }
 
@@ -518,7 +518,7 @@ namespace WELVAVEX.Api.IOs
             public T524082(Box524082 input)
                 : base(input, Properties.Resources.QuantityPeriodTime, "T")
             {
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 1, 0, 5, 1, 3, WELVAVEX.Api.IOs.Units.Second));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 1, 0, 5, 1, 3, WELVAVEX.Api.Units.Second));
             }
 
             internal override void InitRange()
@@ -563,7 +563,7 @@ namespace WELVAVEX.Api.IOs
                 InitRangeForNewSensorBox();
                 var timerRecords = TimerCASSY.GetTimerArray(AB, 0, 0, 2);
                 // Any other record count means the period is still incomplete; the timer is then
-                // re-armed only if it is running.
+                // re-armed only if it has stopped.
                 if (timerRecords.Length == 2)
                 {
                     // The period is the time between two consecutive rising edges.
@@ -579,7 +579,7 @@ namespace WELVAVEX.Api.IOs
                     // read.
                     InitRange();
                 }
-                else if (TimerCASSY.TimerStatus != TimerStatuses.Off)
+                else if (TimerCASSY.TimerStatus != TimerStates.Run)
                 {
                     InitRange();
                 }
@@ -610,7 +610,7 @@ namespace WELVAVEX.Api.IOs
 
             public f524082(Box524082 input) : base(input, Properties.Resources.QuantityFrequency, "f")
             {
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD1, 1, 0, 5, 1, 3, WELVAVEX.Api.IOs.Units.PerSecond));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD1, 1, 0, 5, 1, 3, WELVAVEX.Api.Units.PerSecond));
             }
 
             internal override void InitRange()
@@ -637,7 +637,7 @@ namespace WELVAVEX.Api.IOs
             {
                 InitRangeForNewSensorBox();
                 var timerCounter = TimerCASSY.GetTimerCounter(AB);
-                if (TimerCASSY.TimerStatus != TimerStatuses.Off)
+                if (TimerCASSY.TimerStatus != TimerStates.Run)
                 {
                     // Dividing by 500 and then by 2 gives the frequency. Example: 1000 counts give
                     // 1 Hz.

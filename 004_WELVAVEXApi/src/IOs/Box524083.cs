@@ -125,8 +125,8 @@ namespace WELVAVEX.Api.IOs {
 
             public c524083(CASSYIO input, int nnIndex, string comment) : base(input, Properties.Resources.QuantityConcentration, "c", comment) {
                 this.nnIndex = nnIndex;
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 0.01, 0, 5, 1, 2, WELVAVEX.Api.IOs.Units.Percent));
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 0.001, 0, 1, 0.5, 3, WELVAVEX.Api.IOs.Units.Percent));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 0.01, 0, 5, 1, 2, WELVAVEX.Api.Units.Percent));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V | CASSYRanges.SD210, 0.001, 0, 1, 0.5, 3, WELVAVEX.Api.Units.Percent));
             }
 
             internal override void InitRange()

@@ -43,7 +43,7 @@ namespace WELVAVEX.Api.IOs {
             public E524084(CASSYIO input) : base(input, Properties.Resources.QuantityElectricField, "E") {
                 // Display range is -65 to -15 dB with a box scale of 50, so the scale covers the
                 // full 50 dB span.
-                Ranges.Add(new CASSYRange(CASSYRanges.Box1V, 50, -65, -15, 10, 1, WELVAVEX.Api.IOs.Units.Decibel));
+                Ranges.Add(new CASSYRange(CASSYRanges.Box1V, 50, -65, -15, 10, 1, WELVAVEX.Api.Units.Decibel));
             }
 
             protected override double GetSensorBoxValue(double xValue, double yValue) {

@@ -161,7 +161,7 @@ namespace WELVAVEX.Api.IOs
 
 				// Evaluates once the timer has stopped, has collected at least 100 edges or has
 				// run longer than 0.2 s.
-				if (TimerCASSY.TimerStatus != TimerStatus.InProgress || ticks >= 100 || timerRecorder.Time > 0.2)
+				if (TimerCASSY.TimerStatus != TimerStates.Run || ticks >= 100 || timerRecorder.Time > 0.2)
 				{
 					// Five periods or fewer give no reliable frequency, so NaN is reported.
 					if (ticks > 5)

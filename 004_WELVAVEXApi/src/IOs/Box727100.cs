@@ -426,8 +426,13 @@ namespace WELVAVEX.Api.IOs
 
         internal Box727100 GetInput(int ab)
         {
+            return GetInput(CASSY, ab);
+        }
+
+        internal static Box727100 GetInput(CASSY cassy, int ab)
+        {
             foreach (Box727100 input in myInputs)
-                if (input.CASSY == CASSY && input.AB == ab)
+                if (input.CASSY == cassy && input.AB == ab)
                     return input;
             return null;
         }

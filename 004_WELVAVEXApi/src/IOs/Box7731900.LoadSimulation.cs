@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 
-using WELVAVEX.Api.SupportClasses;
 using WELVAVEX.Components;
 
 namespace WELVAVEX.Api.IOs
@@ -294,6 +293,7 @@ namespace WELVAVEX.Api.IOs
             /// </summary>
             internal override void ReadAttribute(XmlReader xml)
             {
+                base.ReadAttribute(xml);
                 switch (xml.Name)
                 {
                     case "mode":
@@ -376,6 +376,7 @@ namespace WELVAVEX.Api.IOs
 
             internal override void WriteAttributes(XmlWriter xml)
             {
+                base.WriteAttributes(xml);
                 xml.WriteAttributeString("mode", XmlConvert.ToString((int)mode));
                 xml.WriteAttributeString("showAsRelative", XmlConvert.ToString(showAsRelative));
                 xml.WriteAttributeString("rpmmode", XmlConvert.ToString((int)rpmMode));

@@ -1,9 +1,5 @@
 namespace WELVAVEX.Api.IOs
 {
-	internal interface IMtsGeneratorControl : IMachineTestQuantity
-	{
-	}
-
 	/// <summary>
 	/// Input for the generator-control function of the machine-test unit; each setpoint and gain is
 	/// cached locally and pushed to the device on every set.
@@ -223,6 +219,7 @@ namespace WELVAVEX.Api.IOs
 		/// </summary>
 		internal override void ReadAttribute(System.Xml.XmlReader xml)
 		{
+			base.ReadAttribute(xml);
 			switch (xml.Name)
 			{
 				case "frequency": this.frequency = xml.ReadContentAsDouble(); break;
@@ -251,6 +248,7 @@ namespace WELVAVEX.Api.IOs
 		/// </summary>
 		internal override void WriteAttributes(System.Xml.XmlWriter xml)
 		{
+			base.WriteAttributes(xml);
 			xml.WriteAttributeString("frequency", System.Xml.XmlConvert.ToString(this.frequency));
 			xml.WriteAttributeString("freqKp", System.Xml.XmlConvert.ToString(this.freqKp));
 			xml.WriteAttributeString("freqTn", System.Xml.XmlConvert.ToString(this.freqTn));

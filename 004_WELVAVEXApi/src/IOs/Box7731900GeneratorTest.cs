@@ -168,6 +168,7 @@ namespace WELVAVEX.Api.IOs
         /// </summary>
         internal override void ReadAttribute(XmlReader xml)
         {
+            base.ReadAttribute(xml);
             switch (xml.Name)
             {
                 case "rpm": rpm = xml.ReadContentAsDouble(); break;
@@ -183,6 +184,7 @@ namespace WELVAVEX.Api.IOs
 
         internal override void WriteAttributes(XmlWriter xml)
         {
+            base.WriteAttributes(xml);
             xml.WriteAttributeString("rpm", XmlConvert.ToString(rpm));
             xml.WriteAttributeString("torque", XmlConvert.ToString(torque));
             xml.WriteAttributeString("switchsynchro", XmlConvert.ToString(switchOnSynchro));

@@ -4,10 +4,6 @@ using WELVAVEX.Api.Properties;
 
 namespace WELVAVEX.Api.IOs
 {
-	internal interface IMtsMechanic : IMachineTestQuantity
-	{
-	}
-
 	/// <summary>
 	/// Input for the mechanical speed sweep: Static steps between start and stop speed, Dynamic
 	/// ramps over a given time.
@@ -105,6 +101,7 @@ namespace WELVAVEX.Api.IOs
 
 		internal override void ReadAttribute(System.Xml.XmlReader xml)
 		{
+			base.ReadAttribute(xml);
 			switch (xml.Name)
 			{
 				// The mode is stored as its integer value; an out-of-range number is cast without
@@ -122,6 +119,7 @@ namespace WELVAVEX.Api.IOs
 
 		internal override void WriteAttributes(System.Xml.XmlWriter xml)
 		{
+			base.WriteAttributes(xml);
 			xml.WriteAttributeString("mode", System.Xml.XmlConvert.ToString((int)this.mode));
 			xml.WriteAttributeString("staticnum", System.Xml.XmlConvert.ToString(this.numMeasurements));
 			xml.WriteAttributeString("staticrpmstart", System.Xml.XmlConvert.ToString(this.staticRpmStart));

@@ -230,6 +230,7 @@ namespace WELVAVEX.Api.IOs
         /// </summary>
         internal override void ReadAttribute(XmlReader xml)
         {
+            base.ReadAttribute(xml);
             switch (xml.Name)
             {
                 case "mode": mode = (MtsMotorTestMode)xml.ReadContentAsInt(); break;
@@ -260,6 +261,7 @@ namespace WELVAVEX.Api.IOs
         /// </summary>
         internal override void WriteAttributes(XmlWriter xml)
         {
+            base.WriteAttributes(xml);
             xml.WriteAttributeString("mode", XmlConvert.ToString((int)mode));
             xml.WriteAttributeString("ramptype", XmlConvert.ToString((int)rampType));
             xml.WriteAttributeString("inputsource", XmlConvert.ToString(inputSource));

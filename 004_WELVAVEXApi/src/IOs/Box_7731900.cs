@@ -83,7 +83,7 @@ namespace WELVAVEX.Api.IOs
 				{
 					// Unlike the relay, this also excludes load simulation and mechanic boxes,
 					// which keep their own function.
-					if (cassio != this && cassio.CASSY == CASSY && cassio.SelectedQuantities.Count > 0 && cassio is Box7731900 && !(cassio is Box7731900Pendulum) && !(cassio is Box7731900LoadSimulation) && !(cassio is Box7731900Mechanic))
+					if (cassio != this && cassio.CASSY == CASSY && cassio.SelectedQuantities.Count > 0 && cassio is Box7731900 && !(cassio is Box7731900Pendulum) && !(cassio is Box7731900.Box7731900LoadSimulation) && !(cassio is Box7731900Mechanic))
 					{
 						cassios.Add(cassio);
 					}

@@ -9,8 +9,8 @@ using System.Xml;
 using System.Threading;
 using WELVAVEX.Components;
 using WELVAVEX.Communication;
-using Range = WELVAVEX.Api.CASSYRange;
-using Units = WELVAVEX.Api.CASSYUnits;
+using Range = WELVAVEX.Api.IOs.CASSYRange;
+using Units = WELVAVEX.Api.Units;
 
 namespace WELVAVEX.Api.IOs
 {
@@ -1679,7 +1679,7 @@ namespace WELVAVEX.Api.IOs
 			}
 		}
 
-		protected abstract class Thermistor22K {
+		internal protected abstract class Thermistor22K {
 			private static double[] ThermistorLogR = {
 				-Math.Log(641004), -Math.Log(468038), -Math.Log(345469), -Math.Log(257644), -Math.Log(194045), -Math.Log(147521),
 				-Math.Log(113159), -Math.Log(87544), -Math.Log(68281), -Math.Log(53672), -Math.Log(42503), -Math.Log(33898),

@@ -202,9 +202,8 @@ namespace WELVAVEX.Api.IOs
           QuantityV.MeasuredValue = newSpeed * Factor;
         }
         MeasuredValue = rangeECounts * SpokeDistance / Radius / 1000;
-        // While the timer is not off it is re-armed on each reading, which restarts the edge
-        // count.
-        if (TimerCASSY.TimerStatus != TimerStates.Off) InitRange();
+        // Once the timer has stopped it is re-armed, which restarts the edge count.
+        if (TimerCASSY.TimerStatus != TimerStates.Run) InitRange();
       }
     }
 

@@ -1,3 +1,5 @@
+using WELVAVEX.Api.Properties;
+
 namespace WELVAVEX.Api.IOs
 {
   /// <summary>
@@ -15,5 +17,14 @@ namespace WELVAVEX.Api.IOs
     {
       Input = input;
     }
+  }
+
+  /// <summary>
+  /// Transit time between two signals of an input; the name is the transit time, symbol and comment
+  /// tell the signals apart.
+  /// </summary>
+  abstract class CASSYTransitTimeQuantity : CASSYQuantity
+  {
+    protected CASSYTransitTimeQuantity(CASSYIO input, string symbol, string comment) : base(input, Resources.QuantityTransitTime, symbol, comment) { }
   }
 }

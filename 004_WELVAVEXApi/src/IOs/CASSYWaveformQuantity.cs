@@ -274,8 +274,8 @@ namespace WELVAVEX.Api.IOs
         // Any NaN parameter leaves the generator untouched, keeping the last valid settings
         // active.
         if (!Double.IsNaN(frequency) && !Double.IsNaN(amplitude) && !Double.IsNaN(offset) && !Double.IsNaN(ratio)) {
-          amplitude = CASSY.VAToDA(amplitude, Ranges.Range.Range1);
-          offset = CASSY.VAToDA(offset, Ranges.Range.Range1);
+          amplitude = CASSY.VAToDA(amplitude, Range.Range1);
+          offset = CASSY.VAToDA(offset, Range.Range1);
           // Values outside the Int32 range fall back to 0 (ratio to 50) so the later casts cannot
           // overflow.
           amplitude = amplitude >= Int32.MinValue && amplitude <= Int32.MaxValue ? Math.Round(amplitude) : 0;
@@ -324,7 +324,7 @@ namespace WELVAVEX.Api.IOs
         try {
           System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
           Double max = 0;
-          Int32 adMax = WELVAVEX.Api.CASSY.GetADMax(Ranges.Range.Range1);
+          Int32 adMax = WELVAVEX.Api.CASSY.GetADMax(Range.Range1);
           Double[] data = new Double[this.WaveformParser.Length];
           for(int i = 0; i < data.Length; i++) {
             data[i] = this.WaveformParser.GetValue(i);
@@ -353,19 +353,19 @@ namespace WELVAVEX.Api.IOs
         try {
           Double meanTime = 0.1;
           // A left origin clips negative output and a right origin clips positive output.
-          Double minValue = this.Origin == IOs.Origin.Left ? 0 : this.Ranges.Range.Min;
-          Double maxValue = this.Origin == IOs.Origin.Right ? 0 : this.Ranges.Range.Max;
+          Double minValue = this.Origin == IOs.Origin.Left ? 0 : this.Range.Min;
+          Double maxValue = this.Origin == IOs.Origin.Right ? 0 : this.Range.Max;
           IFunctionGenerator functionGenerator = this.CASSY as IFunctionGenerator;
-          functionGenerator.SetLimits(0, Ranges.Range.Range1, minValue, maxValue);
+          functionGenerator.SetLimits(0, Range.Range1, minValue, maxValue);
           if (this.SingleShot) {
             // In single-shot mode the DAC starts at 0 and the generator runs immediately only in
             // slow oscilloscope mode.
-            functionGenerator.SetDac(0, Ranges.Range.Range1, 0);
+            functionGenerator.SetDac(0, Range.Range1, 0);
             functionGenerator.InitFunctionGenerator(this.Waveform, this.frequency, this.amplitude, this.offset, this.ratio);
             if (this.OscilloscopeMode == MeasurementMode.SlowOscilloscope)
               functionGenerator.StartFunctionGenerator(true);
           } else {
-            functionGenerator.SetDac(0, Ranges.Range.Range1, this.offset);
+            functionGenerator.SetDac(0, Range.Range1, this.offset);
             // DC or frequencies below 0.01 only set the DAC to the offset and never start the
             // generator.
             if (this.Waveform != Waveforms.DC && this.frequency >= 0.01) {

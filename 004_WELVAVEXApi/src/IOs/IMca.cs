@@ -8,7 +8,13 @@ namespace WELVAVEX.Api.IOs
     /// </summary>
     public enum McaMode { None, MultiChannel, SingleChannel, Coincidence, AntiCoincidence }
 
-    public enum MeasurementMode { SingleMeasurement, SlowOscilloscope, FastOscilloscope, AutoOscilloscope }
+    /// <summary>
+    /// Off, Normal and LiveValue name the default state 0: no recording, single live values.
+    /// Regulated records at the regular measuring interval; Process runs outside a recording as a
+    /// process control.
+    /// </summary>
+    public enum MeasurementMode { SingleMeasurement, SlowOscilloscope, FastOscilloscope, AutoOscilloscope, Regulated, Process,
+        Off = SingleMeasurement, Normal = SingleMeasurement, LiveValue = SingleMeasurement }
 
     /// <summary>
     /// Multichannel pulse analyzer. Each group of settings has its own change event, so listeners

@@ -4,9 +4,9 @@ namespace WELVAVEX.Api.IOs
 {
     /// <summary>
     /// How a raw input is reduced before it is shown: as is, averaged, root-mean-square, peak or
-    /// AC.
+    /// AC. Last (the last value as is) and DC (the mean) are other names for Normal and Mean.
     /// </summary>
-    public enum Measurement { Normal, Mean, Rms, Peak, AC }
+    public enum Measurement { Normal, Mean, Rms, Peak, AC, Last = Normal, DC = Mean }
 
     public interface IMeasurement
     {

@@ -4,7 +4,7 @@ namespace WELVAVEX.Api.IOs
     /// Setpoints and controller gains for running a test-bench machine as a generator. Frequency,
     /// voltage and reactive power each get a setpoint, Kp, Tn and droop.
     /// </summary>
-    public interface IMtsGeneratorControl
+    public interface IMtsGeneratorControl : IMachineTestQuantity
     {
         /// <summary>
         /// When true, power values are taken in kilowatts rather than watts.

@@ -5,7 +5,7 @@ namespace WELVAVEX.Api.IOs
     /// StaticRpmStart to StaticRpmStop, holding each for StaticStepTime; dynamic ramps over
     /// DynamicRampTime.
     /// </summary>
-    public interface IMtsMechanic
+    public interface IMtsMechanic : IMachineTestQuantity
     {
         MtsMechanicMode Mode { get; set; }
         int StaticNumMeasurements { get; set; }

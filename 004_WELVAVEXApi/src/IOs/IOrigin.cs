@@ -3,9 +3,10 @@ using System;
 namespace WELVAVEX.Api.IOs
 {
     /// <summary>
-    /// Where the zero of a range lies.
+    /// Where the zero of a range lies. Normal (zero on the left) and Middle are other names for
+    /// Left and Center.
     /// </summary>
-    public enum Origin { Left, Center, Right }
+    public enum Origin { Left, Center, Right, Normal = Left, Middle = Center }
 
     /// <summary>
     /// The measurement kind and the origin together choose the active Range, and RangeChanged

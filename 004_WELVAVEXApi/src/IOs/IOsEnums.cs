@@ -15,6 +15,16 @@ namespace WELVAVEX.Api.IOs
 		None			= 0,
 		On				= 1,
 		Off				= 2,
+		/// <summary>
+		/// Only the factor and offset of the measurement are set, no sensor calibration.
+		/// </summary>
+		MeasuringOnly	= 3,
+		/// <summary>
+		/// Calibration as the box was delivered (Original) or as the user set it.
+		/// </summary>
+		Factory			= 4,
+		Original		= Factory,
+		User			= 5,
 	}
 
 	public enum CalibrationValueType

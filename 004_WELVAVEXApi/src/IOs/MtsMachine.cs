@@ -285,7 +285,7 @@ namespace WELVAVEX.Api.IOs
         {
             // Every box on this device is told before the device itself is updated, then listeners
             // are notified.
-            foreach (CASSYIO io in MachineTestCASSY.CASSYs.CASSYIOs)
+            foreach (CASSYIO io in Box7731900.Inputs)
             {
                 Box7731900 cassio = io as Box7731900;
                 if ((cassio != null) && (cassio.CASSY == MachineTestCASSY))

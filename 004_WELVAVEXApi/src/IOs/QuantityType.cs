@@ -1,6 +1,7 @@
 namespace WELVAVEX.Api.IOs {
     /// <summary>
-    /// Kind of source a quantity belongs to; CASSYQuantity reports Input unless overridden.
+    /// Kind of source a quantity belongs to; CASSYQuantity reports Input unless overridden. Output
+    /// marks a quantity that is not measured but is an output.
     /// </summary>
     public enum QuantityType {
         Input,
@@ -9,6 +10,7 @@ namespace WELVAVEX.Api.IOs {
         McaOscilloscope,
         FrequencySource,
         Analysis,
-        Manual
+        Manual,
+        Output
     }
 }

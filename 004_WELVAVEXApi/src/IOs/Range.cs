@@ -67,7 +67,26 @@ namespace WELVAVEX.Api.IOs
 
     #region Constructors
 
+    /// <summary>
+    /// Range without decimals and unit, e.g. a channel count.
+    /// </summary>
+    public CASSYRange(CASSYRanges r1, double boxScale, double min, double max, double scale) : this(r1, r1, boxScale, min, max, scale, 0, Units.None) { }
+
     public CASSYRange(CASSYRanges r1, double boxScale, double min, double max, double scale, int dec, string unit) : this(r1, r1, boxScale, min, max, scale, dec, unit) { }
+
+    /// <summary>
+    /// Range with a preset box calibration: when <paramref name="calibrated"/> is set, the box offset
+    /// and the box scale become <paramref name="calibrationOffset"/> and
+    /// <paramref name="calibrationFactor"/>, as a calibration value would set them.
+    /// </summary>
+    public CASSYRange(CASSYRanges r1, double boxScale, double min, double max, double scale, int dec, string unit, bool calibrated, double calibrationOffset, double calibrationFactor) : this(r1, r1, boxScale, min, max, scale, dec, unit)
+    {
+      if (calibrated)
+      {
+        boxOffset = calibrationOffset;
+        this.boxScale = calibrationFactor;
+      }
+    }
 
     public CASSYRange(CASSYRanges r1, CASSYRanges r2, double boxScale, double min, double max, double scale, int dec, string unit)
     {

@@ -2,7 +2,7 @@ namespace WELVAVEX.Api.IOs
 {
     /// <summary>
     /// How far a scan may go in converting what it finds: not at all, case by case around a prompt,
-    /// or everything.
+    /// everything, or (once measuring has begun) only what is important.
     /// </summary>
     public enum ScanMode
     {
@@ -10,6 +10,7 @@ namespace WELVAVEX.Api.IOs
         ConvertPossible,
         ConvertPossibleBeforeQuestion,
         ConvertPossibleAfterQuestion,
-        ConvertAll
+        ConvertAll,
+        ConvertImportant
     }
 }

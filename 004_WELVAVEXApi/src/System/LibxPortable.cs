@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Drawing = System.Drawing;
 using Xamarin.Forms;
-using Communication.Protocol;
 
 namespace System
 {
@@ -201,21 +200,6 @@ namespace System.Drawing
 
 namespace System.ComponentModel
 {
-    [AttributeUsage(AttributeTargets.All)]
-    class Browsable : System.Attribute
-    {
-        public Browsable(bool a) { }
-    }
-    [AttributeUsage(AttributeTargets.All)]
-    class Description : System.Attribute
-    {
-        public Description(string a) { }
-    }
-    [AttributeUsage(AttributeTargets.All)]
-    class Category : System.Attribute
-    {
-        public Category(string a) { }
-    }
     [AttributeUsage(AttributeTargets.All)]
     class DesignerSerializationVisibility : System.Attribute
     {

@@ -10,15 +10,13 @@ using Xunit;
 namespace PelvoTia.Tests.Communication
 {
     /// <summary>
-    /// Discovery and links through NetworkIO and DeviceManager, joined as App.OnStart joins them, against
-    /// the CassyDevice stand-in on loopback.
+    /// The WiFi SubIO registered as App.OnStart registers it, with the discovery query sent to loopback.
     /// </summary>
-    [Collection("UDP 9001")]
-    public class DiscoveryTests : IDisposable
+    public abstract class LoopbackTestBase : IDisposable
     {
         private readonly NetworkIO io = new NetworkIO();
 
-        public DiscoveryTests()
+        protected LoopbackTestBase()
         {
             Environment.SetEnvironmentVariable("CASSY_DISCOVER_ADDRESS", "127.0.0.1");
             Xamarin.Forms.Forms.Init(new Android.Content.Context(), null);
@@ -26,7 +24,7 @@ namespace PelvoTia.Tests.Communication
             DeviceManager.Instance.AddSubIO(io);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             io.StopDeviceSearch();
             DeviceManager.Instance.RemoveSubIO(ConnectionType.WiFi);
@@ -44,9 +42,16 @@ namespace PelvoTia.Tests.Communication
             return true;
         }
 
-        private static DeviceNode Find(string name) => DeviceManager.Instance.Tree.Iter()
+        protected static DeviceNode Find(string name) => DeviceManager.Instance.Tree.Iter()
             .FirstOrDefault(n => n.IsNetworkDev && n.Name.StartsWith(name) && n.Parent.ConnectionType == ConnectionType.WiFi);
+    }
 
+    /// <summary>
+    /// Discovery and links through NetworkIO and DeviceManager against the CassyDevice stand-in on loopback.
+    /// </summary>
+    [Collection("UDP 9001")]
+    public class DiscoveryTests : LoopbackTestBase
+    {
         [Fact]
         public async Task DevicesAppearAndDisappear()
         {
