@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using WELVAVEX.Api;
 using WELVAVEX.Api.IOs;
-using WELVAVEX.Api.Storage;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PelvoTia
 {
-	[XamlFilePath("AboutView.xaml")]
 	public partial class AboutView : ContentView
 	{
 		static string version;

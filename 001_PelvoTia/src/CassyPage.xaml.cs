@@ -2,9 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Api;
-using Communication;
-
 namespace PelvoTia
 {
 	public partial class CassyPage : ContentPage

@@ -1,6 +1,7 @@
 using PelvoTia;
 using System;
 using Xamarin.Forms;
+using WELVAVEX.Components;
 
 namespace PelvoTia
 {

@@ -1,5 +1,5 @@
+extern alias ApiAssembly;
 using WELVAVEX.Api;
-using LD.Xamarin.XmlSettings;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ using System.Threading;
 using System.Xml;
 using Xamarin.Forms;
 
-using LD.Xamarin.CommonResources;
 using WELVAVEX.Api.IOs;
 
 namespace PelvoTia
@@ -130,7 +129,7 @@ namespace PelvoTia
                     var r1 = new Range(Minimum, Maximum);
                     var r2 = r1.Extend(
                         0.05,
-                        Conversion == Conversion.Log ? RangeExtend.Multiplicative : RangeExtend.Additiv);
+                        Conversion == Conversion.Log ? RangeExtend.Log : RangeExtend.Linear);
                     // An empty channel has infinite bounds. In that case neither the event nor the
                     // range update happens.
                     if (!r2.IsInfinity)
@@ -254,7 +253,7 @@ namespace PelvoTia
                     return;
 
                 dec = value;
-                IRangeQuantity q = ParentQuantity as IRangeQuantity;
+                WELVAVEX.Components.IRangeQuantity q = ParentQuantity as WELVAVEX.Components.IRangeQuantity;
                 if (q != null)
                     q.Dec = dec;
 
@@ -416,7 +415,7 @@ namespace PelvoTia
                     parentQuantity.PropertyChanged -= parentQuantity_PropertyChanged;
                     // This must run before parentQuantity is set to null, because ParentQuantity
                     // reads from that field.
-                    ParentQuantity.Values.CollectionChanged -= Values_CollectionChanged;
+                    ((INotifyCollectionChanged)ParentQuantity.Values).CollectionChanged -= Values_CollectionChanged;
                     parentQuantity = null;
                 }
 
@@ -434,7 +433,7 @@ namespace PelvoTia
                     parentQuantity.PropertyChanged += parentQuantity_PropertyChanged;
                     parentQuantity_PropertyChanged(parentQuantity, new PropertyChangedEventArgs("Range"));
                     parentQuantity_PropertyChanged(parentQuantity, new PropertyChangedEventArgs("Value"));
-                    ParentQuantity.Values.CollectionChanged += Values_CollectionChanged;
+                    ((INotifyCollectionChanged)ParentQuantity.Values).CollectionChanged += Values_CollectionChanged;
                     ResetCachedValues(ParentQuantity.Values);
                 }
                 else
@@ -672,7 +671,7 @@ namespace PelvoTia
                     return;
 
                 range = value;
-                IRangeQuantity q = ParentQuantity as IRangeQuantity;
+                WELVAVEX.Components.IRangeQuantity q = ParentQuantity as WELVAVEX.Components.IRangeQuantity;
                 if (q != null)
                 {
                     q.Min = range.Min;
@@ -974,9 +973,9 @@ namespace PelvoTia
                 cachedValues[index] = value;
                 cachedValuesValid[index] = value != null;
                 var i = 0;
-                while (cachedValuesValid[i])
+                while (i < MaxValues && cachedValuesValid[i])
                     i++;
-                ValueCount = i + 1;
+                ValueCount = i;
             }
         }
 
@@ -1040,7 +1039,7 @@ namespace PelvoTia
         /// </summary>
         public void CopyAutoTimeFromChannel(Channel source)
         {
-            if (source.cassyios.OscilloscopeTime > 0 && source.cassyios.MeasurementMode != MeasurementMode.InfinityPlot)
+            if (source.cassyios.OscilloscopeTime > 0 && source.cassyios.MeasurementMode != MeasurementMode.SingleMeasurement)
             {
                 AutoTimeRange = source.AutoTimeRange;
                 Range = source.Range;
@@ -1058,14 +1057,14 @@ namespace PelvoTia
         }
 
         /// <summary>
-        /// A fixed oscilloscope time, outside the infinite-plot mode, gives a fixed range shifted
-        /// left by the pretrigger time. Example: 1 s total with 100 pretrigger samples at 1 ms
+        /// A fixed oscilloscope time, outside manual recording, gives a fixed range shifted left by
+        /// the pretrigger time. Example: 1 s total with 100 pretrigger samples at 1 ms
         /// gives -0.1 to 0.9 s. Otherwise the range follows the data.
         /// </summary>
         private void cassyios_MeasurementParameterChanged(object sender, EventArgs e)
         {
 
-            if (cassyios.OscilloscopeTime > 0 && cassyios.MeasurementMode != MeasurementMode.InfinityPlot)
+            if (cassyios.OscilloscopeTime > 0 && cassyios.MeasurementMode != MeasurementMode.SingleMeasurement)
             {
                 AutoTimeRange = false;
                 Range = new Range(0, cassyios.OscilloscopeTime) - (cassyios.Trigger ? cassyios.PretriggerCount * cassyios.OscilloscopeInterval : 0);
@@ -1086,10 +1085,10 @@ namespace PelvoTia
         }
 
         public Channel()
-            : this(null)
+            : this((ApiAssembly::System.ComponentModel.IContainer)null)
         { }
 
-        public Channel(IContainer container)
+        public Channel(ApiAssembly::System.ComponentModel.IContainer container)
         {
             quantity = "";
             symbol = "";

@@ -4,11 +4,6 @@ using Xamarin.Forms;
 
 namespace PelvoTia
 {
-    public interface IDisposedEvent
-    {
-        event EventHandler Disposed;
-    }
-
     public class ChannelItem : INotifyPropertyChanged, IDisposable, IDisposedEvent
     {
         public event EventHandler Disposed;

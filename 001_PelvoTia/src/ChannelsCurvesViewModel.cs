@@ -101,14 +101,14 @@ namespace PelvoTia {
             if (e.PropertyName == nameof(TimeParameters.MeasurementInterval) || e.PropertyName == nameof(TimeParameters.MeasurementMode)) {
                 // The comparison is strict, so an interval of 0.1 s does not count as below the
                 // limit.
-                var onlyShowLines = timing.MeasurementMode != MeasurementMode.SingleStatic && timing.MeasurementInterval < 0.099f; // 100ms Grenze
+                var onlyShowLines = timing.MeasurementMode != MeasurementMode.SingleMeasurement && timing.MeasurementInterval < 0.099f; // 100ms Grenze
                 foreach (var channel in Channels) {
                     channel.FullScale = onlyShowLines;
                 }
             }
             if (e.PropertyName == nameof(TimeParameters.MeasurementMode)) {
-                if (timing.MeasurementMode == MeasurementMode.SingleStatic) {
-                    // A single static measurement shows marks; every other mode shows lines.
+                if (timing.MeasurementMode == MeasurementMode.SingleMeasurement) {
+                    // Manual single measurements show marks; every other mode shows lines.
                     Curves.Style = CurveStyles.AutoMarks;
                 } else {
                     Curves.Style = CurveStyles.Lines;
@@ -343,11 +343,11 @@ namespace PelvoTia {
                         } else {
                             // With no partner available, XMode picks n or t as the x axis. Any
                             // other mode leaves firstQuantities set.
-                            if (defaultAxis.XMode == DefaultAxisMode.Primary) {
+                            if (defaultAxis.XMode == DefaultAxisMode.Index) {
                                 var xitem = xChannelQuantities.First(x => x.Value == nQuantity).Key;
                                 xitem.IsPlotted = true;//setting the xitem sets everything right
                                 firstQuantities = false;
-                            } else if (defaultAxis.XMode == DefaultAxisMode.Secondary) {
+                            } else if (defaultAxis.XMode == DefaultAxisMode.Time) {
                                 var xitem = xChannelQuantities.First(x => x.Value == tQuantity).Key;
                                 xitem.IsPlotted = true;//setting the xitem sets everything right
                                 firstQuantities = false;
@@ -467,7 +467,7 @@ namespace PelvoTia {
         }
 
         private void SetAutoXChannel() {
-            if (inputs.Cassyios.MeasurementMode == MeasurementMode.SingleStatic) {
+            if (inputs.Cassyios.MeasurementMode == MeasurementMode.SingleMeasurement) {
                 xChannelQuantities.First(x => x.Value == nQuantity).Key.IsPlotted = true;
             } else {
                 xChannelQuantities.First(x => x.Value == tQuantity).Key.IsPlotted = true;

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using WELVAVEX.Api;
-using WELVAVEX.Api.Helpers;
 using Xamarin.Forms;
 
 namespace PelvoTia

@@ -27,7 +27,7 @@ namespace PelvoTia
         CoordinateSystem coordinateSystem;
         PelvoTia.Evaluations.Evaluations evaluations;
         PelvoTia.Evaluations.Evaluation pendingEvaluation;
-        Grid grid;
+        GridStyle grid;
         float lineWidth;
         Scales scales;
         CurveStyles style;
@@ -125,7 +125,7 @@ namespace PelvoTia
         }
         public PelvoTia.Evaluations.Evaluations Evaluations { get { return evaluations; } }
         public PelvoTia.Evaluations.Evaluation PendingEvaluation {  get { return pendingEvaluation; } set { SetPendingEvaluation(value); } }
-        public Grid Grid 
+        public GridStyle Grid 
         { 
             get { return grid; }
             set
@@ -239,7 +239,7 @@ namespace PelvoTia
 			lineWidth = 2f;
             style = CurveStyles.Lines;
             scales = Scales.XScales | Scales.YScales;
-            grid = Grid.Scale;
+            grid = GridStyle.Scale;
             this.diagram = diagram;
         }
 		public Curves(XmlReader xml, Channels allChannels) : this((DiagramView)null)
@@ -287,7 +287,7 @@ namespace PelvoTia
             if (p is IOpenGLCanvas canvas)
             {   // OpenGL: texture painting
                 canvas.StartDraw();
-                Size size = canvas.Panel;
+                Size size = canvas.FormsSize;
                 DrawGraphic1(p, paintAdded);
                 canvas.FinishDraw();
             }

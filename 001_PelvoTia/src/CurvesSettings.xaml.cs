@@ -123,10 +123,10 @@ namespace PelvoTia
             // Unhooks the old collection so it no longer adds buttons to this view. A null new
             // value leaves the existing buttons in place.
             if (oldValue != null)
-                oldValue.CollectionChanged -= XChannels_CollectionChanged;
+                ((INotifyCollectionChanged)oldValue).CollectionChanged -= XChannels_CollectionChanged;
             if (newValue != null)
             {
-                newValue.CollectionChanged += XChannels_CollectionChanged;
+                ((INotifyCollectionChanged)newValue).CollectionChanged += XChannels_CollectionChanged;
                 // Assigning a collection triggers a full rebuild from its current contents, not
                 // just from later changes.
                 XChannels_CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
@@ -167,10 +167,10 @@ namespace PelvoTia
         private void OnYChannelsChanged(ReadOnlyObservableCollection<ChannelItem> oldValue, ReadOnlyObservableCollection<ChannelItem> newValue)
         {
             if (oldValue != null)
-                oldValue.CollectionChanged -= YChannels_CollectionChanged;
+                ((INotifyCollectionChanged)oldValue).CollectionChanged -= YChannels_CollectionChanged;
             if (newValue != null)
             {
-                newValue.CollectionChanged += YChannels_CollectionChanged;
+                ((INotifyCollectionChanged)newValue).CollectionChanged += YChannels_CollectionChanged;
                 YChannels_CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
         }

@@ -29,7 +29,7 @@ namespace PelvoTia
 
             // The layout type is fixed at construction and picks both the titles and, later,
             // whether Y entries show curve options.
-            if (CurveSettingsType == CurvesSettingsLayout.ValueOverTime)
+            if (CurveSettingsType == CurvesSettingsLayout.Curve)
             {
                 xTitle.Text = Localization.Translate("XAxis");
                 yTitle.Text = Localization.Translate("YAxes");
@@ -177,7 +177,7 @@ namespace PelvoTia
 
                         // Curve options are only shown for value-over-time plots. The flag is set
                         // before the entry is added to the layout.
-                        if(CurveSettingsType == CurvesSettingsLayout.ValueOverTime)
+                        if(CurveSettingsType == CurvesSettingsLayout.Curve)
                         {
                             curvesSettingsListEntry.ShowCurveOptions = true;
                         }

@@ -22,7 +22,7 @@ namespace PelvoTia
         /// </summary>
         readonly DacOutputGain[] gains =
         {
-            DacOutputGain.x1, DacOutputGain.x10, DacOutputGain.x100
+            DacOutputGain.Gain1, DacOutputGain.Gain10, DacOutputGain.Gain100
         };
 
         public DacModeCell()
@@ -74,12 +74,12 @@ namespace PelvoTia
             inputPicker.Items.Clear();
             if (dacMode.U.Selected)
             {
-                dacInputs.Add(DacInput.UInFlexible);
+                dacInputs.Add(DacInput.U);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)", dacMode.U.Name, dacMode.U.Symbol));
             }
             if (dacMode.I.Selected)
             {
-                dacInputs.Add(DacInput.IInFlexible);
+                dacInputs.Add(DacInput.I);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)", dacMode.I.Name, dacMode.I.Symbol));
             }
             if (dacMode.P.Selected)
@@ -92,26 +92,26 @@ namespace PelvoTia
             // product below has no such condition.
             if (dacMode.U.Selected && dacMode.U2.Selected && dacMode.U.RangeIndex == dacMode.U2.RangeIndex)
             {
-                dacInputs.Add(DacInput.UPlusU2);
+                dacInputs.Add(DacInput.UplusU);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)+{2}(t)", dacMode.U.Name, dacMode.U.Symbol, dacMode.U2.Symbol));
-                dacInputs.Add(DacInput.UMinusU2);
+                dacInputs.Add(DacInput.UminusU);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)-{2}(t)", dacMode.U.Name, dacMode.U.Symbol, dacMode.U2.Symbol));
             }
             if (dacMode.I.Selected && dacMode.I2.Selected && dacMode.I.RangeIndex == dacMode.I2.RangeIndex)
             {
-                dacInputs.Add(DacInput.IPlusI2);
+                dacInputs.Add(DacInput.IplusI);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)+{2}(t)", dacMode.I.Name, dacMode.I.Symbol, dacMode.I2.Symbol));
-                dacInputs.Add(DacInput.IMinusI2);
+                dacInputs.Add(DacInput.IminusI);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)-{2}(t)", dacMode.I.Name, dacMode.I.Symbol, dacMode.I2.Symbol));
             }
             if (dacMode.U.Selected && dacMode.U2.Selected)
             {
-                dacInputs.Add(DacInput.U2);
+                dacInputs.Add(DacInput.UU);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)*{2}(t)", dacMode.U.Name, dacMode.U.Symbol, dacMode.U2.Symbol));
             }
             if (dacMode.I.Selected && dacMode.I2.Selected)
             {
-                dacInputs.Add(DacInput.I2);
+                dacInputs.Add(DacInput.II);
                 inputPicker.Items.Add(string.Format("{0} {1}(t)*{2}(t)", dacMode.I.Name, dacMode.I.Symbol, dacMode.I2.Symbol));
             }
 
@@ -129,23 +129,23 @@ namespace PelvoTia
             string unit = "";
             switch (dacMode.DacInput)
             {
-                case DacInput.UInFlexible:
-                case DacInput.UPlusU2:
-                case DacInput.UMinusU2:
+                case DacInput.U:
+                case DacInput.UplusU:
+                case DacInput.UminusU:
                     unit = Units.Volt;
                     break;
-                case DacInput.IInFlexible:
-                case DacInput.IPlusI2:
-                case DacInput.IMinusI2:
+                case DacInput.I:
+                case DacInput.IplusI:
+                case DacInput.IminusI:
                     unit = Units.Ampere;
                     break;
                 case DacInput.P:
                     unit = Units.Watt;
                     break;
-                case DacInput.U2:
+                case DacInput.UU:
                     unit = Units.Volt+ "^2";
                     break;
-                case DacInput.I2:
+                case DacInput.II:
                     unit = Units.Ampere+ "^2";
                     break;
             }
@@ -169,8 +169,8 @@ namespace PelvoTia
                 // V/kA.
                 if (gain < 0.0009)
                 {
-                    if (dacMode.DacInput == DacInput.U2 ||
-                        dacMode.DacInput == DacInput.I2)
+                    if (dacMode.DacInput == DacInput.UU ||
+                        dacMode.DacInput == DacInput.II)
                         gain *= 1000000;
                     else
                         gain *= 1000;
@@ -185,10 +185,10 @@ namespace PelvoTia
             // added above.
             switch (dacMode.DacOutputGain)
             {
-                case DacOutputGain.x10:
+                case DacOutputGain.Gain10:
                     gainPicker.SelectedIndex = 1;
                     break;
-                case DacOutputGain.x100:
+                case DacOutputGain.Gain100:
                     gainPicker.SelectedIndex = 2;
                     break;
                 default:

@@ -101,7 +101,7 @@ namespace PelvoTia
                 if (BindingContext is DeviceNode)
                 {
                     DeviceNode node = (DeviceNode)BindingContext;                    
-                    return ((node.CASSYType == (int)CASSYTypes.CASSYS) || (node.CASSYType == (int)CASSYTypes.CASSYLAB2) || (node.CASSYType == (int)CASSYTypes.UNKNOWN));
+                    return ((node.CASSYType == (int)CASSYTypes.WiFiAdapter) || (node.CASSYType == (int)CASSYTypes.PowerAnalyser) || (node.CASSYType == (int)CASSYTypes.Unknown));
                 }
                 return false;
             }

@@ -89,7 +89,7 @@ namespace PelvoTia
         XOnly
     }
 
-    public enum Grid
+    public enum GridStyle
     {
         None,
         Scale,

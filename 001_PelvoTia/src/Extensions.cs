@@ -10,7 +10,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Xml;
 using WELVAVEX.Api.IOs;
-using Api;
 using WELVAVEX.Api;
 
 namespace PelvoTia

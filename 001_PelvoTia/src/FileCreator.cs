@@ -69,9 +69,9 @@ namespace PelvoTia
 
         public static char Separator(StorageOptions storage)
         {
-            // Local is always passed to the platform, even if its bits fall inside the WebDav
-            // flag.
-            if (!globalStorageOption.HasFlag(storage) || storage == StorageOptions.Local)
+            // None (local storage) is always passed to the platform, even though its empty bits
+            // fall inside the WebDav flag.
+            if (!globalStorageOption.HasFlag(storage) || storage == StorageOptions.None)
             {
                 return IFileCreator.Separator(storage);
             }

@@ -38,8 +38,8 @@ namespace PelvoTia
 
         private void SetVisibilityByMeasurement()
         {
-            this.IsVisible = Quantity.Measurement == Measurement.SineWave || 
-                             Quantity.Measurement == Measurement.SineExternal;
+            this.IsVisible = Quantity.Measurement == Measurement.Rms || 
+                             Quantity.Measurement == Measurement.AC;
         }
 
         private void DeltaSwitch_Toggled(object sender, ToggledEventArgs e)

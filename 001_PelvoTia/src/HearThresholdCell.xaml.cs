@@ -41,8 +41,8 @@ namespace PelvoTia
 
     public bool LeftEar
     {
-      // Left is on for both LeftEar and BothEars, so this is derived from Ears rather than stored.
-      get { return Quantity != null && (Quantity.Ears == Ears.LeftEar || Quantity.Ears == Ears.BothEars); }
+      // Left is on for both Left and Both, so this is derived from Ears rather than stored.
+      get { return Quantity != null && (Quantity.Ears == Ears.Left || Quantity.Ears == Ears.Both); }
       set
       {
         // The comparison with the derived getter skips redundant Ears updates.
@@ -55,7 +55,7 @@ namespace PelvoTia
 
     public bool RightEar
     {
-      get { return Quantity != null && (Quantity.Ears == Ears.RightEar || Quantity.Ears == Ears.BothEars); }
+      get { return Quantity != null && (Quantity.Ears == Ears.Right || Quantity.Ears == Ears.Both); }
       set
       {
         if (Quantity != null && value != RightEar)

@@ -20,13 +20,13 @@ namespace PelvoTia
                 {
                     switch ((newValue as WELVAVEX.Api.IOs.ITare).Tare)
                     {
-                        case WELVAVEX.Api.IOs.Tare.Zero:
+                        case WELVAVEX.Api.IOs.Tare.ToZero:
                             tareButton.Text = "→ 0 ←";
                             break;
-                        case WELVAVEX.Api.IOs.Tare.Full:
+                        case WELVAVEX.Api.IOs.Tare.To100Percent:
                             tareButton.Text = "→ 100 % ←";
                             break;
-                        case WELVAVEX.Api.IOs.Tare.Manual:
+                        case WELVAVEX.Api.IOs.Tare.To370Ppm:
                             // Formats with the first current culture, so the decimal separator
                             // follows the device locale.
                             tareButton.Text = string.Format(DependencyService.Get<ILocalize>().GetCurrentCultureInfo()[0], "→ {0} % ←", 0.037);
@@ -41,10 +41,10 @@ namespace PelvoTia
                 {
                     switch ((newValue as WELVAVEX.Api.IOs.IMirror).Mirror)
                     {
-                        case WELVAVEX.Api.IOs.Mirror.Voltage:
+                        case WELVAVEX.Api.IOs.Mirror.MirrorS:
                             mirrorButton.Text = "s ↔ -s";
                             break;
-                        case WELVAVEX.Api.IOs.Mirror.Angle:
+                        case WELVAVEX.Api.IOs.Mirror.MirrorA:
                             mirrorButton.Text = "a ↔ -a";
                             break;
                         default:

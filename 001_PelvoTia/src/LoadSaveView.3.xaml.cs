@@ -4,12 +4,6 @@ namespace PelvoTia
 {
 	public partial class LoadSaveView : ContentView
 	{
-		public LoadSaveView()
-		{
-			InitializeComponent();
-			
-		}
-
 		/// <summary>
 		/// Template for the group headers: the folder name in large bold text, tappable
 		/// </summary>

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using WELVAVEX.Api;
 using WELVAVEX.Api.IOs;
 
-using Communication.CassyCommunication;
 using System.ComponentModel;
 
 namespace PelvoTia

@@ -21,7 +21,7 @@ namespace PelvoTia
         {
             ChannelsCurvesVM = vm;
 
-            ChannelsCurvesVM.FilteredActiveChannels.CollectionChanged += Channels_CollectionChanged;
+            ((INotifyCollectionChanged)ChannelsCurvesVM.FilteredActiveChannels).CollectionChanged += Channels_CollectionChanged;
 
             cachedValues = new ChannelValueRow[Channel.MaxValues];
             Count = 0;

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using WELVAVEX.Api.Helpers;
 using WELVAVEX.Api.IOs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -9,12 +8,12 @@ namespace PelvoTia
     public static class QuantityExtension
     {
         /// <summary>
-        /// Time is recognised only by the exact, case-sensitive symbol "t"; any other symbol counts
-        /// as not time.
+        /// Time is recognised only by the exact, case-sensitive symbol "t"; any other symbol, or no
+        /// quantity, counts as not time.
         /// </summary>
         public static bool IsTime(this CASSYQuantity quantity)
         {
-            return quantity.Symbol=="t";
+            return quantity != null && quantity.Symbol=="t";
         }
         public static bool IsTime(this CASSYQuantitiyNotifyer quantity)
         {

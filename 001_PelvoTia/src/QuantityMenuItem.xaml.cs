@@ -57,9 +57,9 @@ namespace PelvoTia
 
         private void Layout_Tapped(object sender, EventArgs e)
         {
-            // A tap acts only in scope mode or on an already selected quantity. In those cases it
-            // selects the quantity and raises ItemSelected. Any other tap is ignored.
-            if (Quantity.Quantity.OscilloscopeMode == MeasurementMode.Scope || Quantity.Selected)
+            // A tap acts only while live values are shown or on an already selected quantity. In
+            // those cases it selects the quantity and raises ItemSelected. Any other tap is ignored.
+            if (Quantity.Quantity.OscilloscopeMode == MeasurementMode.LiveValue || Quantity.Selected)
             {
                 if (!Quantity.Selected)
                 {

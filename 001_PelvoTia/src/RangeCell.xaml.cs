@@ -1,7 +1,6 @@
 using System;
 namespace PelvoTia
 {
-	[Xamarin.Forms.Xaml.XamlFilePathAttribute("QuantitySettings\\RangeCell.xaml")]
 	public partial class RangeCell : QuantitySetting<WELVAVEX.Api.IOs.IRange>
 	{
 		WELVAVEX.Api.IOs.Origin origin;

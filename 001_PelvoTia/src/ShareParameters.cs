@@ -83,6 +83,25 @@ namespace PelvoTia
             }
         }
 
+        /// <summary>
+        /// File types in the order the share settings list them; png comes last because only some
+        /// views provide it.
+        /// </summary>
+        public static readonly ShareFileType[] FileTypeOrder = { ShareFileType.labm, ShareFileType.txt, ShareFileType.csv, ShareFileType.png };
+
+        /// <summary>
+        /// Position of FileType in FileTypeOrder, -1 for none; other values are ignored.
+        /// </summary>
+        public int FileTypeIndex
+        {
+            get { return Array.IndexOf(FileTypeOrder, fileType); }
+            set
+            {
+                if (value >= 0 && value < FileTypeOrder.Length)
+                    FileType = FileTypeOrder[value];
+            }
+        }
+
         public bool SaveToFile
         {
             get { return saveToFile; }

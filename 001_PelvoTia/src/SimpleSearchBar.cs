@@ -7,8 +7,14 @@ namespace PelvoTia
     /// </summary>
     public class SimpleSearchBar: SearchBar
     {
+        /// <summary>
+        /// Raised when the user confirms the search text.
+        /// </summary>
+        public event System.EventHandler SearchCompleted;
+
         public SimpleSearchBar()
         {
+            SearchButtonPressed += (s, e) => SearchCompleted?.Invoke(this, System.EventArgs.Empty);
         }
     }
 }

@@ -250,13 +250,13 @@ namespace PelvoTia
         void CASSYIOs_MeasurementParameterChanged(object sender, EventArgs e)
         {
             // The scale is reset only when count or interval actually changed. Times above zero up
-            // to 0.1 s switch to milliseconds: 0.05 s gives Milli, 2 s gives the default scale.
+            // to 0.1 s switch to milliseconds: 0.05 s gives MilliSec, 2 s gives the default scale.
             // Assigning the scale also recomputes the count from the current time.
             if (oscilloscopeCount != CASSYIOs.OscilloscopeCount || oscilloscopeInterval != CASSYIOs.OscilloscopeInterval)
             {
                 oscilloscopeCount = CASSYIOs.OscilloscopeCount;
                 oscilloscopeInterval = CASSYIOs.OscilloscopeInterval;
-                MeasurementTimeScale = MeasurementTime > 0 && MeasurementTime <= 0.1 ? TimeScale.Milli : default(TimeScale);
+                MeasurementTimeScale = MeasurementTime > 0 && MeasurementTime <= 0.1 ? TimeScale.MilliSec : default(TimeScale);
             }
             OnParameterChanged();
         }

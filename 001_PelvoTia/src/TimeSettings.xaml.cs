@@ -12,7 +12,7 @@ namespace PelvoTia
     [XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class TimeSettings : ContentView {
 
-		static readonly CASSYTypes[] restrictedCassyTypes = new CASSYTypes[] { CASSYTypes.CASSY_S, CASSYTypes.CASSY_LITE };
+		static readonly CASSYTypes[] restrictedCassyTypes = new CASSYTypes[] { CASSYTypes.Sensor, CASSYTypes.Power };
 		public static readonly int MinValueCount = 10;
 
 		public static readonly BindableProperty MenuProperty = BindableProperty.Create ("Menu", typeof(string), typeof(TimeSettings), null, BindingMode.OneWay,
@@ -192,7 +192,7 @@ namespace PelvoTia
 
 		public int RecordingIndex {
 			get {
-				if (Timing.MeasurementMode == MeasurementMode.None)
+				if (Timing.MeasurementMode == MeasurementMode.SingleMeasurement)
 					return 0;
 				if (!Timing.AutoRepeat)
 					return 1;
@@ -204,11 +204,11 @@ namespace PelvoTia
 					switch (value) {
 					case 0:
 						Timing.AutoRepeat = false;
-						Timing.MeasurementMode = MeasurementMode.None;
+						Timing.MeasurementMode = MeasurementMode.SingleMeasurement;
 						break;
 					case 1:
 						Timing.AutoRepeat = false;
-						Timing.MeasurementMode = MeasurementMode.TimeBased;
+						Timing.MeasurementMode = MeasurementMode.Regulated;
 						break;
 					case 2:
 						if (Timing.MeasurementCount == 0) {
@@ -216,7 +216,7 @@ namespace PelvoTia
 
 						}
 						Timing.AutoRepeat = true;
-						Timing.MeasurementMode = MeasurementMode.TimeBased;
+						Timing.MeasurementMode = MeasurementMode.Regulated;
 
 						break;
 

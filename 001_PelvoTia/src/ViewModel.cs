@@ -16,7 +16,6 @@ using System.Xml.Serialization;
 using WELVAVEX.Api;
 using WELVAVEX.Api.IOs;
 using System.Net;
-using WELVAVEX.Communication.RoseLink;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using System.IO.Compression;
@@ -257,7 +256,7 @@ namespace PelvoTia
                 case ShareParameters.ShareFileType.png:
                     postFileName = ".png";
                     break;
-                case ShareParameters.ShareFileType.both:
+                case ShareParameters.ShareFileType.none:
                 default:
                     break;
             }
@@ -272,7 +271,7 @@ namespace PelvoTia
 
             // An empty name gets an automatic name plus the extension. Otherwise the extension is
             // added only if it is missing, for example "run1" becomes "run1.csv" and "run1.csv"
-            // stays as it is. The type "both" has no extension.
+            // stays as it is. The type "none" has no extension.
             if (parameters.FileName == string.Empty)
             {
                 parameters.SetAutoFileName();
@@ -783,16 +782,16 @@ namespace PelvoTia
         private readonly ObservableCollection<Grouping<string, CASSYQuantitiyNotifyer>> valueList = new ObservableCollection<Grouping<string, CASSYQuantitiyNotifyer>>();
 
         /// <summary>
-        /// In Curves mode the number of time entries is shown. Otherwise a negative remaining time
-        /// shows the elapsed time with "↦" while running from time, and no value at all in any
-        /// other state. Else "⇥" follows the oscilloscope time when it is below 1, or the remaining
+        /// In manual recording the number of time entries is shown. Otherwise a negative remaining
+        /// time shows the elapsed time with "↦" while running, and no value at all in any other
+        /// state. Else "⇥" follows the oscilloscope time when it is below 1, or the remaining
         /// time when it is not.
         /// </summary>
         public string TimeDisplay
         {
             get
             {
-                if (Timing.MeasurementMode == MeasurementMode.Curves)
+                if (Timing.MeasurementMode == MeasurementMode.SingleMeasurement)
                 {
                     return " " + (new ChannelValue((double)Inputs.Cassyios.Times.Count, 0, TimeScale.None, Conversion.None)).ToString() + " ";
                 }
@@ -804,7 +803,7 @@ namespace PelvoTia
 
                 if (Inputs.Cassyios.OscilloscopeRemainingTime < 0)
                 {
-                    if (Inputs.Cassyios.OscilloscopeStatus == OscilloscopeStates.RunningFromTime)
+                    if (Inputs.Cassyios.OscilloscopeStatus == OscilloscopeStates.Run)
                     {
                         showSign1 = "↦";
                         valueString = (new ChannelValue(Inputs.Cassyios.OscilloscopeElapsedTime, 1, Timing.MeasurementTimeScale, Conversion.None)).ToString();
@@ -999,7 +998,8 @@ namespace PelvoTia
         {
             CASSYQuantity quantity = (CASSYQuantity)sender;
             Grouping<string, CASSYQuantitiyNotifyer> group;
-            if (quantity.Input.AB == Input.ChannelType.A)
+            // Even AB are the A side (0, and 6 for its alternative socket), odd ones the B side.
+            if (quantity.Input.AB % 2 == 0)
             {
                 group = InputA;
             }
@@ -1032,7 +1032,7 @@ namespace PelvoTia
 
         private void UpdateThresholdQuantities()
         {
-            // Every threshold quantity in AB gets the same list of visible NonSelectable
+            // Every threshold quantity in AB gets the same list of visible input
             // quantities as trigger candidates. With no threshold quantity shown, nothing is
             // updated.
             IThresholds[] iTQs = InputAll.Select(qn => qn.Quantity as IThresholds).Where(q => q != null).ToArray();
@@ -1043,7 +1043,7 @@ namespace PelvoTia
                 foreach (var qn in InputAll)
                 {
                     var q = qn.Quantity;
-                    if (q != null && q.Visible && q.QuantityType == QuantityType.NonSelectable)
+                    if (q != null && q.Visible && q.QuantityType == QuantityType.Input)
                     {
                         triggerQuantities.Add(q);
                     }
@@ -1063,7 +1063,7 @@ namespace PelvoTia
         /// </summary>
         private async void Instance_DeviceError(object sender, WELVAVEX.Communication.CommunicationException e)
         {
-            if (e.Error != WELVAVEX.Communication.CommunicationError.InvalidDevice && !disconnectRunning)
+            if (e.Error != WELVAVEX.Communication.CommunicationError.CANNOT_OPEN && !disconnectRunning)
             {
                 Message.Add(Message.Create(Languages.CommunicationErrorMessage, Languages.Error, null));
                 await SetSelectedCassyAsync(null);

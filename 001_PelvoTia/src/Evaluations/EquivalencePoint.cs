@@ -94,6 +94,13 @@ namespace PelvoTia.Evaluations
             return !Double.IsInfinity(m);
         }
 
+        /// <summary>
+        /// The titration curve itself, interpolated between its points.
+        /// </summary>
+        internal override double f(double x) {
+            return GetpHValue(x);
+        }
+
         double GetpHValue(double v) {
             for (int i = MinIndex; i < MaxIndex; i++) {
                 ChannelValue xc1 = XAxis[i], xc2 = XAxis[i + 1];

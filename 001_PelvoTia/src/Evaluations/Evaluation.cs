@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using PelvoTia.Commands;
-using PelvoTia.Canvases;
 using Xamarin.Forms;
-using PelvoTia.XML;
 using System.Xml;
 using System.Collections.Specialized;
 using System.Diagnostics;

@@ -201,7 +201,7 @@ namespace PelvoTia.Evaluations
       FreeFitResult result= f.Calculate(XAxis, YAxis, MinIndex, MaxIndex, 200);
       // A serious error other than BadValue still counts as success and keeps the regression
       // values.
-      if (result>FreeFitResult.SlightError)
+      if (result>FreeFitResult.Ok)
       {
         if (result==FreeFitResult.BadValue) return false;
       }
@@ -455,7 +455,7 @@ namespace PelvoTia.Evaluations
       // The upper envelope comes from the maxima (c3, c4) and the lower one from the minima (c1,
       // c2).
       FreeFitResult fr= f2.Calculate(c3, c4, 0, c3.ValueCount-1, 200);
-      if (fr>FreeFitResult.SlightError)
+      if (fr>FreeFitResult.Ok)
       {
         if (fr==FreeFitResult.BadValue) return false;
       }
@@ -464,7 +464,7 @@ namespace PelvoTia.Evaluations
         // Untere Grenze fitten
         FreeFitCalculator f3= new FreeFitCalculator(new ExpParser(), new double[]{-A, B, C});
         FreeFitResult result= f3.Calculate(c1, c2, 0, c1.ValueCount-1, 200);
-        if (result>FreeFitResult.SlightError)
+        if (result>FreeFitResult.Ok)
         {
           if (result==FreeFitResult.BadValue) return false;
         }

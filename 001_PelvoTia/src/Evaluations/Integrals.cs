@@ -66,6 +66,15 @@ namespace PelvoTia.Evaluations
 
 		protected abstract Point[] GetPolygon (Metric2D m);
 
+		/// <summary>
+		/// Integrals show an area (DrawBackground), no function line, so f is not a number
+		/// anywhere.
+		/// </summary>
+		internal override double f (double x)
+		{
+			return double.NaN;
+		}
+
 		internal override void DrawGraphic (ICanvas g, Metric2D m)
 		{
 		}

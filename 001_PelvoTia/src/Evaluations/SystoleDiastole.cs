@@ -229,7 +229,7 @@ namespace PelvoTia.Evaluations
                 return false;
 
             // Only a curve with X in millimetres of mercury is evaluated.
-            if (XUnit != Api.Units.Milli + Api.Units.MeterMercury)
+            if (XUnit != WELVAVEX.Api.Units.Milli + WELVAVEX.Api.Units.MeterMercury)
                 return false;
 
             double minYVal = double.PositiveInfinity, maxYVal = double.NegativeInfinity;
