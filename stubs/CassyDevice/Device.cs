@@ -73,7 +73,7 @@ namespace CassyDevice
 
     public partial class CassyStandIn
     {
-        private const int PowerCassy = 0x02, Mobile2 = 0x1C, PowerAnalyser = 0x28, MachineTest = 0x2B;
+        private const int PowerCassy = 0x02, MicroVoltage = 0x10, Mobile2 = 0x1C, PowerAnalyser = 0x28, MachineTest = 0x2B;
         private const int WindowSamples = 400;
 
         private delegate void Handler(byte[] payload, Reply reply);
@@ -107,7 +107,8 @@ namespace CassyDevice
 
         /// <summary>
         /// A measuring channel chosen by input and range byte: the signal it reads, volts per count, the count of
-        /// 0 V, the largest count, whether it is a sensor box range, and a fixed count (an output read back).
+        /// 0 V, the largest count, whether it is a sensor box range, and a fixed count (an output read back) to which
+        /// the running generator adds its wave.
         /// </summary>
         private sealed class Chan
         {
@@ -119,6 +120,7 @@ namespace CassyDevice
             public bool Current;
             public bool Box;
             public int? Fixed;
+            public bool Generator;
         }
 
         /// <summary>
@@ -164,7 +166,7 @@ namespace CassyDevice
         private int oscPre, oscCount, oscTrigger, oscLevel, oscMask = 15;
         private double? oscStart, oscStop, oscTrig;
         private readonly int[] oscRead = new int[4];
-        private int fgWave = 7;
+        private int fgWave = 7, fgAmplitude;
         private double fgFrequency, fgStart;
         private bool fgRunning;
         private int xMode, xVoltage, xCurrent, xGate, xDelta, xBeta1, xBeta2;
@@ -242,7 +244,7 @@ namespace CassyDevice
             }
             Add(0x18, 2, (p, o) => RmsPower(0, p[0], p[1], o));
             Add(0x68, 2, (p, o) => RmsPower(2, p[0], p[1], o));
-            Add(0x39, 2, (p, o) => { double f = Sig(Channel(0, p[0]).Key).Frequency; o.I32(f * 1000).I32(Phase(Channel(0, p[0]).Key, Channel(0, p[1]).Key) * 1000); });
+            Add(0x39, 2, (p, o) => { double f = Sig(Channel(0, p[0]).Key).Frequency; o.I32(f * 1000).I32(Phase(Channel(0, p[1]).Key, Channel(0, p[0]).Key) * 1000); });
 
             // per side A, B: sensor box, box sub-commands, timers, outputs
             for (int i = 0; i < 2; i++)
@@ -278,7 +280,7 @@ namespace CassyDevice
             Add(0x75, 0, (p, o) => o.B(OscState()).I64(((oscTrig ?? 0) - (oscStart ?? 0)) * 72e6).U16(0));
 
             // function generator
-            Add(0x32, 10, (p, o) => { fgWave = p[0]; fgFrequency = S32(p, 1) / 1000.0; fgRunning = false; });
+            Add(0x32, 10, (p, o) => { fgWave = p[0]; fgFrequency = S32(p, 1) / 1000.0; fgAmplitude = S16(p, 5); fgRunning = false; });
             Add(0x33, -1, (p, o) => o.I16(WaveformSamples(p)));
             Add(0x34, 0, (p, o) => { fgRunning = fgWave != 7; fgStart = Now; });
             Add(0x35, 0, (p, o) => fgRunning = false);
@@ -426,8 +428,14 @@ namespace CassyDevice
                 c.Scale = 3.3 / 4095;
                 c.Zero = Array.IndexOf(miniDinRanges, range & ~7) < 3 ? -0x800 : 0;
             }
+            // the voltage micro unit's divider puts 40.3 V where the 30 V range has 30.72 V (its Box52811 ranges)
+            if (Type == MicroVoltage)
+                c.Scale *= (3.3 + 2.244) / 1.011 / 2 / 30.72 * 1000 / 68;
             if (Type == PowerCassy)
+            {
                 c.Fixed = dac[input];
+                c.Generator = input == 0 && fgRunning;
+            }
             // the hand-held unit's type K socket: thermo voltage (K) and reference-junction NTC (NTC)
             c.Key = Type != Mobile2 ? null : (range & ~7) is 0x70 or 0x78 ? "K" : (range & ~7) == 0xF8 ? "NTC" : null;
             c.Key ??= Letter(c.Input) + (c.Current ? "I" : "");
@@ -439,10 +447,19 @@ namespace CassyDevice
         /// </summary>
         private int Counts(Chan c, double t, ref bool over)
         {
-            double ideal = c.Fixed ?? Math.Round(Sig(c.Key).At(t) / c.Scale) + c.Zero;
+            double ideal = c.Fixed + (c.Generator ? Math.Round(fgAmplitude * Wave(t)) : 0) ?? Math.Round(Sig(c.Key).At(t) / c.Scale) + c.Zero;
             if (ideal > c.Max || ideal < -c.Max - 1)
                 over = true;
             return (int)Math.Max(-c.Max - 1, Math.Min(c.Max, ideal));
+        }
+
+        /// <summary>
+        /// The generator's wave at t, -1..1: sine, square or triangle (asymmetric ones as symmetric, a user waveform as a sine).
+        /// </summary>
+        private double Wave(double t)
+        {
+            double s = Math.Sin(2 * Math.PI * fgFrequency * (t - fgStart));
+            return fgWave == 2 || fgWave == 3 ? Math.Sign(s) : fgWave == 4 || fgWave == 5 ? Math.Asin(s) * 2 / Math.PI : s;
         }
 
         /// <summary>

@@ -48,6 +48,7 @@ namespace CassyDevice
         private UdpClient query;
         private readonly CancellationTokenSource stop = new CancellationTokenSource();
         private readonly List<TcpClient> clients = new List<TcpClient>();
+        private readonly Dictionary<int, byte[]> received = new Dictionary<int, byte[]>();
 
         /// <summary>
         /// Payload length of each command the stand-in knows (-1: a sample stream ended by 0x20), and its reply
@@ -117,6 +118,15 @@ namespace CassyDevice
             device.BoardStatus = Number("board", device.BoardStatus);
             device.DutId = long.Parse(Get("dut", "0"), CultureInfo.InvariantCulture);
             return device;
+        }
+
+        /// <summary>
+        /// The payload of the last frame of a command the stand-in answered, or null.
+        /// </summary>
+        public byte[] LastPayload(int command)
+        {
+            lock (sync)
+                return received.TryGetValue(command, out byte[] payload) ? payload : null;
         }
 
         public string Announcement => "CASSY=" + AnnouncedType + "," + HardwareVersion + "," + Name + (Pin != null ? "{\"pin\":\"" + Pin + "\"}" : "");
@@ -292,7 +302,10 @@ namespace CassyDevice
             var answer = new Reply();
             if (known)
                 lock (sync)
+                {
                     handler.Answer(payload.ToArray(), answer);
+                    received[command] = payload.ToArray();
+                }
             if (address == 0 || command == 0x00 || command == 0x0D)
                 return null;
 

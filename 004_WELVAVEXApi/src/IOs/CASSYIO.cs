@@ -239,6 +239,7 @@ namespace WELVAVEX.Api.IOs
 			var removed = selectedQuantities.Where(q => !target.Contains(q)).ToList();
 			var added = target.Where(q => !selectedQuantities.Contains(q)).ToList();
 			foreach (var q in removed) {
+				q.ExitRange();
 				selectedQuantities.Remove(q);
 			}
 			// The selection keeps the order of the quantities in the input.
@@ -259,6 +260,7 @@ namespace WELVAVEX.Api.IOs
 				OnQuantitySelected(null);
 			}
 			foreach (var q in added) {
+				q.InitRange();
 				q.OnSelectedChanged();
 				OnQuantitySelected(q);
 			}

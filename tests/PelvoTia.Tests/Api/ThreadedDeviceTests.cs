@@ -17,14 +17,13 @@ namespace PelvoTia.Tests.Api
     /// <summary>
     /// A ThreadedDevice joined to DeviceManager as the app joins them, against the CassyDevice stand-in.
     /// </summary>
-    [Collection("UDP 9001")]
-    public class ThreadedDeviceTests : LoopbackTestBase
+    public abstract class ThreadedDeviceTestBase : LoopbackTestBase
     {
-        private readonly ThreadedDevice device = new ThreadedDevice();
-        private CASSY ready;
-        private CassyStandIn standIn;
+        protected readonly ThreadedDevice device = new ThreadedDevice();
+        protected CASSY ready;
+        protected CassyStandIn standIn;
 
-        public ThreadedDeviceTests()
+        protected ThreadedDeviceTestBase()
         {
             device.CASSYReady += (s, e) => ready = e.CASSY;
         }
@@ -47,7 +46,7 @@ namespace PelvoTia.Tests.Api
                     Delegate.CreateDelegate(typeof(EventHandler<DeviceNode>), threadedDevice, "DeviceManager_" + handler.Substring(6)));
         }
 
-        private async Task<DeviceNode> Open(CassyStandIn stand)
+        protected async Task<DeviceNode> Open(CassyStandIn stand)
         {
             standIn = stand;
             standIn.Start();
@@ -57,13 +56,17 @@ namespace PelvoTia.Tests.Api
             return node;
         }
 
-        private async Task Connect(CassyStandIn stand)
+        protected async Task Connect(CassyStandIn stand)
         {
             await Open(stand);
             Assert.True(await WaitFor(() => ready != null, 15000));
             Assert.True(await device.Init());
         }
+    }
 
+    [Collection("UDP 9001")]
+    public class ThreadedDeviceTests : ThreadedDeviceTestBase
+    {
         [Theory]
         [InlineData(1, "Box524010", "Box524010")]
         [InlineData(3, "Box524044", "Box524013")]
