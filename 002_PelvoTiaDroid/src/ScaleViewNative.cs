@@ -175,23 +175,23 @@ namespace PelvoTia.Droid
                 // labels use the rest; the side depends on orientation.
                 switch (orientation)
                 {
-                    case ScaleOrientation.ZERO:
+                    case ScaleOrientation.Bottom:
                         scaleTicks.Layout(0, 0, w, (int) (h * (1 - scaleToTextRatio)));
                         break;
-                    case ScaleOrientation.ONE_HUNDRED_EIGHTY:
+                    case ScaleOrientation.Top:
                         scaleTicks.Layout(0, (int) (h * scaleToTextRatio), w, h);
                         break;
-                    case ScaleOrientation.TWO_HUNDRED_SEVENTY:
+                    case ScaleOrientation.Left:
                         scaleTicks.Layout((int) (w * scaleToTextRatio), 0, w, h);
                         break;
-                    case ScaleOrientation.NINETY:
+                    case ScaleOrientation.Right:
                         scaleTicks.Layout(0, 0, (int) (w * (1 - scaleToTextRatio)), h);
                         break;
                 }
             }
 
 
-            var isHorizontal = Orientation == ScaleOrientation.ZERO || Orientation == ScaleOrientation.ONE_HUNDRED_EIGHTY;
+            var isHorizontal = Orientation == ScaleOrientation.Bottom || Orientation == ScaleOrientation.Top;
 
             var mainLengthPix = isHorizontal ? w : h;
 
@@ -248,10 +248,10 @@ namespace PelvoTia.Droid
 
                     if (isHorizontal)
                     {
-                        // Centres the label across the text band; for ZERO the band lies after the
+                        // Centres the label across the text band; for Bottom the band lies after the
                         // tick part.
                         var cl = (int) ((h * scaleToTextRatio - child.MeasuredHeight) / 2.0);
-                        if (orientation == ScaleOrientation.ZERO)
+                        if (orientation == ScaleOrientation.Bottom)
                             cl += (int) (h * (1 - scaleToTextRatio));
 
                         child.Layout((int) textPos, cl, (int) textPos + child.MeasuredWidth,
@@ -263,7 +263,7 @@ namespace PelvoTia.Droid
                         // Vertical scales count values upward, so the position is flipped from the
                         // bottom edge.
                         var cr = (int) (h - textPos - child.MeasuredHeight);
-                        if (orientation == ScaleOrientation.NINETY)
+                        if (orientation == ScaleOrientation.Right)
                             ct += (int) (w * (1 - scaleToTextRatio));
 
                         child.Layout(ct, cr, ct + child.MeasuredWidth, cr + child.MeasuredHeight);
@@ -361,17 +361,17 @@ namespace PelvoTia.Droid
             {
                 switch (orientation)
                 {
-                    case ScaleOrientation.ZERO:
-                        scaleTicks.Orientation = ScaleOrientation.ONE_HUNDRED_EIGHTY;
+                    case ScaleOrientation.Bottom:
+                        scaleTicks.Orientation = ScaleOrientation.Top;
                         break;
-                    case ScaleOrientation.ONE_HUNDRED_EIGHTY:
-                        scaleTicks.Orientation = ScaleOrientation.ZERO;
+                    case ScaleOrientation.Top:
+                        scaleTicks.Orientation = ScaleOrientation.Bottom;
                         break;
-                    case ScaleOrientation.TWO_HUNDRED_SEVENTY:
-                        scaleTicks.Orientation = ScaleOrientation.NINETY;
+                    case ScaleOrientation.Left:
+                        scaleTicks.Orientation = ScaleOrientation.Right;
                         break;
-                    case ScaleOrientation.NINETY:
-                        scaleTicks.Orientation = ScaleOrientation.TWO_HUNDRED_SEVENTY;
+                    case ScaleOrientation.Right:
+                        scaleTicks.Orientation = ScaleOrientation.Left;
                         break;
                 }
             }

@@ -40,7 +40,7 @@ namespace PelvoTia.Droid
             Intent shareIntent = Intent.CreateChooser(intent, title);
             // Needed because the activity is started from the application context rather than from
             // an activity.
-            shareIntent.SetFlags(ActivityFlags.NewTask);
+            shareIntent.AddFlags(ActivityFlags.NewTask);
             global::Android.App.Application.Context.StartActivity(shareIntent);
         }
     }

@@ -6,6 +6,9 @@ using Android.Views;
 
 namespace PelvoTia.Droid
 {
+    // PelvoTia.Paint would be found before the Android one.
+    using Paint = Android.Graphics.Paint;
+
     /// <summary>
     /// This class is used internally in the renderer. You should not use it. Like ever.
     /// </summary>

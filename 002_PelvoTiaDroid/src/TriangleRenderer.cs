@@ -6,6 +6,9 @@ using Xamarin.Forms.Platform.Android;
 
 namespace PelvoTia.Droid
 {
+    // PelvoTia.Paint would be found before the Android one.
+    using Paint = Android.Graphics.Paint;
+
     /// <summary>
     /// Keeps TriangleNative's paints in step with the colors and line width of its TriangleView.
     /// </summary>

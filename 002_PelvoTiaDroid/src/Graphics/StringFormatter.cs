@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using Android.Text;
+using Android.Text.Style;
+using Xamarin.Forms;
+
+
+namespace PelvoTia.Droid.Graphics
+{
+    /// <summary>
+    /// Formats symbol text as the app's StringFormatter describes it: "&amp;a" .. "&amp;z" and "&amp;A" ..
+    /// "&amp;Z" are Greek letters, "&amp;&gt;" and "&amp;&lt;" arrows; '^' raises and '_' lowers the following
+    /// characters until a script-off character (or '#'); '$' switches italics on and off, as in "$U$ / V".
+    /// Function names (sin, cos, ...), the non-italic symbols and, depending on the language, Greek letters
+    /// stay upright.
+    /// </summary>
+    internal static class StringFormatter
+    {
+        private enum MathScript
+        {
+            Normal = 1,
+            Italic = 2,
+            Up = 4,
+            Down = 8
+        }
+
+        private static readonly char[] LowerGreekLetters = { 'α', 'β', 'χ', 'δ', 'ε', 'ϕ', 'γ', 'η', 'ι', 'φ', 'κ', 'λ', 'μ', 'ν', 'ο', 'π', 'θ', 'ρ', 'σ', 'τ', 'υ', 'ϖ', 'ω', 'ξ', 'ψ', 'ζ' };
+        private static readonly char[] UpperGreekLetters = { 'Α', 'Β', 'Χ', 'Δ', 'Ε', 'Φ', 'Γ', 'Η', 'Ι', 'ϑ', 'Κ', 'Λ', 'Μ', 'Ν', 'Ο', 'Π', 'Θ', 'Ρ', 'Σ', 'Τ', 'Υ', 'ς', 'Ω', 'Ξ', 'Ψ', 'Ζ' };
+        private static readonly string[] nonItalicFunctions = { "sin", "cos", "tan", "log", "ln", "exp", "FFT" };
+        private static readonly char[] scriptOffChars = { ' ', '+', '-', '*', '/', '<', '>', '±', ';', '\'' };
+        private static readonly List<char> nonItalicSymbols = new List<char> { '|', '\'', '+', '-', '±', '*', '/', '>', '<', '=', '(', ')', '[', ']', '{', '}' };
+
+        static StringFormatter()
+        {
+            // English keeps upper case Greek letters upright, French and Russian all Greek letters.
+            switch (DependencyService.Get<ILocalize>().GetCurrentCultureInfo()[0].TwoLetterISOLanguageName)
+            {
+                case "en":
+                    nonItalicSymbols.AddRange(UpperGreekLetters);
+                    break;
+                case "fr":
+                case "ru":
+                    nonItalicSymbols.AddRange(UpperGreekLetters);
+                    nonItalicSymbols.AddRange(LowerGreekLetters);
+                    break;
+            }
+        }
+
+        public static ISpanned FormatSymbol(string text, bool italic = true)
+        {
+            var parts = new List<(string Text, MathScript Script)>();
+            text = ReplaceGreekLetters(text ?? string.Empty);
+            MathScript script = MathScript.Normal;
+            for (int i = 0; i < text.Length;)
+            {
+                char c = text[i];
+                switch (c)
+                {
+                    case '^': script = MathScript.Up; i++; continue;
+                    case '_': script = MathScript.Down; i++; continue;
+                    case '#': script = MathScript.Normal; i++; continue;
+                    case '$': italic = !italic; i++; continue;
+                }
+                if (scriptOffChars.Contains(c))
+                    script = MathScript.Normal;
+                string function = nonItalicFunctions.FirstOrDefault(f => string.CompareOrdinal(text, i, f, 0, f.Length) == 0);
+                string run = function ?? c.ToString();
+                bool isItalic = italic && function == null && char.IsLetter(c) && !nonItalicSymbols.Contains(c);
+                MathScript style = script | (isItalic ? MathScript.Italic : 0);
+                if (parts.Count > 0 && parts[parts.Count - 1].Script == style)
+                    parts[parts.Count - 1] = (parts[parts.Count - 1].Text + run, style);
+                else
+                    parts.Add((run, style));
+                i += run.Length;
+            }
+
+            var result = new SpannableStringBuilder();
+            foreach (var (part, style) in parts)
+            {
+                int start = result.Length();
+                result.Append(part);
+                if (style.HasFlag(MathScript.Italic))
+                    result.SetSpan(new StyleSpan(Android.Graphics.TypefaceStyle.Italic), start, result.Length(), SpanTypes.ExclusiveExclusive);
+                if (style.HasFlag(MathScript.Up) || style.HasFlag(MathScript.Down))
+                {
+                    result.SetSpan(style.HasFlag(MathScript.Up) ? (object)new SuperscriptSpan() : new SubscriptSpan(), start, result.Length(), SpanTypes.ExclusiveExclusive);
+                    result.SetSpan(new RelativeSizeSpan(0.7f), start, result.Length(), SpanTypes.ExclusiveExclusive);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// "&amp;" and a letter by its place in the alphabet: "&amp;a" gives 'α', "&amp;W" gives 'Ω'.
+        /// </summary>
+        private static string ReplaceGreekLetters(string text)
+        {
+            for (int i = 0; i < LowerGreekLetters.Length; i++)
+                text = text.Replace("&" + (char)(i + 'a'), LowerGreekLetters[i].ToString()).Replace("&" + (char)(i + 'A'), UpperGreekLetters[i].ToString());
+            return text.Replace("&>", "→").Replace("&<", "←");
+        }
+    }
+}
