@@ -14,11 +14,11 @@ namespace PelvoTia
 		double setPoint2;
 
 		/// <summary>
-		/// In mode 6 the highlight means a reading has been captured; in other modes it means the
-		/// quantity's value differs from its default.
+		/// In mode 6 the highlight means a reading has been captured; in other modes (and while the
+		/// XAML loads, before the picker is set) it means the quantity's value differs from its default.
 		/// </summary>
-		public bool SetPoint1Set { get { return correctionPicker.SelectedIndex == 6 ? sourcePoint1.HasValue : Quantity?.Offset != Quantity?.DefaultOffset; } }
-		public bool SetPoint2Set { get { return correctionPicker.SelectedIndex == 6 ? sourcePoint2.HasValue : Quantity?.Factor != Quantity?.DefaultFactor; } }
+		public bool SetPoint1Set { get { return correctionPicker?.SelectedIndex == 6 ? sourcePoint1.HasValue : Quantity?.Offset != Quantity?.DefaultOffset; } }
+		public bool SetPoint2Set { get { return correctionPicker?.SelectedIndex == 6 ? sourcePoint2.HasValue : Quantity?.Factor != Quantity?.DefaultFactor; } }
 
 		public string SetPoint1
 		{ 

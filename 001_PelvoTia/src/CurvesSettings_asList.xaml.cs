@@ -49,7 +49,7 @@ namespace PelvoTia
         }
 
         public static readonly BindableProperty XChannelsProperty =
-             BindableProperty.Create("XChannels", typeof(ReadOnlyObservableCollection<ChannelItem>), typeof(CurvesSettings), null, BindingMode.OneWay, null,
+             BindableProperty.Create("XChannels", typeof(ReadOnlyObservableCollection<ChannelItem>), typeof(CurvesSettings_asList), null, BindingMode.OneWay, null,
                                      // propertyChanged
                                      OnXChannelsChanged);
 
@@ -90,7 +90,7 @@ namespace PelvoTia
         }
 
         public static readonly BindableProperty YChannelsProperty =
-             BindableProperty.Create("YChannels", typeof(ReadOnlyObservableCollection<ChannelItem>), typeof(CurvesSettings), null, BindingMode.OneWay, null,
+             BindableProperty.Create("YChannels", typeof(ReadOnlyObservableCollection<ChannelItem>), typeof(CurvesSettings_asList), null, BindingMode.OneWay, null,
                                      // propertyChanged
                                      OnYChannelsChanged);
 

@@ -54,12 +54,12 @@ namespace PelvoTia
         const double MaxSelectDistance = 30;
         const double LabelFontSize = 14;
 
-        readonly Panel panel = new Panel();
+        readonly Panel panel = new Panel { StyleId = "panel" };
         readonly AbsoluteLayout labelLayout = new AbsoluteLayout { InputTransparent = true };
-        readonly Label statusLabel = new Label { FontSize = LabelFontSize };
-        readonly ZoomableScaleView xScale = new ZoomableScaleView { Orientation = ScaleOrientation.Bottom, HeightRequest = 40, IsVisible = false };
-        readonly ZoomableScaleView y1Scale = new ZoomableScaleView { Orientation = ScaleOrientation.Left, WidthRequest = 60, IsVisible = false };
-        readonly ZoomableScaleView y2Scale = new ZoomableScaleView { Orientation = ScaleOrientation.Right, WidthRequest = 60, IsVisible = false };
+        readonly Label statusLabel = new FormattedLabel { FontSize = LabelFontSize };
+        readonly ZoomableScaleView xScale = new ZoomableScaleView { StyleId = "xScale", Orientation = ScaleOrientation.Bottom, HeightRequest = 40, IsVisible = false };
+        readonly ZoomableScaleView y1Scale = new ZoomableScaleView { StyleId = "y1Scale", Orientation = ScaleOrientation.Left, WidthRequest = 60, IsVisible = false };
+        readonly ZoomableScaleView y2Scale = new ZoomableScaleView { StyleId = "y2Scale", Orientation = ScaleOrientation.Right, WidthRequest = 60, IsVisible = false };
         readonly Dictionary<Evaluation, Label> labelViews = new Dictionary<Evaluation, Label>();
         string statusLine = string.Empty;
         bool evaluating;
@@ -67,9 +67,10 @@ namespace PelvoTia
 
         public DiagramView()
         {
+            // The panel's renderer raises the taps, pans and pinches (TouchBox has none of its own).
             var touchBox = new TouchBox { Content = panel };
-            touchBox.Tapped += TouchBox_Tapped;
-            touchBox.Panned += TouchBox_Panned;
+            panel.Tapped += TouchBox_Tapped;
+            panel.PinchedPanned += Panel_PinchedPanned;
             panel.RedrawRequested += Panel_RedrawRequested;
 
             var grid = new Xamarin.Forms.Grid { RowSpacing = 0, ColumnSpacing = 0, BackgroundColor = Color.White };
@@ -158,7 +159,7 @@ namespace PelvoTia
 
         public Size LabelSize(string text)
         {
-            return new Label { Text = text, FontSize = LabelFontSize }.Measure(double.PositiveInfinity, double.PositiveInfinity).Request;
+            return new FormattedLabel { Text = text, FontSize = LabelFontSize }.Measure(double.PositiveInfinity, double.PositiveInfinity).Request;
         }
 
         /// <summary>
@@ -262,6 +263,11 @@ namespace PelvoTia
             canvas.Clear();
             Curves?.DrawGraphic(canvas, false);
             canvas.FinishDraw();
+            // Each label follows the scales (and a loaded evaluation gets its own).
+            if (Curves != null)
+                foreach (var evaluation in Curves.Evaluations)
+                    if (evaluation.Visible)
+                        evaluation.SetLabelPosition();
             UpdateLabels();
         }
 
@@ -275,7 +281,7 @@ namespace PelvoTia
                 Label label;
                 if (!labelViews.TryGetValue(pair.Key, out label))
                 {
-                    label = new Label { FontSize = LabelFontSize };
+                    label = new FormattedLabel { FontSize = LabelFontSize };
                     labelViews.Add(pair.Key, label);
                     labelLayout.Children.Add(label);
                 }
@@ -327,6 +333,19 @@ namespace PelvoTia
                 evaluation.Drag(e);
                 Invalidate();
             }
+        }
+
+        /// <summary>
+        /// While evaluating, a pan drags the evaluation; otherwise pinch and pan zoom and move the scales.
+        /// </summary>
+        void Panel_PinchedPanned(object sender, Tuple<PinchGestureUpdatedEventArgs, PannedEventArgs> e)
+        {
+            if (evaluating && Evaluation != null)
+                TouchBox_Panned(sender, e.Item2);
+            else
+                foreach (var scale in new[] { xScale, y1Scale, y2Scale })
+                    if (scale.Quantity != null)
+                        scale.OnPinchedPanned(Tuple.Create(e.Item1, (PanUpdatedEventArgs)null));
         }
 
         async Task<Stream> MakeScreenShot()

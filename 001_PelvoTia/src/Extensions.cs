@@ -652,13 +652,13 @@ namespace PelvoTia
         {
             if (value == null)
                 return false;
-            // The parameter names an interface in LD.Api.IOs. A leading '!' inverts the result.
+            // The parameter names an interface in WELVAVEX.Api.IOs. A leading '!' inverts the result.
             // The name must be non-empty.
             bool not = ((string)parameter)[0] == '!';
             // The second segment of the assembly-qualified name is the assembly name, so the
             // interface is looked up in the same assembly as CASSYIO.
             string assemblyName = typeof(CASSYIO).AssemblyQualifiedName.Split(new char[] { ',' })[1];
-            Type inter = Type.GetType("LD.Api.IOs." + ((string)parameter).Substring(not ? 1 : 0) + "," + assemblyName);
+            Type inter = Type.GetType("WELVAVEX.Api.IOs." + ((string)parameter).Substring(not ? 1 : 0) + "," + assemblyName);
             // An unknown interface name gives false even when '!' is given.
             if (inter == null)
                 return false;

@@ -152,6 +152,35 @@ namespace PelvoTia
 		}
 
 		/// <summary>
+		/// The storages to list and save in: the local one, and WebDAV while the settings enable it.
+		/// </summary>
+		List<StorageOptions> StorageChoices
+		{
+			get { return new[] { FileCreator.DefaultStorageOption, StorageOptions.WebDav }.Where(x => x != StorageOptions.WebDav || Settings.Current.WebDavEnabled).ToList(); }
+		}
+
+		public List<string> Storages
+		{
+			get { return StorageChoices.Select(x => Localization.Translate(x == StorageOptions.WebDav ? "WebDAV" : "%DEVICETYPE%")).ToList(); }
+		}
+
+		/// <summary>
+		/// Position of the storage of Parameters in Storages; choosing another lists its files.
+		/// </summary>
+		public int StorageIndex
+		{
+			get { return StorageChoices.IndexOf(Parameters.StorageOption); }
+			set
+			{
+				if (value >= 0 && value < StorageChoices.Count && StorageChoices[value] != Parameters.StorageOption)
+				{
+					Parameters.StorageOption = StorageChoices[value];
+					UpdateFilesList(null, false);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Part of the file names to list. Clearing it lists all files at once; other changes
 		/// wait for the search to be confirmed.
 		/// </summary>
@@ -277,7 +306,14 @@ namespace PelvoTia
 		{
 			base.OnPropertyChanged(propertyName);
 			if (propertyName == nameof(IsVisible) && IsVisible && Parameters != null)
+			{
+				// WebDAV may have been turned off in the settings meanwhile.
+				if (!StorageChoices.Contains(Parameters.StorageOption))
+					Parameters.StorageOption = FileCreator.DefaultStorageOption;
+				OnPropertyChanged(nameof(Storages));
+				OnPropertyChanged(nameof(StorageIndex));
 				UpdateFilesList(null, false);
+			}
 		}
 
 		void DoSearch()

@@ -33,7 +33,7 @@ namespace PelvoTia
             set { SetValue(QuantitiesProperty, value); }
         }
 
-        public static readonly BindableProperty TappedQuantityProperty = BindableProperty.Create(nameof(TappedQuantity), typeof(CASSYQuantitiyNotifyer), typeof(NumberDisplayGrid));
+        public static readonly BindableProperty TappedQuantityProperty = BindableProperty.Create(nameof(TappedQuantity), typeof(CASSYQuantitiyNotifyer), typeof(NumberDisplayGrid), null, propertyChanged: (b, o, n) => ((NumberDisplayGrid)b).Update(true));
         public CASSYQuantitiyNotifyer TappedQuantity
         {
             get { return (CASSYQuantitiyNotifyer)GetValue(TappedQuantityProperty); }
@@ -135,7 +135,12 @@ namespace PelvoTia
                             var quantity = item as CASSYQuantitiyNotifyer;
                             // Throws if the same quantity appears twice anywhere in the tree,
                             // because views is keyed by quantity.
-                            views.Add(quantity, new NumberDisplayView { BindingContext = quantity });
+                            var view = new NumberDisplayView { BindingContext = quantity };
+                            // A tap shows this quantity alone and big (TappedQuantity), a second tap all again.
+                            var tap = new TapGestureRecognizer();
+                            tap.Tapped += (s, a) => TappedQuantity = TappedQuantity == quantity ? null : quantity;
+                            view.GestureRecognizers.Add(tap);
+                            views.Add(quantity, view);
                         }
                         else if (item is INotifyCollectionChanged)
                         {
@@ -171,6 +176,14 @@ namespace PelvoTia
             if (Width <= 0)
                 return;
 
+            // The tapped quantity is shown alone over the whole height; once it is gone, all are shown again.
+            if (TappedQuantity != null && !views.ContainsKey(TappedQuantity))
+            {
+                TappedQuantity = null;
+                return;
+            }
+            var shown = views.Where(x => TappedQuantity == null || x.Key == TappedQuantity).ToList();
+
             // Desktop resizes keep existing children and only reposition them. Other sizes and
             // collection changes rebuild the grid.
             if( clear)
@@ -186,7 +199,7 @@ namespace PelvoTia
                 cellWidth = 1.0 / columns;
                 if (2 * NumberDisplayView.WidthToHeight(cellWidth * Width) > Height)
                         cellWidth = NumberDisplayView.HeightToWidth(0.5 * Height) / Width;
-                rows = (int)Math.Ceiling(views.Count * 1.0 / columns);
+                rows = (int)Math.Ceiling(shown.Count * 1.0 / columns);
             } while (columns < maxGridSize && rows * NumberDisplayView.WidthToHeight(cellWidth * Width) > Height);
 
             var columnDefinitions = new ColumnDefinitionCollection();
@@ -195,15 +208,15 @@ namespace PelvoTia
 
             var rowDefinitions = new RowDefinitionCollection();
             for (int i = 0; i < rows; i++)
-                rowDefinitions.Add(new RowDefinition { Height = new GridLength(NumberDisplayView.WidthToHeight(cellWidth * Width)) });
+                rowDefinitions.Add(new RowDefinition { Height = new GridLength(TappedQuantity != null ? Math.Max(Height, NumberDisplayView.WidthToHeight(Width)) : NumberDisplayView.WidthToHeight(cellWidth * Width)) });
 
             grid.ColumnDefinitions = columnDefinitions;
             grid.RowDefinitions = rowDefinitions;
 
-            foreach (var item in views)
+            foreach (var item in shown)
             {
                 var view = item.Value;
-                var index = FindIndex(item.Key);
+                var index = TappedQuantity != null ? 0 : FindIndex(item.Key);
                 if (clear)
                     grid.Children.Add(view, index % columns, index / columns);
                 else
@@ -220,7 +233,7 @@ namespace PelvoTia
 
             // ToList copies the matches so children can be removed while iterating. This drops
             // views whose quantities are gone.
-            foreach (var item in grid.Children.Where(x => !views.ContainsValue(x as NumberDisplayView)).ToList())
+            foreach (var item in grid.Children.Where(x => !shown.Any(v => v.Value == x)).ToList())
                 grid.Children.Remove(item);
         }
     }

@@ -20,11 +20,8 @@ namespace PelvoTia
 		public static readonly BindableProperty MenuProperty =
 			BindableProperty.Create(nameof(Menu), typeof(string), typeof(QuantitiesSettings), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnMenuChanged(bindable, (string)oldValue, (string)newValue) );
 
-		/// <summary>
-		/// Owner type here is CASSYIOsDisplay, not this class.
-		/// </summary>
 		public static readonly BindableProperty QuantitiesProperty =
-			BindableProperty.Create(nameof(Quantities), typeof(ObservableCollection<CASSYQuantity>), typeof(CASSYIOsDisplay), null, BindingMode.TwoWay, null, OnQuantitiesChanged);
+			BindableProperty.Create(nameof(Quantities), typeof(ObservableCollection<CASSYQuantity>), typeof(QuantitiesSettings), null, BindingMode.TwoWay, null, OnQuantitiesChanged);
 
 		Dictionary<CASSYQuantity, View> quantityDict = new Dictionary<CASSYQuantity, View>();
 

@@ -433,9 +433,10 @@ namespace PelvoTia
             }
 
             int cassyTypeInFile = 0;
-            using (Stream stream = file.GetReadStream())
+            // A file that is no XML has no parsed document, and reading it throws here already.
+            try
             {
-                try
+                using (Stream stream = file.GetReadStream())
                 {
                     using (XmlReader xml = XmlReader.Create(stream))
                     {
@@ -443,11 +444,11 @@ namespace PelvoTia
                         cassyTypeInFile = XmlConvert.ToInt32(xml.GetAttribute("cassy"));
                     }
                 }
-                catch (Exception)
-                {
-                    Message.Add(Message.Create(Languages.Sorry + ", \"" + file.FileName + "\" " + Languages.CouldNotBeRead, Languages.LoadError));
-                    return;
-                }
+            }
+            catch (Exception)
+            {
+                Message.Add(Message.Create(Languages.Sorry + ", \"" + file.FileName + "\" " + Languages.CouldNotBeRead, Languages.LoadError));
+                return;
             }
 
             // OpenDocument and the question message change bound UI state, so they are set on the
@@ -964,6 +965,8 @@ namespace PelvoTia
                 {
                     foreach (CASSYQuantity quantity in cassyio)
                     {
+                        // A Reset handled late has already taken the inputs added after it.
+                        quantity.SelectedChanged -= quantity_SelectedChanged;
                         quantity.SelectedChanged += quantity_SelectedChanged;
                         if (quantity.Selected)
                         {
@@ -1012,7 +1015,7 @@ namespace PelvoTia
             // removes it from its A or B group and from AB.
             if (quantity.Selected)
             {
-                if (quantity.Visible)
+                if (quantity.Visible && !InputAll.Any(x => x.Quantity == quantity))
                 {
                     group.Add(new CASSYQuantitiyNotifyer(quantity));
                     InputAll.Add(new CASSYQuantitiyNotifyer(quantity));

@@ -70,9 +70,9 @@ namespace PelvoTia
 
       pinchScale *= e.Item1.Scale;
 
-      // Unlike pinch_PinchUpdated, the vertical offset and origin here are not flipped.
-      double offset = Orientation == ScaleOrientation.Bottom || Orientation == ScaleOrientation.Top ? pinchOrigin.X - e.Item1.ScaleOrigin.X : pinchOrigin.Y - e.Item1.ScaleOrigin.Y;
-      double origin = Orientation == ScaleOrientation.Bottom || Orientation == ScaleOrientation.Top ? pinchOrigin.X : pinchOrigin.Y;
+      // As in pinch_PinchUpdated, the vertical offset and origin are flipped to count from the bottom edge.
+      double offset = Orientation == ScaleOrientation.Bottom || Orientation == ScaleOrientation.Top ? pinchOrigin.X - e.Item1.ScaleOrigin.X : e.Item1.ScaleOrigin.Y - pinchOrigin.Y;
+      double origin = Orientation == ScaleOrientation.Bottom || Orientation == ScaleOrientation.Top ? pinchOrigin.X : 1.0 - pinchOrigin.Y;
 
       Quantity.Zoom(1.0 / pinchScale, origin, offset, e.Item1.Status == GestureStatus.Started || e.Item1.Status == GestureStatus.Completed);
     }

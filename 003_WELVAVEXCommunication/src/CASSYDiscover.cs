@@ -69,7 +69,8 @@ namespace WELVAVEX.Communication
         }
 
         /// <summary>
-        /// Retries every second until the port binds, e.g. while another listener still holds 9001.
+        /// Retries every second until the port binds, e.g. while another listener still holds 9001, or until
+        /// the search is disposed.
         /// </summary>
         private async void startListen()
         {
@@ -93,7 +94,7 @@ namespace WELVAVEX.Communication
                 // The delay also follows a successful start, so the method ends about 1 s after
                 // binding.
                 await Task.Delay(1000);
-            } while (!started);
+            } while (!started && udpReceiver != null);
         }
 
         public async void udpReceiver_MessageReceived(object sender, UdpSocketMessageReceivedEventArgs args)

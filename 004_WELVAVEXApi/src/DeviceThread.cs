@@ -100,8 +100,9 @@ namespace WELVAVEX.Api
 		{
 			// Time is stored in seconds since OscilloscopeStartTime, e.g. 2.5 s after start adds
 			// 2.5, and is added before the values so each value list stays aligned with the time
-			// list.
-			cassyios.AddTime((DateTime.Now - cassyios.OscilloscopeStartTime).TotalSeconds);
+			// list. The start is read first: with no times yet it becomes now, and the first time 0.
+			DateTime start = cassyios.OscilloscopeStartTime;
+			cassyios.AddTime((DateTime.Now - start).TotalSeconds);
 			foreach (var cassyio in cassyios)
 			{
 				foreach (var cassyquantity in cassyio)

@@ -308,6 +308,10 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             Page.ForceLayout();
             Realize(Page);
+            // Native views that asked for a new layout (labels added, texts changed) get it, as on Android's next frame.
+            foreach (VisualElement ve in Tree(Page).OfType<VisualElement>().ToList())
+                if (GetRenderer(ve)?.View is AView view && view.IsLayoutRequested)
+                    LayoutRenderer(ve);
         }
 
         /// <summary>
@@ -502,6 +506,11 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>A tap at the middle of the element, given to what is on top there, as Android does; see Tap(Point).</summary>
         public string Tap(Element target)
         {
+            // A finger first scrolls what holds the element until the element is in sight.
+            for (Element e = target.Parent; e != null; e = e.Parent)
+                if (e is ScrollView s && AbsoluteBounds(target).Center is Point c && AbsoluteBounds(s) is Rectangle v && !v.Contains(c))
+                    ((IScrollViewController)s).SetScrolledPosition(Math.Max(0, Math.Min(s.ContentSize.Width - s.Width, s.ScrollX + c.X - v.Center.X)),
+                        Math.Max(0, Math.Min(s.ContentSize.Height - s.Height, s.ScrollY + c.Y - v.Center.Y)));
             Rectangle r = AbsoluteBounds(target);
             Point p = r.Center;
             if (Dispatch(Page, p) is string done)
@@ -575,6 +584,44 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>
+        /// One finger dragged by (dx, dy) from the middle of the element, or (scale not 1) two fingers 50 dp apart
+        /// spread by scale about it: given to its pan or pinch recognizer, else as touches to its renderer's view.
+        /// </summary>
+        public string Gesture(Element target, double dx, double dy, double scale)
+        {
+            var view = target as View;
+            if (scale != 1 && view?.GestureRecognizers.OfType<PinchGestureRecognizer>().FirstOrDefault() is PinchGestureRecognizer pinch)
+            {
+                pinch.SendPinchStarted(view, new Point(0.5, 0.5));
+                pinch.SendPinch(view, scale, new Point(0.5, 0.5));
+                pinch.SendPinchEnded(view);
+                return "pinched";
+            }
+            if (scale == 1 && view?.GestureRecognizers.OfType<PanGestureRecognizer>().FirstOrDefault() is PanGestureRecognizer pan)
+            {
+                pan.SendPanStarted(view, 1);
+                pan.SendPan(view, dx, dy, 1);
+                pan.SendPanCompleted(view, 1);
+                return "panned";
+            }
+            if (!(view != null && GetRenderer(view) is IVisualElementRenderer renderer && !(renderer is DefaultRenderer)))
+                return null;
+            // Moves in four steps after a first one on the spot, as a finger's moves come in.
+            float x = (float)view.Width / 2 * Density, y = (float)view.Height / 2 * Density;
+            (float, float)[] At(double t) => scale == 1 ? new[] { (x + (float)(dx * t) * Density, y + (float)(dy * t) * Density) }
+                : new[] { (x - (float)(25 * (1 + (scale - 1) * t)) * Density, y), (x + (float)(25 * (1 + (scale - 1) * t)) * Density, y) };
+            long now = Environment.TickCount64;
+            var touches = new List<(global::Android.Views.MotionEventActions, (float, float)[])> { (global::Android.Views.MotionEventActions.Down, At(0).Take(1).ToArray()) };
+            if (scale != 1)
+                touches.Add((global::Android.Views.MotionEventActions.PointerDown, At(0)));
+            touches.AddRange(new[] { 0, 0.25, 0.5, 0.75, 1 }.Select(t => (global::Android.Views.MotionEventActions.Move, At(t))));
+            touches.Add((global::Android.Views.MotionEventActions.Up, At(1)));
+            foreach (var (action, pointers) in touches)
+                renderer.View.DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(now, now += 20, action, pointers));
+            return scale != 1 ? "pinched" : "dragged";
+        }
+
         private void Focus(VisualElement element, bool focused)
         {
             ((IElementController)element).SetValueFromRenderer(isFocusedKey, focused);
@@ -582,10 +629,27 @@ namespace Xamarin.Forms.Platform.Android
                 activity.Window.ShowKeyboard(focused);
         }
 
+        /// <summary>A long press on a list row: its context actions come up (a dialog of their texts); choosing one runs it.</summary>
+        public string Hold(Element target)
+        {
+            Element e = target;
+            while (e != null && !(e is Cell))
+                e = e.Parent;
+            var actions = (e as Cell)?.ContextActions.ToList();
+            if (actions == null || actions.Count == 0)
+                return null;
+            Dialog = new Dialog(null, null, actions.Select(a => a.Text), b => ((IMenuItemController)actions.FirstOrDefault(a => a.Text == b))?.Activate(), null);
+            return "context actions";
+        }
+
         /// <summary>Focuses the input (the keyboard comes up), types the text, and presses the keyboard's done key.</summary>
         public string Type(Element target, string text)
         {
-            Element input = Tree(target).FirstOrDefault(e => (e is InputView || e is EntryCell) && IsShown(e));
+            // A label names the input of its row (a cell's label beside its entry).
+            Element row = target;
+            while (row != null && !(row is Cell))
+                row = row.Parent;
+            Element input = Tree(target).Concat(row != null ? Tree(row) : Enumerable.Empty<Element>()).FirstOrDefault(e => (e is InputView || e is EntryCell) && IsShown(e));
             if (input is VisualElement v && !v.IsEnabled)
                 return "disabled";
             switch (input)

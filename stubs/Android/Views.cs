@@ -91,7 +91,14 @@ namespace Android.Views
 
         public void Invalidate() => InvalidateCount++;
 
-        public void RequestLayout() { }
+        /// <summary>Asked for a new layout (a change of its children or text asks its parents too), which the platform then does.</summary>
+        public bool IsLayoutRequested { get; private set; }
+
+        public void RequestLayout()
+        {
+            IsLayoutRequested = true;
+            Parent?.RequestLayout();
+        }
 
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
 
@@ -126,6 +133,7 @@ namespace Android.Views
             if (oldWidth != Width || oldHeight != Height)
                 OnSizeChanged(Width, Height, oldWidth, oldHeight);
             OnLayout(changed, l, t, r, b);
+            IsLayoutRequested = false;
         }
 
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
@@ -188,12 +196,14 @@ namespace Android.Views
         {
             child.Parent = this;
             children.Add(child);
+            RequestLayout();
         }
 
         public void RemoveView(View child)
         {
             if (children.Remove(child))
                 child.Parent = null;
+            RequestLayout();
         }
 
         public void RemoveViews(int start, int count)
@@ -201,6 +211,7 @@ namespace Android.Views
             foreach (View child in children.GetRange(start, count))
                 child.Parent = null;
             children.RemoveRange(start, count);
+            RequestLayout();
         }
 
         public void RemoveAllViews() => RemoveViews(0, ChildCount);
@@ -309,11 +320,19 @@ namespace Android.Widget
         public Color CurrentTextColor { get; private set; } = Color.Black;
         public bool AllCaps { get; private set; }
 
-        public void SetText(string text, BufferType type) => TextFormatted = new Java.Lang.String(text);
+        public void SetText(string text, BufferType type) => SetText(new Java.Lang.String(text), type);
 
-        public void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text ?? new Java.Lang.String("");
+        public void SetText(Java.Lang.ICharSequence text, BufferType type)
+        {
+            TextFormatted = text ?? new Java.Lang.String("");
+            RequestLayout();
+        }
 
-        public void SetTextSize(ComplexUnitType unit, float size) => textSize = unit == ComplexUnitType.Px ? size : size * Context.Resources.DisplayMetrics.Density;
+        public void SetTextSize(ComplexUnitType unit, float size)
+        {
+            textSize = unit == ComplexUnitType.Px ? size : size * Context.Resources.DisplayMetrics.Density;
+            RequestLayout();
+        }
 
         public void SetTextColor(Color color) => CurrentTextColor = color;
 

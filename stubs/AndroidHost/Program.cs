@@ -3,7 +3,11 @@
 // and touch with typed lines on standard input:
 //   screen            prints the visible page as text: element kind, name or StyleId, text and values, and
 //                     what the app's own renderers put on their native views
-//   tap NAME          taps the element with that name, text or picture (or a button of an open dialog)
+//   tap NAME [N]      taps the element with that name, text or picture (the N-th of several on the screen), or a
+//                     button of an open dialog
+//   drag NAME DX DY   one finger drags from the element's middle by DX, DY (dp)
+//   pinch NAME SCALE  two fingers spread by the factor SCALE about the element's middle
+//   hold NAME         a long press: the context actions of that list row come up (as a dialog)
 //   type NAME TEXT    types TEXT into that input and presses the keyboard's done key
 //   back              the device back button
 //   sleep / resume    the app goes to the background / comes back
@@ -109,7 +113,15 @@ namespace AndroidHost
                         result = "chosen";
                         break;
                     }
-                    result = Find(platform, name, Tappable) is Element target ? platform.Tap(target) ?? "nothing happens" : "no " + name + " on the screen";
+                    result = Find(platform, name, Tappable, int.TryParse(text, out int nth) ? nth : 0) is Element target ? platform.Tap(target) ?? "nothing happens" : "no " + name + " on the screen";
+                    break;
+                case "drag":
+                case "pinch":
+                    double[] by = text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(a => double.Parse(a, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    result = Find(platform, name, e => true) is Element moved ? platform.Gesture(moved, command == "drag" ? by[0] : 0, command == "drag" ? by[1] : 0, command == "pinch" ? by[0] : 1) ?? "nothing happens" : "no " + name + " on the screen";
+                    break;
+                case "hold":
+                    result = Find(platform, name, e => e is Cell) is Element held ? platform.Hold(held) ?? "nothing happens" : "no " + name + " on the screen";
                     break;
                 case "type":
                     result = Find(platform, name, e => e is InputView || e is EntryCell) is Element input ? platform.Type(input, text) ?? "not an input" : "no " + name + " on the screen";
@@ -136,7 +148,7 @@ namespace AndroidHost
                     result = "opened";
                     break;
                 default:
-                    return "commands: screen, tap NAME, type NAME TEXT, back, sleep, resume, open FILE, wait SECONDS, quit\n";
+                    return "commands: screen, tap NAME [N], drag NAME DX DY, pinch NAME SCALE, hold NAME, type NAME TEXT, back, sleep, resume, open FILE, wait SECONDS, quit\n";
             }
             return (command + " " + rest).Trim() + ": " + result + "\n" + Started();
         }
@@ -155,22 +167,31 @@ namespace AndroidHost
 
         /// <summary>
         /// The first shown element whose name, text or picture is the given one (exactly, else ignoring case);
-        /// of several, the first that takes the touch (or the typing).
+        /// of several, the first that takes the touch (or the typing) and is not under an overlay.
         /// </summary>
-        private static Element Find(Platform platform, string name, Func<Element, bool> takes)
+        private static Element Find(Platform platform, string name, Func<Element, bool> takes, int nth = 0)
         {
             platform.Refresh();
             var shown = Platform.Tree(platform.Page).Where(Platform.IsShown).ToList();
             var found = shown.Where(e => Names(e).Contains(name)).ToList();
             if (found.Count == 0)
                 found = shown.Where(e => Names(e).Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase))).ToList();
-            return found.FirstOrDefault(takes) ?? found.FirstOrDefault();
+            if (nth > 0)
+                return found.ElementAtOrDefault(nth - 1);
+            return found.Where(takes).FirstOrDefault(e => !Covered(shown, e)) ?? found.FirstOrDefault(takes) ?? found.FirstOrDefault();
+        }
+
+        /// <summary>Under a box drawn later over its middle (an overlay), which is not inside it.</summary>
+        private static bool Covered(List<Element> shown, Element e)
+        {
+            Point middle = Platform.AbsoluteBounds(e).Center;
+            return shown.Skip(shown.IndexOf(e) + 1).Any(o => o is BoxView && !Platform.Tree(e).Contains(o) && Platform.AbsoluteBounds(o).Contains(middle));
         }
 
         private static bool Tappable(Element e) => e is Button || e is ImageButton || e is Switch || e is CheckBox || e is Picker || e is InputView || e is Cell
             || (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) || (e is VisualElement v && Platform.GetRenderer(v) != null && !(e is Label));
 
-        private static IEnumerable<string> Names(Element e) => new[] { e.StyleId, Platform.Text(e), Picture(e) }.Where(n => !string.IsNullOrEmpty(n));
+        private static IEnumerable<string> Names(Element e) => new[] { e.StyleId, Platform.Text(e), Picture(e), (e as EntryCell)?.Label }.Where(n => !string.IsNullOrEmpty(n));
 
         /// <summary>The file of an image's picture (the stand-in shows no pixels): a file source's file, or the resource a stream is read from.</summary>
         private static string Picture(Element e)

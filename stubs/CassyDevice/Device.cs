@@ -12,7 +12,8 @@ namespace CassyDevice
 {
     /// <summary>
     /// One input signal (volts, amperes or the box's own unit) at t seconds since the stand-in was made:
-    /// offset + amplitude·sin(2π·frequency·t + phase). Written "2.5" or "sine:amplitude:frequency[:offset[:phase°]]".
+    /// offset + slope·t + square·t² + amplitude·e^(−t/decay)·sin(2π·frequency·t + phase). Written "2.5",
+    /// "sine:amplitude:frequency[:offset[:phase°[:decay]]]" or "ramp:offset:slope[:square]".
     /// </summary>
     public sealed class Signal
     {
@@ -25,6 +26,9 @@ namespace CassyDevice
         public double Amplitude { get; }
         public double Frequency { get; }
         public double Phase { get; }
+        public double Slope { get; private set; }
+        public double Square { get; private set; }
+        public double Decay { get; private set; }
 
         public Signal(double offset, double amplitude = 0, double frequency = 0, double phase = 0)
         {
@@ -40,13 +44,15 @@ namespace CassyDevice
             string[] p = text.Split(':');
             double D(int i) => i < p.Length ? double.Parse(p[i], CultureInfo.InvariantCulture) : 0;
             if (p[0] == "sine")
-                return new Signal(D(3), D(1), D(2), D(4) * Math.PI / 180);
+                return new Signal(D(3), D(1), D(2), D(4) * Math.PI / 180) { Decay = D(5) };
+            if (p[0] == "ramp")
+                return new Signal(D(1)) { Slope = D(2), Square = D(3) };
             if (p.Length == 1)
                 return new Signal(D(0));
             throw new FormatException("signal: " + text);
         }
 
-        public double At(double t) => Offset + Amplitude * Math.Sin(2 * Math.PI * Frequency * t + Phase);
+        public double At(double t) => Offset + Slope * t + Square * t * t + Amplitude * (Decay > 0 ? Math.Exp(-t / Decay) : 1) * Math.Sin(2 * Math.PI * Frequency * t + Phase);
 
         public bool High(double t) => At(t) > Threshold;
 

@@ -102,12 +102,15 @@ namespace WebDAVClient
         }
 
         /// <summary>
-        /// The items in a folder, down to depth levels, without the folder itself.
+        /// The items in a folder, down to depth levels, without the folder itself. Servers answer
+        /// only the depths 0, 1 and infinity, so deeper levels are listed folder by folder.
         /// </summary>
         public async Task<IEnumerable<Item>> List(string path, int depth)
         {
-            List<Item> items = await PropFind(path, depth).ConfigureAwait(false);
-            return items.Skip(1);
+            List<Item> items = (await PropFind(path, Math.Min(depth, 1)).ConfigureAwait(false)).Skip(1).ToList();
+            foreach (Item folder in items.Where(i => i.IsCollection && depth > 1).ToList())
+                items.AddRange(await List(folder.Href, depth - 1).ConfigureAwait(false));
+            return items;
         }
 
         public async Task<Item> GetFolder(string path)

@@ -389,8 +389,13 @@ namespace PelvoTia.Evaluations
 				}
 		}
 
+		/// <summary>
+		/// A chosen evaluation, placed on its curve, is alive from now on: the curve's Complete
+		/// events recalculate it.
+		/// </summary>
 		protected void StartPendingEvaluation()
 		{
+			alive = true;
 		}
 
 		#endregion

@@ -131,6 +131,7 @@ namespace PelvoTia.Evaluations
             this.index = curve.ValueCount / 2;
             this.Curve.SetRange(index, index);
             this.Visible = Calculate();
+            StartPendingEvaluation();
         }
         internal override void ShowSelection()
         {

@@ -321,6 +321,7 @@ namespace PelvoTia.Evaluations
         LastIndex--;
       Curve.SetRange(MinIndex, MaxIndex);
       Visible = Calculate();
+      StartPendingEvaluation();
     }
 
     internal override void ShowSelection()
