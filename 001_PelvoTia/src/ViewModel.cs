@@ -184,6 +184,10 @@ namespace PelvoTia
         #region Sleeping/Resuming
         private DeviceNode oldOpenCassy;
         bool isSleeping;
+        /// <summary>
+        /// Counts the sleeps, so that only the wait of the last one closes the device.
+        /// </summary>
+        int sleepCount;
 
         /// <summary>
         /// During a measurement the connection is kept open across sleep and resume. Otherwise a
@@ -203,12 +207,13 @@ namespace PelvoTia
                 {
                     // On platforms other than iOS, closing waits 5 s. If the app resumes in that
                     // time, appResuming clears isSleeping and the device stays connected.
+                    int sleep = ++sleepCount;
                     if (Device.RuntimePlatform != Device.iOS) // not entering iOS Closing for sleep
                     {
                         await Task.Delay(5000);
                     }
 
-                    if (isSleeping)
+                    if (isSleeping && sleep == sleepCount)
                     {
                         oldOpenCassy = OpenCassy;
                         await SetSelectedCassyAsync(null);

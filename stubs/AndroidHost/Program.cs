@@ -8,7 +8,7 @@
 //   drag NAME DX DY   one finger drags from the element's middle by DX, DY (dp)
 //   pinch NAME SCALE  two fingers spread by the factor SCALE about the element's middle
 //   hold NAME         a long press: the context actions of that list row come up (as a dialog)
-//   type NAME TEXT    types TEXT into that input and presses the keyboard's done key
+//   type NAME TEXT    types TEXT into that input (or that label's row's) and presses the keyboard's done key
 //   back              the device back button
 //   sleep / resume    the app goes to the background / comes back
 //   open FILE         opens a file with the app (as a file manager does)

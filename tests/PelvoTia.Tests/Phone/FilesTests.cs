@@ -58,7 +58,7 @@ namespace PelvoTia.Tests.Phone
             phone.Do("type \"New folder\" " + folder);
             phone.Do("tap OK");
             phone.Do("tap Save");
-            Assert.NotNull(phone.WaitFor("#backButton"));
+            Assert.True(phone.WaitFor("#backButton") != null, phone.Screen());
             phone.Do("tap Back");
         }
 
