@@ -29,8 +29,8 @@ namespace PelvoTia
 
         void SetVisibilityByRange()
         {
-            var minMax = Quantity.Range.GetDisplayedMin(Quantity.Measurement, Origin.Left);
-            var maxMax = Quantity.Range.GetDisplayedMax(Quantity.Measurement, Origin.Left);
+            var minMax = Quantity.Range.GetDisplayedMin(Quantity.Measurement, Origin.Center);
+            var maxMax = Quantity.Range.GetDisplayedMax(Quantity.Measurement, Origin.Center);
             // Shown only when the displayed range strictly spans zero, e.g. -5..5 is shown but
             // 0..10 or -10..0 is hidden, because only then can the origin sit at either end or in
             // the middle.

@@ -124,6 +124,9 @@ namespace PelvoTia
 
         protected override void OnQuantityChanged(IThresholds oldValue, IThresholds newValue)
 		{
+			// The value switch follows the thresholds' switching.
+			if (oldValue != null) oldValue.BinaryValueChanged -= Quantity_BinaryValueChanged;
+			newValue.BinaryValueChanged += Quantity_BinaryValueChanged;
 			TriggerQuantities.Clear();
 			// The first entry, keyed Off, maps to null, and choosing it turns the trigger off
 			// through the quantity setters.
@@ -149,6 +152,8 @@ namespace PelvoTia
 			OnPropertyChanged("Trigger10DurationIndex");
 			UpdateEntryVisibility();
 		}
+
+		private void Quantity_BinaryValueChanged(object sender, EventArgs e) => Device.BeginInvokeOnMainThread(() => OnPropertyChanged(nameof(Quantity)));
 
 		private void UpdateEntryVisibility()
 		{

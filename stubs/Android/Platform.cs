@@ -605,6 +605,12 @@ namespace Xamarin.Forms.Platform.Android
                 pan.SendPanCompleted(view, 1);
                 return "panned";
             }
+            // The stock slider's seek bar puts the thumb where the finger lifts.
+            if (scale == 1 && view is Slider slider && slider.Width > 0)
+            {
+                ((IElementController)slider).SetValueFromRenderer(Slider.ValueProperty, slider.Minimum + Math.Max(0, Math.Min(1, 0.5 + dx / slider.Width)) * (slider.Maximum - slider.Minimum));
+                return "dragged";
+            }
             if (!(view != null && GetRenderer(view) is IVisualElementRenderer renderer && !(renderer is DefaultRenderer)))
                 return null;
             // Moves in four steps after a first one on the spot, as a finger's moves come in.

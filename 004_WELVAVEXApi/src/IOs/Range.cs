@@ -189,8 +189,8 @@ namespace WELVAVEX.Api.IOs
           if (Max > 0 && Max == -Min) aDisplayedMin = 0;
           break;
       }
-      // With the origin centred, a range that straddles zero shows only its positive half.
-      if (origin == Origin.Center && Min < 0 && Max > 0) aDisplayedMin = 0;
+      // With the origin on the left, a range straddling zero shows only its positive half.
+      if (origin == Origin.Left && Min < 0 && Max > 0) aDisplayedMin = 0;
       return aDisplayedMin;
     }
     public double GetDisplayedMax(Measurement measurement, Origin origin)

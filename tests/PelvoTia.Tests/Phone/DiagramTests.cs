@@ -28,13 +28,13 @@ namespace PelvoTia.Tests.Phone
                 double[] rows = Numbers(Section(phone.Screen(), "ListView #tableListView"), "Label");
                 phone.Do("tap diagram-off.png");
                 string screen = phone.Screen(), panel = Section(screen, "Panel #panel");
-                // 0..10 s and 0..10 V span the panel less one unit (3 px): the polyline runs from the first row to the last
+                // 0..10 s and -10..10 V span the panel less one unit (3 px): the polyline runs from the first row to the last
                 double[] size = Numbers(Regex.Match(panel, @"PanelNative at \(0,0\) (\d+)x(\d+)").Value, "").Skip(2).Select(v => v - 3).ToArray();
                 double[] ends = Numbers(Regex.Match(panel, @"path \d+ points from .*\)").Value, "");
                 Assert.InRange(ends[1] - rows[0] * size[0] / 10, -5, 5);
-                Assert.InRange(ends[2] - (1 - rows[1] / 10) * size[1], -1, 1);
+                Assert.InRange(ends[2] - (0.5 - rows[1] / 20) * size[1], -1, 1);
                 Assert.InRange(ends[3] - rows[rows.Length - 2] * size[0] / 10, -5, 5);
-                Assert.InRange(ends[4] - (1 - rows[rows.Length - 1] / 10) * size[1], -1, 1);
+                Assert.InRange(ends[4] - (0.5 - rows[rows.Length - 1] / 20) * size[1], -1, 1);
 
                 // a pinch on a scale zooms its channel, one on the panel all scales
                 double[] x = Numbers(Section(screen, "#xScale"), "TextView"), y = Numbers(Section(screen, "#y1Scale"), "TextView");

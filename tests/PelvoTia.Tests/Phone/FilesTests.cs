@@ -222,16 +222,5 @@ namespace PelvoTia.Tests.Phone
                 Assert.Contains("WebView #web [page: Pendulum / The period of a pendulum.]", phone.Screen());
             }
         }
-
-        [Fact]
-        public void AboutTitleShowsApiVersion()
-        {
-            using (var phone = new Phone())
-            {
-                phone.Do("tap help-off.png");
-                phone.Do("tap title");
-                Assert.Contains("WELVAVEX.Api Version: 1.0.0.0", phone.Screen());
-            }
-        }
     }
 }

@@ -19,9 +19,9 @@ namespace PelvoTia.Tests.Phone
             var device = StartJobsTests.Connect(phone, inputs: new Dictionary<string, string> { ["A"] = volts },
                 boxes: new Dictionary<string, int> { ["A"] = 524038, ["B"] = 524034 });
             phone.Do("tap B_A1");
-            Assert.Contains("SimplePicker #rangePicker \"0 mT .. 100 mT\"", phone.Screen());
+            Assert.Contains("SimplePicker #rangePicker \"-100 mT .. 100 mT\"", phone.Screen());
             phone.Do("tap rangePicker");
-            phone.Do("tap \"0 mT .. 300 mT\"");
+            phone.Do("tap \"-300 mT .. 300 mT\"");
             return device;
         }
 
@@ -35,10 +35,10 @@ namespace PelvoTia.Tests.Phone
                 Assert.Contains("FormattedLabel \"Magnetic flux $B_A1$\"", screen);
                 Assert.Contains("TextView \"300\"", screen);
                 phone.Do("tap rangePicker");
-                phone.Do("tap \"0 T .. 1 T\"");
+                phone.Do("tap \"-1 T .. 1 T\"");
                 Assert.NotNull(phone.WaitFor("FormattedLabel \" 0.050 T\""));
                 phone.Do("tap rangePicker");
-                phone.Do("tap \"0 mT .. 300 mT\"");
+                phone.Do("tap \"-300 mT .. 300 mT\"");
 
                 phone.Do("tap measurementPicker");
                 Assert.Contains("[Instantaneous value]  [Mean value]  [RMS value]  [AC]", phone.Screen());
@@ -86,6 +86,42 @@ namespace PelvoTia.Tests.Phone
                 phone.Do("tap 2");
                 device.SetInput("A", "0.039");
                 Assert.NotNull(phone.WaitFor(s => Shown(s) > 41.5 && Shown(s) < 42.5));
+            }
+        }
+
+        [Fact]
+        public void OriginCutsTheScaleThresholdsSwitchTheRelay()
+        {
+            using (var phone = new Phone())
+            using (var device = new CassyDevice.CassyStandIn(28, 1, "Mobile", inputs: new Dictionary<string, string> { ["BI"] = "0" },
+                boxes: new Dictionary<string, int> { ["A"] = 524446 }))
+            {
+                device.Start();
+                Assert.NotNull(phone.WaitFor("Mobile (Mobile-CASSY 2)"));
+                phone.Do("tap deviceCell");
+                Assert.NotNull(phone.WaitFor("FormattedLabel \"R_A1 =\""));
+                phone.Do("tap I_B1");
+                Assert.Contains("SimplePicker #rangePicker \"-1 A .. 1 A\"", phone.Screen());
+                phone.Do("drag slider -300 0");
+                Assert.Contains("SimplePicker #rangePicker \"0 A .. 1 A\"", phone.Screen());
+                phone.Do("drag slider 300 0");
+                Assert.Contains("SimplePicker #rangePicker \"-1 A .. 0 A\"", phone.Screen());
+
+                // the relay goes on when I_B1 rises above 0.2 A and off when it falls to -0.2 A (the input counts
+                // the current with the opposite sign)
+                phone.Do("tap R_A1");
+                phone.Do("tap entry01");
+                phone.Do("tap I_B1");
+                phone.Do("type level01 0.2");
+                phone.Do("tap entry10");
+                phone.Do("tap I_B1");
+                phone.Do("type level10 -0.2");
+                Assert.Contains("SimplePicker \"Falling\"", phone.Screen());
+                foreach (var (current, relay, value) in new[] { ("-0.5", " 1", "on"), ("0", " 1", "on"), ("0.5", " 0", "off") })
+                {
+                    device.SetInput("BI", current);
+                    Assert.NotNull(phone.WaitFor(s => s.Contains("FormattedLabel \"" + relay + "\"") && Regex.IsMatch(s, "\"Value\"\\s+Switch \\[" + value)));
+                }
             }
         }
 

@@ -85,11 +85,11 @@ namespace PelvoTia.Tests.Phone
                 // the quantity symbol formatted by FormatSymbol, the n of manual recording in italics
                 Assert.Contains("~ FormattedLabelNative \"<i>U</i><i><sub>A</sub></i><sub>1</sub>\"", screen);
                 Assert.Contains("~ FormattedLabelNative \"<i>n</i>\"", screen);
-                // the scale of 0 V .. 10 V: its 5 sits in the middle of the scale
+                // the scale of -10 V .. 10 V: its 0 sits in the middle of the scale
                 var scale = Regex.Match(screen, @"~ ScaleViewNative at \(0,0\) (\d+)x");
-                var five = Regex.Match(screen, @"~ TextView ""5"" at \((\d+),\d+\) (\d+)x");
-                Assert.True(scale.Success && five.Success, screen);
-                Assert.InRange(int.Parse(five.Groups[1].Value) + int.Parse(five.Groups[2].Value) / 2.0 - int.Parse(scale.Groups[1].Value) / 2.0, -2, 2);
+                var zero = Regex.Match(screen, @"~ TextView ""0"" at \((\d+),\d+\) (\d+)x");
+                Assert.True(scale.Success && zero.Success, screen);
+                Assert.InRange(int.Parse(zero.Groups[1].Value) + int.Parse(zero.Groups[2].Value) / 2.0 - int.Parse(scale.Groups[1].Value) / 2.0, -2, 2);
                 Assert.Matches(@"~ ScaleTicksNative at \(0,0\) \d+x\d+\n\s+line ", screen);
 
                 // the scale arrows of the diagram's curve settings
