@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using CassyDevice;
 using Xunit;
 
@@ -100,6 +101,31 @@ namespace PelvoTia.Tests.Phone
         }
 
         [Fact]
+        public void SystoleAndDiastoleComeFromTheBloodPressureCurve()
+        {
+            // a file of the blood pressure box: the cuff let down from 160 to 40 mmHg in 0.1 s steps with pulses of 1.2 Hz
+            // (one each 4.2 mmHg) whose size peaks at 90 mmHg, so that they pass 60 % of the largest at 90 ± 17.9 mmHg
+            double[] p = Enumerable.Range(0, 241).Select(i => 160 - i / 2.0).ToArray();
+            double[] u = p.Select((v, i) => 0.8 * Math.Exp(-Math.Pow((v - 90) / 25, 2)) * Math.Pow(Math.Sin(0.12 * Math.PI * i), 2)).ToArray();
+            XElement Channel(string symbol, string unit, IEnumerable<double> values, bool y = false) => new XElement("channel", new XAttribute("yaxisactive", y),
+                new XElement("symbol", symbol), new XElement("unit", unit), new XElement("values", new XAttribute("count", values.Count()), values.Select(v => new XElement("value", v))));
+            using (var phone = new Phone())
+            {
+                string file = Path.Combine(phone.DataFolder, "pressure.labm");
+                new XElement("mobilelab", new XAttribute("cassy", 3), new XAttribute("valuecount", p.Length),
+                    XElement.Parse("<cassyios count=\"1\"><cassyio ab=\"0\" box=\"524050\"><quantity selected=\"true\" /><quantity selected=\"true\" /></cassyio></cassyios>"),
+                    new XElement("channels", new XAttribute("xchannel", 2), new XAttribute("count", 4), Channel("n", "", new double[0]),
+                        Channel("t", "s", p.Select((v, i) => i / 10.0)), Channel("p_A1", "mmHg", p), Channel("U_A1", "mV", u, true))).Save(file);
+                phone.Do("open " + file);
+                Assert.NotNull(phone.WaitFor(" points from"));
+                // the pulse U (mV) over p, the third curve after n and t: systole and diastole within a pulse of the 60 % points
+                double[] result = Numbers(Label(phone, "evaluation.png 3", "Systole and diastole"), "");
+                Assert.InRange(result[0], 103, 113);
+                Assert.InRange(result[1], 67, 77);
+            }
+        }
+
+        [Fact]
         public void DiagramIsSharedAsPicture()
         {
             using (var phone = new Phone())
@@ -156,9 +182,15 @@ namespace PelvoTia.Tests.Phone
         /// </summary>
         private static double Result(Phone phone, string symbol, params string[] choices)
         {
+            Match m = Regex.Match(Label(phone, "evaluation.png 2", choices), Regex.Escape(symbol) + @" += +(-?[\d.]+)");
+            return m.Success ? double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : double.NaN;
+        }
+
+        private static string Label(Phone phone, string icon, params string[] choices)
+        {
             var before = Labels(phone.Screen());
             phone.Do("tap diagram-off.png");
-            phone.Do("tap evaluation.png 2");
+            phone.Do("tap " + icon);
             foreach (string choice in choices)
             {
                 Assert.NotNull(phone.WaitFor(s => s.Contains("[" + choice + "]"), 3000));
@@ -167,8 +199,7 @@ namespace PelvoTia.Tests.Phone
             string label = null;
             phone.WaitFor(s => (label = Labels(s).Except(before).FirstOrDefault()) != null, 3000);
             Assert.NotNull(label);
-            Match m = Regex.Match(label, Regex.Escape(symbol) + @" += +(-?[\d.]+)");
-            return m.Success ? double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : double.NaN;
+            return label;
         }
 
         private static List<string> Labels(string screen) => Regex.Matches(Section(screen, "DiagramView #diagram"), "FormattedLabel \"(.* = .*)\"").Select(m => m.Groups[1].Value).ToList();
