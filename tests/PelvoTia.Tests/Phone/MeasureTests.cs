@@ -81,7 +81,8 @@ namespace PelvoTia.Tests.Phone
                 Assert.Equal(11, rows.Count);
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    Assert.Equal(0.1 * i, Number(rows[i][0]), 1);
+                    // a value taken late by a busy phone is not caught up: within one interval
+                    Assert.Equal(0.1 * i, Number(rows[i][0]), 0.15);
                     Assert.Equal("2.50", rows[i][1]);
                 }
 
