@@ -9,7 +9,7 @@ namespace WELVAVEX.Api
     /// Hand-held unit with the U and I inputs (AB 0 and 1, which also take sensor boxes), a type K
     /// thermocouple socket (AB 4) and timers for its boxes.
     /// </summary>
-    public class MobileCASSY2 : OscTimerCASSY, ITimer, INiCrNi, IFirmware
+    public class MobileCASSY2 : OscTimerCASSY, ITimer, INiCrNi, IFirmware, IScl
     {
         /// <summary>
         /// The type K socket; its readings go through the mean-value command with the type K and
@@ -106,6 +106,15 @@ namespace WELVAVEX.Api
                 io1.DrawGraphic(g, g.MobileInputA);
             if (io2 != null)
                 io2.DrawGraphic(g, g.MobileInputB);
+        }
+
+        /// <summary>
+        /// The SCL line of a box socket follows the range of a reading: the MiniDin range with SCL 0
+        /// pulls it low, the plain one lets it high.
+        /// </summary>
+        public void SetScl(int ab, bool value)
+        {
+            GetInput(ab, value ? CASSYRanges.MiniDin3V3 : CASSYRanges.MiniDin3V3Scl0);
         }
 
         /// <summary>

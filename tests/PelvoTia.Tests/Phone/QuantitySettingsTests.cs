@@ -117,10 +117,12 @@ namespace PelvoTia.Tests.Phone
                 phone.Do("tap I_B1");
                 phone.Do("type level10 -0.2");
                 Assert.Contains("SimplePicker \"Falling\"", phone.Screen());
-                foreach (var (current, relay, value) in new[] { ("-0.5", " 1", "on"), ("0", " 1", "on"), ("0.5", " 0", "off") })
+                // the relay's line SCL is pulled low (a reading of A in the MiniDin range with SCL 0) while it is on
+                foreach (var (current, relay, value, range) in new[] { ("-0.5", " 1", "on", 0x38), ("0", " 1", "on", 0x38), ("0.5", " 0", "off", 0x30) })
                 {
                     device.SetInput("BI", current);
                     Assert.NotNull(phone.WaitFor(s => s.Contains("FormattedLabel \"" + relay + "\"") && Regex.IsMatch(s, "\"Value\"\\s+Switch \\[" + value)));
+                    Assert.Equal(range, device.LastPayload(0x12)[0]);
                 }
             }
         }
