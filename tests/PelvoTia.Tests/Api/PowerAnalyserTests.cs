@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
-using System.Xml;
 using CassyDevice;
 using WELVAVEX.Api;
 using WELVAVEX.Api.IOs;
@@ -103,16 +100,7 @@ namespace PelvoTia.Tests.Api
             Q(motorTest, "MotorSpeed").RangeIndex = 2;
             await device.CloseCASSY();
 
-            var text = new StringBuilder();
-            using (XmlWriter xml = XmlWriter.Create(text))
-                device.SaveToXml(xml, 0);
-            var loaded = new ThreadedDevice();
-            using (XmlReader xml = XmlReader.Create(new StringReader(text.ToString())))
-            {
-                xml.MoveToContent();
-                await loaded.LoadFromXml(xml);
-            }
-            Detach(loaded);
+            ThreadedDevice loaded = await SaveAndLoad(0);
             CASSYIO loadedTest = loaded.Inputs.Single(x => x.AB == 11);
             IMtsMachine loadedMachine = ((IMtsIO)loadedTest).Machine;
             Assert.Equal((machine.SelectedMotor.XmlID, 1234.0), (loadedMachine.SelectedMotor.XmlID, loadedMachine.NominalPower));

@@ -56,6 +56,24 @@ namespace PelvoTia.Tests.Api
             return node;
         }
 
+        /// <summary>
+        /// The device's setup and values saved to XML and loaded into a new ThreadedDevice, as a file does.
+        /// </summary>
+        protected async Task<ThreadedDevice> SaveAndLoad(int valueCount)
+        {
+            var text = new StringBuilder();
+            using (XmlWriter xml = XmlWriter.Create(text))
+                device.SaveToXml(xml, valueCount);
+            var loaded = new ThreadedDevice();
+            using (XmlReader xml = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                xml.MoveToContent();
+                await loaded.LoadFromXml(xml);
+            }
+            Detach(loaded);
+            return loaded;
+        }
+
         protected async Task Connect(CassyStandIn stand)
         {
             await Open(stand);
@@ -146,16 +164,7 @@ namespace PelvoTia.Tests.Api
             await device.CloseCASSY();
             Assert.False(device.IsConnected);
 
-            var text = new StringBuilder();
-            using (XmlWriter xml = XmlWriter.Create(text))
-                device.SaveToXml(xml, 2);
-            var loaded = new ThreadedDevice();
-            using (XmlReader xml = XmlReader.Create(new StringReader(text.ToString())))
-            {
-                xml.MoveToContent();
-                await loaded.LoadFromXml(xml);
-            }
-            Detach(loaded);
+            ThreadedDevice loaded = await SaveAndLoad(2);
             Assert.Equal(CASSYTypes.Sensor, loaded.CurrentCASSY.CASSYClassType);
             Assert.Equal(device.Inputs.Select(x => x.GetType()), loaded.Inputs.Select(x => x.GetType()));
             CASSYQuantity loadedUa = Voltage(loaded.Inputs[0]);
