@@ -14,12 +14,12 @@ namespace PelvoTia
 			Down = 8
 		}
 
-		static char[] LowerGreekLetters = new char[] { 'α', 'β', 'χ', 'δ', 'ε', 'ϕ', 'γ', 'η', 'ι', 'φ', 'κ', 'λ', 'μ', 'ν', 'ο', 'π', 'θ', 'ρ', 'σ', 'τ', 'υ' ,'ϖ', 'ω', 'ξ', 'ψ', 'ζ' };
-		static string [] nonItalicFunctions = new string[] { "sin", "cos", "tan", "log", "ln", "exp", "FFT" };
+		internal static char[] LowerGreekLetters = new char[] { 'α', 'β', 'χ', 'δ', 'ε', 'ϕ', 'γ', 'η', 'ι', 'φ', 'κ', 'λ', 'μ', 'ν', 'ο', 'π', 'θ', 'ρ', 'σ', 'τ', 'υ' ,'ϖ', 'ω', 'ξ', 'ψ', 'ζ' };
+		internal static string [] nonItalicFunctions = new string[] { "sin", "cos", "tan", "log", "ln", "exp", "FFT" };
         static List<char> nonItalicSymbols;
-		static char[] scriptOffChars = new char[]{' ','+','-','*','/','<','>','±',';','\''};
+		internal static char[] scriptOffChars = new char[]{' ','+','-','*','/','<','>','±',';','\''};
 		static char[] scriptSwitchChars = new char[]{'^','_','$','#'};
-		static char[] UpperGreekLetters = new char[]{'Α', 'Β', 'Χ', 'Δ', 'Ε', 'Φ', 'Γ', 'Η', 'Ι', 'ϑ', 'Κ', 'Λ', 'Μ', 'Ν', 'Ο', 'Π', 'Θ', 'Ρ', 'Σ', 'Τ', 'Υ', 'ς', 'Ω', 'Ξ', 'Ψ', 'Ζ' };
+		internal static char[] UpperGreekLetters = new char[]{'Α', 'Β', 'Χ', 'Δ', 'Ε', 'Φ', 'Γ', 'Η', 'Ι', 'ϑ', 'Κ', 'Λ', 'Μ', 'Ν', 'Ο', 'Π', 'Θ', 'Ρ', 'Σ', 'Τ', 'Υ', 'ς', 'Ω', 'Ξ', 'Ψ', 'Ζ' };
 
         static StringFormatter() {
 			nonItalicSymbols = new List<char>();

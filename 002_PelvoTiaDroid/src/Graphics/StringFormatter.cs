@@ -3,6 +3,7 @@ using System.Linq;
 using Android.Text;
 using Android.Text.Style;
 using Xamarin.Forms;
+using static PelvoTia.StringFormatter;
 
 
 namespace PelvoTia.Droid.Graphics
@@ -16,18 +17,6 @@ namespace PelvoTia.Droid.Graphics
     /// </summary>
     internal static class StringFormatter
     {
-        private enum MathScript
-        {
-            Normal = 1,
-            Italic = 2,
-            Up = 4,
-            Down = 8
-        }
-
-        private static readonly char[] LowerGreekLetters = { 'α', 'β', 'χ', 'δ', 'ε', 'ϕ', 'γ', 'η', 'ι', 'φ', 'κ', 'λ', 'μ', 'ν', 'ο', 'π', 'θ', 'ρ', 'σ', 'τ', 'υ', 'ϖ', 'ω', 'ξ', 'ψ', 'ζ' };
-        private static readonly char[] UpperGreekLetters = { 'Α', 'Β', 'Χ', 'Δ', 'Ε', 'Φ', 'Γ', 'Η', 'Ι', 'ϑ', 'Κ', 'Λ', 'Μ', 'Ν', 'Ο', 'Π', 'Θ', 'Ρ', 'Σ', 'Τ', 'Υ', 'ς', 'Ω', 'Ξ', 'Ψ', 'Ζ' };
-        private static readonly string[] nonItalicFunctions = { "sin", "cos", "tan", "log", "ln", "exp", "FFT" };
-        private static readonly char[] scriptOffChars = { ' ', '+', '-', '*', '/', '<', '>', '±', ';', '\'' };
         private static readonly List<char> nonItalicSymbols = new List<char> { '|', '\'', '+', '-', '±', '*', '/', '>', '<', '=', '(', ')', '[', ']', '{', '}' };
 
         static StringFormatter()
@@ -49,7 +38,7 @@ namespace PelvoTia.Droid.Graphics
         public static ISpanned FormatSymbol(string text, bool italic = true)
         {
             var parts = new List<(string Text, MathScript Script)>();
-            text = ReplaceGreekLetters(text ?? string.Empty);
+            text = (text ?? string.Empty).ReplaceAllGreekLetters();
             MathScript script = MathScript.Normal;
             for (int i = 0; i < text.Length;)
             {
@@ -88,16 +77,6 @@ namespace PelvoTia.Droid.Graphics
                 }
             }
             return result;
-        }
-
-        /// <summary>
-        /// "&amp;" and a letter by its place in the alphabet: "&amp;a" gives 'α', "&amp;W" gives 'Ω'.
-        /// </summary>
-        private static string ReplaceGreekLetters(string text)
-        {
-            for (int i = 0; i < LowerGreekLetters.Length; i++)
-                text = text.Replace("&" + (char)(i + 'a'), LowerGreekLetters[i].ToString()).Replace("&" + (char)(i + 'A'), UpperGreekLetters[i].ToString());
-            return text.Replace("&>", "→").Replace("&<", "←");
         }
     }
 }
