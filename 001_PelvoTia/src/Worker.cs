@@ -97,7 +97,8 @@ namespace PelvoTia
             if (!timing.Append)
                 Inputs.ClearValues();
             firstValue = Inputs.Times.Count;
-            nextValue = DateTime.Now;
+            // The first value is due at once; the next ones an interval after it.
+            nextValue = DateTime.MinValue;
             lastTriggerValue = double.NaN;
             Inputs.OscilloscopeStatus = timing.Trigger && timing.TriggerQuantity != null ? OscilloscopeStates.TriggerWaiting : OscilloscopeStates.Run;
         }

@@ -564,10 +564,13 @@ namespace Xamarin.Forms.Platform.Android
                 case CheckBox c: c.IsChecked = !c.IsChecked; return c.IsChecked ? "checked" : "unchecked";
                 case InputView input: input.Focus(); return "focused";
                 case Picker picker:
+                    // As the phone's picker: focused while its dialog is open, unfocused when it closes.
+                    Focus(picker, true);
                     Dialog = new Dialog(picker.Title, null, picker.Items, b =>
                     {
                         if (b != null)
                             picker.SelectedIndex = picker.Items.IndexOf(b);
+                        Focus(picker, false);
                     }, null);
                     return "opened";
                 case SwitchCell cell: cell.On = !cell.On; return cell.On ? "on" : "off";

@@ -13,7 +13,7 @@ namespace WELVAVEX.Api.IOs
     /// <summary>
     /// Marks a quantity that can show the root-mean-square value (Measurement.Rms).
     /// </summary>
-    public interface IRmsMeasurement
+    public interface IRmsMeasurement : IMeasurement
     {
     }
 }

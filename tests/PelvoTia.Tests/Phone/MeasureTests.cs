@@ -43,7 +43,7 @@ namespace PelvoTia.Tests.Phone
             using (var phone = new Phone())
             using (StartJobsTests.Connect(phone))
             {
-                Assert.Contains("FormattedLabel \" 2.50 V\"", phone.Screen());
+                Assert.NotNull(phone.WaitFor("FormattedLabel \" 2.50 V\""));
                 for (int i = 0; i < 3; i++)
                     phone.Do("tap Stoppuhr-stop.png");
                 Assert.Contains("Label \" 3 \"", phone.Screen());
@@ -66,23 +66,25 @@ namespace PelvoTia.Tests.Phone
             using (var phone = new Phone())
             using (StartJobsTests.Connect(phone))
             {
-                // 1 s at the interval of 100 ms: 11 values; the intervals offered give 10 values at least
+                // 1 s: the intervals offered give 10 values at least; 50 ms chosen gives 21
                 Recording(phone, "Automatic", "Manual", "1");
                 phone.Do("tap time");
                 phone.Do("tap intervalPicker");
                 Assert.Contains("[dialog] Interval  [200 µs (5001 values)]  [500 µs (2001 values)]  [1 ms (1001 values)]", phone.Screen());
                 Assert.EndsWith("[50 ms (21 values)]  [100 ms (11 values)]\n", phone.Screen());
-                phone.Do("back");
+                phone.Do("tap \"50 ms (21 values)\"");
                 phone.Do("tap time");
                 phone.Do("tap Stoppuhr-stop.png");
                 Thread.Sleep(2500);
                 phone.Do("tap table-off.png");
                 var rows = Table(phone);
-                Assert.Equal(11, rows.Count);
+                Assert.Equal(21, rows.Count);
+                // the second value an interval after the first, not after the tap
+                Assert.InRange(Number(rows[1][0]), 0.04, 0.1);
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    // a value taken late by a busy phone is not caught up: within one interval
-                    Assert.Equal(0.1 * i, Number(rows[i][0]), 0.15);
+                    // a value taken late by a busy phone is not caught up: within a few intervals
+                    Assert.Equal(0.05 * i, Number(rows[i][0]), 0.15);
                     Assert.Equal("2.50", rows[i][1]);
                 }
 
@@ -93,7 +95,7 @@ namespace PelvoTia.Tests.Phone
                 phone.Do("tap Stoppuhr-stop.png");
                 phone.Do("tap table-off.png");
                 int count = Table(phone).Count;
-                Assert.InRange(count, 10, 20);
+                Assert.InRange(count, 10, 40);
                 Thread.Sleep(500);
                 Assert.Equal(count, Table(phone).Count);
             }

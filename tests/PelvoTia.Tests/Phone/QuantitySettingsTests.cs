@@ -127,6 +127,21 @@ namespace PelvoTia.Tests.Phone
             }
         }
 
+        [Fact]
+        public void APlainInputOffersTheMeasuringMode()
+        {
+            // 1 V + a 2 V sine: RMS √(1² + 2²/2) = 1.73 V
+            using (var phone = new Phone())
+            using (StartJobsTests.Connect(phone, inputs: new Dictionary<string, string> { ["A"] = "sine:2:50:1" }))
+            {
+                phone.Do("tap U_A1");
+                phone.Do("tap measurementPicker");
+                Assert.Contains("[Instantaneous value]  [Mean value]  [RMS value]  [AC]", phone.Screen());
+                phone.Do("tap \"RMS value\"");
+                Assert.NotNull(phone.WaitFor("FormattedLabel \" 1.73 V\""));
+            }
+        }
+
         /// <summary>The value of B_A1's display.</summary>
         private static double Shown(string screen)
             => double.Parse(Regex.Match(screen, @"FormattedLabel "" (-?\d+\.\d+) mT""").Groups[1].Value + "0", CultureInfo.InvariantCulture);
