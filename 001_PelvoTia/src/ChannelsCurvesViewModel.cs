@@ -383,16 +383,6 @@ namespace PelvoTia {
         }
 
         private void inputs_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
-            if (e.Action == NotifyCollectionChangedAction.Reset) {
-                // Clearing names no old items: the channels of the cleared quantities go as in Cassyios_ItemRemoved.
-                foreach (var quantity in Channels.Select(x => x.ParentQuantity).Where(x => x != null).Distinct().ToList()) {
-                    quantity.SelectedChanged -= quantity_SelectedChanged;
-                    Device.BeginInvokeOnMainThread(() => {
-                        RemoveQuantity(quantity);
-                        Colors.Remove(quantity);
-                    });
-                }
-            }
             if (e.OldItems != null) {
                 foreach (var quantity in from x in e.OldItems.Cast<CASSYIO>() from q in x select q) {
                     // This is unsubscribed before removal so later selection changes of a removed

@@ -16,7 +16,7 @@ namespace PelvoTia
 
 		internal static char[] LowerGreekLetters = new char[] { 'α', 'β', 'χ', 'δ', 'ε', 'ϕ', 'γ', 'η', 'ι', 'φ', 'κ', 'λ', 'μ', 'ν', 'ο', 'π', 'θ', 'ρ', 'σ', 'τ', 'υ' ,'ϖ', 'ω', 'ξ', 'ψ', 'ζ' };
 		internal static string [] nonItalicFunctions = new string[] { "sin", "cos", "tan", "log", "ln", "exp", "FFT" };
-        static List<char> nonItalicSymbols;
+        internal static List<char> nonItalicSymbols;
 		internal static char[] scriptOffChars = new char[]{' ','+','-','*','/','<','>','±',';','\''};
 		static char[] scriptSwitchChars = new char[]{'^','_','$','#'};
 		internal static char[] UpperGreekLetters = new char[]{'Α', 'Β', 'Χ', 'Δ', 'Ε', 'Φ', 'Γ', 'Η', 'Ι', 'ϑ', 'Κ', 'Λ', 'Μ', 'Ν', 'Ο', 'Π', 'Θ', 'Ρ', 'Σ', 'Τ', 'Υ', 'ς', 'Ω', 'Ξ', 'Ψ', 'Ζ' };
@@ -43,10 +43,10 @@ namespace PelvoTia
 			// The culture is read once, when the class is first used, so a later language change
 			// is not picked up.
 			var culture = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
-			var ietfLanguageTag = culture.ToString();
+			var ietfLanguageTag = culture[0].TwoLetterISOLanguageName;
 
 			switch (ietfLanguageTag) {
-			// Only exact tags match; "en-US" falls to default and adds no Greek letters.
+			// The first culture's language decides; "en-US" counts as "en".
 			case "en":
 				nonItalicSymbols.AddRange(UpperGreekLetters);
 				break;

@@ -36,8 +36,6 @@ namespace Android.OS
 
         public Thread Thread { get; private set; }
 
-        public static Looper MyLooper() => Thread.CurrentThread == MainLooper.Thread ? MainLooper : null;
-
         /// <summary>Runs the queued actions in order until Quit; an action that throws is printed.</summary>
         public static void Loop()
         {
@@ -75,13 +73,6 @@ namespace Android.OS
         public Handler(Looper looper) { this.looper = looper; }
 
         public bool Post(Action action) { looper.Post(action); return true; }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Timer timer = null;
-            timer = new Timer(_ => { timer.Dispose(); looper.Post(action); }, null, delayMillis, Timeout.Infinite);
-            return true;
-        }
     }
 
     public static class Environment
@@ -128,7 +119,7 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum ActivityFlags { GrantReadUriPermission = 1, GrantWriteUriPermission = 2, ClearTop = 0x4000000, NewTask = 0x10000000 }
+    public enum ActivityFlags { GrantReadUriPermission = 1, GrantWriteUriPermission = 2, NewTask = 0x10000000 }
 
     public class Context
     {
@@ -199,7 +190,6 @@ namespace Android.Content
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent PutExtra(string name, Android.OS.IParcelable value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
@@ -220,16 +210,15 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    public enum PackageInfoFlags { None = 0 }
+    public enum PackageInfoFlags { }
 
     [Flags]
     public enum ConfigChanges { Orientation = 0x80, UiMode = 0x200, ScreenSize = 0x400, SmallestScreenSize = 0x800, ScreenLayout = 0x100 }
 
-    public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
+    public enum LaunchMode { SingleTask }
 
     public class PackageInfo
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
         [Obsolete("deprecated since API 28")]
         public int VersionCode { get; set; }
@@ -247,14 +236,14 @@ namespace Android.Content.PM
             if (packageName != AppManifest.Package)
                 throw new NameNotFoundException(packageName);
 #pragma warning disable CS0618
-            return new PackageInfo { PackageName = packageName, VersionName = AppManifest.VersionName, VersionCode = AppManifest.VersionCode };
+            return new PackageInfo { VersionName = AppManifest.VersionName, VersionCode = AppManifest.VersionCode };
 #pragma warning restore CS0618
         }
 
         /// <summary>The intent that starts the activity the manifest marks as launcher.</summary>
         public Intent GetLaunchIntentForPackage(string packageName)
         {
-            string activity = AppManifest.Activities.FirstOrDefault(a => AppManifest.Filters(a).Any(f => f.Categories.Contains(Intent.CategoryLauncher)))?.Attribute(AppManifest.Android + "name")?.Value;
+            string activity = AppManifest.Activities.FirstOrDefault(a => AppManifest.Categories(a).Any(c => c.Contains(Intent.CategoryLauncher)))?.Attribute(AppManifest.Android + "name")?.Value;
             return packageName == AppManifest.Package && activity != null
                 ? new Intent(Intent.ActionMain) { Component = new ComponentName(packageName, activity) } : null;
         }
@@ -273,8 +262,8 @@ namespace Android.Content.PM
         public static int VersionCode => int.Parse(Root.Attribute(Android + "versionCode")?.Value ?? "0");
         public static IEnumerable<XElement> Activities => Root.Descendants("activity");
 
-        public static IEnumerable<(string[] Actions, string[] Categories, XElement[] Data)> Filters(XElement activity)
-            => activity.Elements("intent-filter").Select(f => (Names(f, "action"), Names(f, "category"), f.Elements("data").ToArray()));
+        /// <summary>The categories of each of the activity's intent filters.</summary>
+        public static IEnumerable<string[]> Categories(XElement activity) => activity.Elements("intent-filter").Select(f => Names(f, "category"));
 
         private static string[] Names(XElement e, string element) => e.Elements(element).Select(a => a.Attribute(Android + "name").Value).ToArray();
 
@@ -292,8 +281,6 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public LaunchMode LaunchMode { get; set; }
@@ -319,8 +306,6 @@ namespace Android.App
 
         public Intent Intent { get; set; }
         public Android.Views.Window Window { get; }
-        public bool IsFinishing { get; private set; }
-        public bool IsDestroyed => state == State.Destroyed;
 
         /// <summary>Raised when the activity has been destroyed after Finish.</summary>
         public event EventHandler Destroyed;
@@ -346,7 +331,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             Background();
             OnDestroy();
             state = State.Destroyed;
@@ -432,7 +416,6 @@ namespace Android.Net
 
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + string.Join("/", file.AbsolutePath.Split('/').Select(System.Uri.EscapeDataString)));
 
-        public string Scheme => text.Substring(0, text.IndexOf(':'));
         public string Authority => text.Substring(text.IndexOf("//") + 2).Split('/')[0];
         public string Path => System.Uri.UnescapeDataString(text.Substring(text.IndexOf("//") + 2 + Authority.Length));
         public string LastPathSegment => Path.Split('/').Last(s => s != "");
@@ -443,11 +426,7 @@ namespace Android.Net
 
 namespace Java.Lang
 {
-    public interface ICharSequence
-    {
-        int Length();
-        char CharAt(int index);
-    }
+    public interface ICharSequence { }
 
     public class String : ICharSequence
     {
@@ -455,8 +434,6 @@ namespace Java.Lang
 
         public String(string value) { this.value = value ?? ""; }
 
-        public int Length() => value.Length;
-        public char CharAt(int index) => value[index];
         public override string ToString() => value;
     }
 
@@ -472,15 +449,8 @@ namespace Java.IO
     {
         public File(string path) { Path = path; }
 
-        public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
-
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
-
-        public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
-
-        public override string ToString() => Path;
     }
 }
 
@@ -509,8 +479,6 @@ namespace Java.Util
         }
 
         public string ToLanguageTag() => Country != "" ? Language + "-" + Country : Language;
-
-        public override string ToString() => Country != "" ? Language + "_" + Country : Language;
     }
 }
 

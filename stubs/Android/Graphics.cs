@@ -22,11 +22,11 @@ namespace Android.Graphics
         public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
     }
 
-    public enum TypefaceStyle { Normal, Bold, Italic, BoldItalic }
+    public enum TypefaceStyle { Italic }
 
     public class Paint
     {
-        public enum Style { Fill, Stroke, FillAndStroke }
+        public enum Style { Fill, Stroke }
 
         private Style style = Style.Fill;
 
@@ -61,17 +61,11 @@ namespace Android.Graphics
         }
 
         public void Close() { if (Closed.Count > 0) Closed[Closed.Count - 1] = true; }
-
-        public void Reset() { Contours.Clear(); Closed.Clear(); }
     }
 
     public class Rect
     {
-        public Rect() { }
-        public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
         public int Left, Top, Right, Bottom;
-        public int Width() => Right - Left;
-        public int Height() => Bottom - Top;
         public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
     }
 
@@ -106,9 +100,6 @@ namespace Android.Graphics
 
         public List<Operation> Operations { get; } = new List<Operation>();
 
-        public int Width => bitmap?.Width ?? 0;
-        public int Height => bitmap?.Height ?? 0;
-
         public int Save() { saved.Push(offset); return saved.Count; }
 
         public void Restore() => offset = saved.Pop();
@@ -129,13 +120,6 @@ namespace Android.Graphics
         }
 
         public void DrawLine(float x1, float y1, float x2, float y2, Paint paint) => Add("line", paint, false, null, (x1, y1), (x2, y2));
-
-        /// <summary>Draws separate lines from pairs of points: x1, y1, x2, y2, ...</summary>
-        public void DrawLines(float[] pts, Paint paint)
-        {
-            for (int i = 0; i + 3 < pts.Length; i += 4)
-                DrawLine(pts[i], pts[i + 1], pts[i + 2], pts[i + 3], paint);
-        }
 
         public void DrawPath(Path path, Paint paint)
         {

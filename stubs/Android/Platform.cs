@@ -35,7 +35,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public interface IVisualElementRenderer
     {
-        VisualElement Element { get; }
         AView View { get; }
         void SetElement(VisualElement element);
         SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint);
@@ -58,7 +57,6 @@ namespace Xamarin.Forms.Platform.Android
         protected VisualElementRenderer(AContext context) : base(context) { }
 
         public TElement Element { get; private set; }
-        VisualElement IVisualElementRenderer.Element => Element;
         public AView View => this;
 
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);

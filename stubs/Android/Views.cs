@@ -12,18 +12,17 @@ using Android.Util;
 
 namespace Android.Views
 {
-    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum ViewStates { Visible = 0, Gone = 8 }
 
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 0x40000000, AtMost = int.MinValue }
 
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80,
-        Start = 0x800003, End = 0x800005
+        CenterHorizontal = 1, CenterVertical = 16, Top = 48, Bottom = 80, Start = 0x800003, End = 0x800005
     }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, PointerDown = 5, PointerUp = 6, Mask = 255 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, PointerDown = 5, Mask = 255 }
 
     public class MotionEvent
     {
@@ -86,10 +85,8 @@ namespace Android.Views
         public virtual ViewTreeObserver ViewTreeObserver => RootView == this ? (observer ?? (observer = new ViewTreeObserver())) : RootView.ViewTreeObserver;
         private ViewTreeObserver observer;
 
-        /// <summary>Number of Invalidate calls; the stand-in draws when asked (Draw), not on its own.</summary>
-        public int InvalidateCount { get; private set; }
-
-        public void Invalidate() => InvalidateCount++;
+        /// <summary>The stand-in draws when asked (Draw), not on its own.</summary>
+        public void Invalidate() { }
 
         /// <summary>Asked for a new layout (a change of its children or text asks its parents too), which the platform then does.</summary>
         public bool IsLayoutRequested { get; private set; }
@@ -295,7 +292,7 @@ namespace Android.Widget
 
     public class TextView : View
     {
-        public enum BufferType { Normal, Spannable, Editable }
+        public enum BufferType { Normal, Spannable }
 
         private float textSize;
 
@@ -386,7 +383,6 @@ namespace Android.Text
         public int GetSpanStart(object span) => spans.First(s => s.Span == span).Start;
         public int GetSpanEnd(object span) => spans.First(s => s.Span == span).End;
         public int Length() => text.Length;
-        public char CharAt(int index) => text[index];
         public override string ToString() => text.ToString();
     }
 

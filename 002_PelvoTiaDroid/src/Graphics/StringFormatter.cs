@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Text;
 using Android.Text.Style;
-using Xamarin.Forms;
 using static PelvoTia.StringFormatter;
 
 
@@ -17,24 +16,6 @@ namespace PelvoTia.Droid.Graphics
     /// </summary>
     internal static class StringFormatter
     {
-        private static readonly List<char> nonItalicSymbols = new List<char> { '|', '\'', '+', '-', '±', '*', '/', '>', '<', '=', '(', ')', '[', ']', '{', '}' };
-
-        static StringFormatter()
-        {
-            // English keeps upper case Greek letters upright, French and Russian all Greek letters.
-            switch (DependencyService.Get<ILocalize>().GetCurrentCultureInfo()[0].TwoLetterISOLanguageName)
-            {
-                case "en":
-                    nonItalicSymbols.AddRange(UpperGreekLetters);
-                    break;
-                case "fr":
-                case "ru":
-                    nonItalicSymbols.AddRange(UpperGreekLetters);
-                    nonItalicSymbols.AddRange(LowerGreekLetters);
-                    break;
-            }
-        }
-
         public static ISpanned FormatSymbol(string text, bool italic = true)
         {
             var parts = new List<(string Text, MathScript Script)>();
