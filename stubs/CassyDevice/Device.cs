@@ -162,7 +162,7 @@ namespace CassyDevice
         private readonly (int Min, int Max)[] limits = { (-32768, 32767), (-32768, 32767), (-32768, 32767), (-32768, 32767) };
         private readonly Dictionary<int, int> memory = new Dictionary<int, int>();
         private readonly Dictionary<int, int> settings = new Dictionary<int, int> { [2] = 1, [3] = 100, [6] = 0, [7] = 7, [8] = 2, [0x14] = 0 };
-        private readonly Dictionary<int, int> mts = new Dictionary<int, int>();
+        private readonly Dictionary<int, int> mts = new Dictionary<int, int> { [5] = 1 };  // machine test unit set to kilowatt
         private readonly TimerState[] timers = { new TimerState(), new TimerState() };
         private readonly bool[] highRange = new bool[2];
         private double meanTime = 0.1;
@@ -184,7 +184,10 @@ namespace CassyDevice
         public int RomVersion { get; set; } = 100;
         public int LedScheme { get => settings[2]; set => settings[2] = value; }
         public int BoardStatus { get => settings[0x14]; set => settings[0x14] = value; }
-        public long DutId { get; set; }
+        /// <summary>
+        /// Code of the machine the unit reports, as MtsDutID reads it ("7" and the number, NA or SA after it); null none.
+        /// </summary>
+        public string Dut { get; set; }
 
         /// <summary>
         /// Sets the signal of an input key (A..D, AI..DI current, AF..DF timer input F, A2, A3, N, K, NTC; see Signal.Parse).
@@ -294,7 +297,7 @@ namespace CassyDevice
 
             // machine test: parameters and values
             Add(0x3A, 6, (p, o) => MtsParameter(S16(p, 0) & 0xFFFF, S32(p, 2), o));
-            Add(0x3B, 0, (p, o) => { o.B(mts.TryGetValue(0, out int s) ? s : 0).B(0).B(0).I64(DutId); foreach (double v in MtsReadings()) o.F(v); });
+            Add(0x3B, 0, (p, o) => { o.B(mts.TryGetValue(0, out int s) ? s : 0).B(0).B(0).N(DutId(), 8); foreach (double v in MtsReadings()) o.F(v); });
 
             // X-ray: settings and stored scan (94, 95), goniometer (90-92)
             Add(0x5E, 2, (p, o) => XRayMemory(S16(p, 0), o));
@@ -789,8 +792,20 @@ namespace CassyDevice
         }
 
         /// <summary>
+        /// Machine id of cmd 3B for Dut: number and region (1 NA, 2 SA) in bits 40 to 61, checksum 1; 0 without one.
+        /// </summary>
+        private long DutId()
+        {
+            if (string.IsNullOrEmpty(Dut))
+                return 0;
+            int region = Dut.EndsWith("NA") ? 1 : Dut.EndsWith("SA") ? 2 : 0;
+            return (long)(region << 20 | int.Parse(Dut.Substring(1, Dut.Length - (region > 0 ? 3 : 1)), CultureInfo.InvariantCulture)) << 40 | 1;
+        }
+
+        /// <summary>
         /// Machine values: speed (key N, 1/min), torque (mean of D), angular acceleration, U and I RMS of input A,
-        /// power, phase, frequency, mean U, I and power of the excitation at input C.
+        /// power (of the whole machine: √3 times that of the line values for three phases, parameter 0105 MachinePhases 3),
+        /// phase, frequency, mean U, I and power of the excitation at input C.
         /// </summary>
         private double[] MtsReadings()
         {
@@ -801,7 +816,8 @@ namespace CassyDevice
             return new[]
             {
                 n.At(t), Mean(Sig("D").At), (n.At(t) - n.At(t - 1e-3)) / 1e-3 * 2 * Math.PI / 60,
-                Math.Sqrt(Mean(x => u.At(x) * u.At(x))), Math.Sqrt(Mean(x => i.At(x) * i.At(x))), Mean(x => u.At(x) * i.At(x)),
+                Math.Sqrt(Mean(x => u.At(x) * u.At(x))), Math.Sqrt(Mean(x => i.At(x) * i.At(x))),
+                Mean(x => u.At(x) * i.At(x)) * (mts.TryGetValue(0x105, out int phases) && phases == 3 ? Math.Sqrt(3) : 1),
                 phase < -180 ? 0 : phase, u.Frequency, Mean(uc.At), Mean(ic.At), Mean(x => uc.At(x) * ic.At(x)),
             };
         }

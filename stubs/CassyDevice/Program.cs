@@ -3,7 +3,7 @@
 // request frames of the link (sequence byte in LAN mode, status byte 01, then the data of the command).
 // Usage: CassyDevice --type 3 [--hw 1] [--name Name] [--pin 1234] [--port 0]
 //        [--in A=2.5] [--in B=sine:1.5:50[:offset[:phase°[:decay]]]] [--in C=ramp:offset:slope[:square]] [--box A=524044|none]
-//        [--serial N] [--fw N] [--rom N] [--leds N] [--board N] [--dut N]
+//        [--serial N] [--fw N] [--rom N] [--leds N] [--board N] [--dut 7100002]
 // It stands in for Sensor (1), Sensor2 (3), Mobile2 (28), Power Analyser (40), Machine Test (43), X-ray (48),
 // Power (2) and Micro (16, 17, 20, 23) devices. Every reply is computed from these inputs when it is asked
 // (Device.cs). --in gives the signal of an input: keys A..D; AI..DI the current channel, AF..DF timer input F,
@@ -116,7 +116,7 @@ namespace CassyDevice
             device.RomVersion = Number("rom", device.RomVersion);
             device.LedScheme = Number("leds", device.LedScheme);
             device.BoardStatus = Number("board", device.BoardStatus);
-            device.DutId = long.Parse(Get("dut", "0"), CultureInfo.InvariantCulture);
+            device.Dut = Get("dut", null);
             return device;
         }
 

@@ -9,13 +9,14 @@ namespace WELVAVEX.Api.IOs
     /// Row 0 is the machine whose data the user enters: no catalogue code, editable, any type.
     /// Rows 1 to 3 are STAND-IN DATA, not the data of real catalogue machines: one machine of each
     /// kind the code tells apart (DC with excitation, three-phase motor, three-phase generator with
-    /// excitation), so that lists, filters, ranges and the automatic identification can work.
+    /// excitation), so that lists, filters, ranges and the automatic identification can work; their
+    /// codes have the form MtsDutID gives a machine's id ("7" and the number).
     /// The range columns are indexes into the ranges of the Box7731900 quantities.
     /// </summary>
     public static class MtsMotorTypes
     {
         public static readonly int[] XmlIDs = { 1, 2, 3, 4 };
-        public static readonly string[] Cats = { "", "7000001", "7000002", "7000003" };
+        public static readonly string[] Cats = { "", "7100001", "7100002", "7100003" };
         public static readonly string[] Names = { "Eigene Maschine", "Gleichstrom-Nebenschlussmaschine", "Asynchronmaschine", "Synchronmaschine" };
         public static readonly string[] NamesEN = { "User-defined machine", "DC shunt machine", "Asynchronous machine", "Synchronous machine" };
         public static readonly string[] NamesFR = { "Machine définie par l'utilisateur", "Machine à courant continu shunt", "Machine asynchrone", "Machine synchrone" };

@@ -66,16 +66,21 @@ namespace PelvoTia.Tests.Api
         public async Task MachineTestMeasuresTheChosenMotor()
         {
             var inputs = new Dictionary<string, string> { ["N"] = "1450", ["D"] = "2.5", ["A"] = "sine:325:50", ["AI"] = "sine:1.41:50:0:-30" };
-            await Connect(new CassyStandIn(MachineTest, 1, "Bench", inputs: inputs));
+            MtsMotorType motor = Motor("7100002");
+            await Connect(new CassyStandIn(MachineTest, 1, "Bench", inputs: inputs) { Dut = motor.Cat });
             Assert.Equal(new[] { "0 Box727100Mts", "1 Box727100Mts", "2 Box727100Mts", "3 Box727100Mts", "4 Relay7731900", "9 Dac7731900",
                 "11 Box7731900MotorTest", "12 Box7731900GeneratorTest", "13 Box7731900LoadSimulation", "14 Box7731900GeneratorControl",
                 "15 Box7731900Mechanic" }, Classes());
             CASSYIO motorTest = Io(11);
             IMtsMachine machine = ((IMtsIO)motorTest).Machine;
-            MtsMotorType motor = Motor("7000002");
-            machine.SelectedMotor = motor;
+            // the machine the unit reports is recognised (as CASSYs.ScanDutIDs does after a scan) and its ranges set
+            Assert.True(await device.Scan());
+            machine.ScanDutID(true);
+            Assert.True(machine.AutoID);
+            Assert.Equal((motor.XmlID, motor.RangeVoltage, motor.RangePowerElec, motor.RangePowerApparent), (machine.SelectedMotor.XmlID,
+                Q(motorTest, "MotorVoltage").RangeIndex, Q(motorTest, "PowerElec").RangeIndex, Q(motorTest, "PowerApparent").RangeIndex));
             Assert.Equal((motor.NominalPower, motor.NominalRpm, motor.PolePairs), (machine.NominalPower, machine.NominalRpm, machine.PolePairs));
-            foreach (string name in new[] { "MotorSpeed", "MotorTorque", "MotorVoltage", "MotorCurrent", "Phi", "PowerElec" })
+            foreach (string name in new[] { "MotorSpeed", "MotorTorque", "MotorVoltage", "MotorCurrent", "Phi", "PowerElec", "PowerApparent", "PowerReactive" })
                 Q(motorTest, name).Selected = true;
             Assert.Equal(MtsFunction.MotorTest, ((MachineTestCASSY)ready).Function);
             Assert.True(await device.Scan());
@@ -84,7 +89,12 @@ namespace PelvoTia.Tests.Api
             Assert.InRange(Q(motorTest, "MotorVoltage").Value, 229, 231);
             Assert.InRange(Q(motorTest, "MotorCurrent").Value, 0.99, 1.01);
             Assert.InRange(Q(motorTest, "Phi").Value, 29.9, 30.1);
-            Assert.InRange(Q(motorTest, "PowerElec").Value, 197, 201);
+            // P, S and Q of the three-phase machine agree with its line values U, I and φ
+            double apparent = System.Math.Sqrt(3) * Q(motorTest, "MotorVoltage").Value * Q(motorTest, "MotorCurrent").Value;
+            double phi = Q(motorTest, "Phi").Value * System.Math.PI / 180;
+            Assert.Equal(apparent * System.Math.Cos(phi), Q(motorTest, "PowerElec").Value, 1.0);
+            Assert.Equal(apparent, Q(motorTest, "PowerApparent").Value, 1.0);
+            Assert.Equal(apparent * System.Math.Sin(phi), Q(motorTest, "PowerReactive").Value, 1.0);
         }
 
         [Fact]
@@ -113,15 +123,15 @@ namespace PelvoTia.Tests.Api
         public void FilterKeepsTheEditableRowAndMatchesTheRest()
         {
             string Cats(IEnumerable<MtsMotorType> motors) => string.Join(",", motors.Select(m => m.Cat));
-            Assert.Equal(",7000001,7000002,7000003", Cats(MtsMotorTypes.Filter(true, MtsMachineType.Alu, 50)));
+            Assert.Equal(",7100001,7100002,7100003", Cats(MtsMotorTypes.Filter(true, MtsMachineType.Alu, 50)));
             Assert.Equal("", Cats(MtsMotorTypes.Filter(false, MtsMachineType.Alu, 50)));
             Assert.Equal("", Cats(MtsMotorTypes.Filter(true, MtsMachineType.Steel, 50)));
             // a DC machine takes either grid frequency
             MtsMotorType dc = MtsMotorTypes.Filter(true, MtsMachineType.Alu, 60)[1];
-            Assert.Equal(("7000001", 60, 0x10002), (dc.Cat, dc.Frequency, dc.XmlID));
-            Assert.Equal(",7000003", Cats(MtsMotorTypes.Filter(true, MtsMachineType.Any, true, true, false, 50, 400, 3)));
+            Assert.Equal(("7100001", 60, 0x10002), (dc.Cat, dc.Frequency, dc.XmlID));
+            Assert.Equal(",7100003", Cats(MtsMotorTypes.Filter(true, MtsMachineType.Any, true, true, false, 50, 400, 3)));
             // a catalogue code leaves the editable row out
-            Assert.Equal("7000002", Cats(MtsMotorTypes.Filter(true, "7000002", false, false, false, 50, 400, 3)));
+            Assert.Equal("7100002", Cats(MtsMotorTypes.Filter(true, "7100002", false, false, false, 50, 400, 3)));
         }
 
         [Fact]
@@ -149,7 +159,7 @@ namespace PelvoTia.Tests.Api
             IMtsMachine machine = ((IMtsIO)motorTest).Machine;
             Q(motorTest, "Phi").Selected = true;
             int mechanicTorque = Q(Io(15), "MotorTorque").RangeIndex;
-            foreach (string cat in new[] { "7000002", "7000001" })
+            foreach (string cat in new[] { "7100002", "7100001" })
             {
                 MtsMotorType motor = Motor(cat);
                 machine.SelectedMotor = motor;
