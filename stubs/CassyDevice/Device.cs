@@ -79,7 +79,7 @@ namespace CassyDevice
 
     public partial class CassyStandIn
     {
-        private const int PowerCassy = 0x02, MicroVoltage = 0x10, Mobile2 = 0x1C, PowerAnalyser = 0x28, MachineTest = 0x2B;
+        private const int PowerCassy = 0x02, MicroVoltage = 0x10, MicroCurrent = 0x11, Mobile2 = 0x1C, PowerAnalyser = 0x28, MachineTest = 0x2B;
         private const int WindowSamples = 400;
 
         private delegate void Handler(byte[] payload, Reply reply);
@@ -437,6 +437,9 @@ namespace CassyDevice
             // the voltage micro unit's divider puts 40.3 V where the 30 V range has 30.72 V (its Box52811 ranges)
             if (Type == MicroVoltage)
                 c.Scale *= (3.3 + 2.244) / 1.011 / 2 / 30.72 * 1000 / 68;
+            // the current micro unit's shunt and divider scale its current ranges by 1.89 (its Box52812 ranges)
+            if (Type == MicroCurrent)
+                c.Scale *= (3.3 + 2.244) / 1.015 / 2 / 3.072 / 4.7 * 10;
             if (Type == PowerCassy)
             {
                 c.Fixed = dac[input];
