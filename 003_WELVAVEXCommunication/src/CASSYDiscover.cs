@@ -147,7 +147,8 @@ namespace WELVAVEX.Communication
                             // Every packet starts its own delay; the count drops below zero only
                             // when no packet arrived during the last window, e.g. one packet: 0 ->
                             // -1 after 4 s, so the device is removed.
-                            if (timerDict.AddOrUpdate(node, 0, (n, c) => c - 1) < 0)
+                            // A stopped search leaves the tree to the next one.
+                            if (udpReceiver != null && timerDict.AddOrUpdate(node, 0, (n, c) => c - 1) < 0)
                             {
                                 // The stored key is taken for removal because it is the instance
                                 // the tree holds.
@@ -176,6 +177,9 @@ namespace WELVAVEX.Communication
             {
                 udpReceiver.StopListeningAsync().Wait();
                 udpReceiver = null;
+                // The devices this search listed go with it; a new search lists those it sees.
+                foreach (DeviceNode node in timerDict.Keys)
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => DeviceManager.Instance.RemoveDevice(node));
             }
         }
 

@@ -129,7 +129,7 @@ namespace CassyDevice
                 return received.TryGetValue(command, out byte[] payload) ? payload : null;
         }
 
-        public string Announcement => "CASSY=" + AnnouncedType + "," + HardwareVersion + "," + Name + (Pin != null ? "{\"pin\":\"" + Pin + "\"}" : "");
+        public string Announcement => "CASSY=" + AnnouncedType + "," + HardwareVersion + "," + Name + (Pin != null ? "\n{\"pin\":\"" + Pin + "\"}" : "");
 
         public void Start()
         {

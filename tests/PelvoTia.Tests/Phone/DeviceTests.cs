@@ -53,7 +53,7 @@ namespace PelvoTia.Tests.Phone
             using (var device = new CassyStandIn(3, 1, "Locked", "1234"))
             {
                 device.Start();
-                Assert.NotNull(phone.WaitFor("Locked"));
+                Assert.NotNull(phone.WaitFor("#cassysWithPinLabel \"Locked\"\n"));
                 phone.Do("type pinEntry 9999");
                 Assert.Contains("No device connected", phone.Screen());
                 phone.Do("type pinEntry 1234");

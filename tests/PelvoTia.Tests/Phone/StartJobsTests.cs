@@ -36,6 +36,12 @@ namespace PelvoTia.Tests.Phone
                 Assert.DoesNotContain("Late (Sensor-CASSY 2)", phone.Screen());
                 phone.Do("resume");
                 Assert.NotNull(phone.WaitFor("Late (Sensor-CASSY 2)"));
+                // after a short sleep it stays listed, past the stopped search's 4 s
+                phone.Do("sleep");
+                Thread.Sleep(2000);
+                phone.Do("resume");
+                Thread.Sleep(6000);
+                Assert.Contains("Late (Sensor-CASSY 2)", phone.Screen());
 
                 using (Connect(phone))
                 {
