@@ -174,7 +174,7 @@ namespace PelvoTia
 			{
 				if (value >= 0 && value < StorageChoices.Count && StorageChoices[value] != Parameters.StorageOption)
 				{
-					Parameters.StorageOption = StorageChoices[value];
+					Parameters.StorageOption = Settings.Current.Storage = StorageChoices[value];
 					UpdateFilesList(null, false);
 				}
 			}
@@ -307,9 +307,8 @@ namespace PelvoTia
 			base.OnPropertyChanged(propertyName);
 			if (propertyName == nameof(IsVisible) && IsVisible && Parameters != null)
 			{
-				// WebDAV may have been turned off in the settings meanwhile.
-				if (!StorageChoices.Contains(Parameters.StorageOption))
-					Parameters.StorageOption = FileCreator.DefaultStorageOption;
+				// The storage chosen last, unless WebDAV has been turned off in the settings meanwhile.
+				Parameters.StorageOption = StorageChoices.Contains(Settings.Current.Storage) ? Settings.Current.Storage : FileCreator.DefaultStorageOption;
 				OnPropertyChanged(nameof(Storages));
 				OnPropertyChanged(nameof(StorageIndex));
 				UpdateFilesList(null, false);

@@ -293,34 +293,34 @@ namespace PelvoTia
 
 
         /// <summary>
-        /// The MIN, MAX, SCALE, DEC and DEF header lines cover every channel in Channels, each
-        /// entry followed by a tab. The rows below come from the filtered active channels.
+        /// The MIN, MAX, SCALE, DEC and DEF header lines cover the filtered active channels, as the
+        /// rows below do, each entry followed by a tab.
         /// </summary>
         public string ToDataLoggerString()
         {
             string ret = string.Empty;
             ret += "MIN=";
-            foreach (var c in ChannelsCurvesVM.Channels)
+            foreach (var c in ChannelsCurvesVM.FilteredActiveChannels)
             {
                 ret += c.ZoomedRange.Min.ToString() + "\t";
             }
             ret += "\nMAX=";
-            foreach (var c in ChannelsCurvesVM.Channels)
+            foreach (var c in ChannelsCurvesVM.FilteredActiveChannels)
             {
                 ret += c.ZoomedRange.Max.ToString() + "\t";
             }
             ret += "\nSCALE=";
-            foreach (var c in ChannelsCurvesVM.Channels)
+            foreach (var c in ChannelsCurvesVM.FilteredActiveChannels)
             {
                 ret += c.Scale.ToString() + "\t";
             }
             ret += "\nDEC=";
-            foreach (var c in ChannelsCurvesVM.Channels)
+            foreach (var c in ChannelsCurvesVM.FilteredActiveChannels)
             {
                 ret += c.Dec.ToString() + "\t";
             }
             ret += "\nDEF=";
-            foreach (var c in ChannelsCurvesVM.Channels)
+            foreach (var c in ChannelsCurvesVM.FilteredActiveChannels)
             {
 
                 // The quantity name is quoted here, unlike in the CSV header.

@@ -156,6 +156,9 @@ namespace PelvoTia.Tests.Phone
                 foreach (var (type, mime) in new[] { ("labm", "text/plain"), ("txt", "text/plain"), ("csv", "text/csv") })
                     Assert.Matches(@"act=android.intent.action.CHOOSER .*act=android.intent.action.SEND typ=" + mime
                         + @" flg=0x1 STREAM=content://de\.renroto\.fileprovider/temp/\d{8}-\d{6}\." + type, Share(type));
+                // each header line of the txt names the channels of the rows: as many entries as a row has values
+                string[] txt = File.ReadAllLines(Directory.GetFiles(Path.Combine(phone.DataFolder, "cache"), "*.txt")[0]);
+                Assert.All(txt[..5], line => Assert.Equal(txt[5].Split('\t').Length, line.Split('\t').Length - 1));
                 phone.Do("tap diagram-off.png");
                 Assert.Matches(@"typ=image/png flg=0x1 STREAM=content://de\.renroto\.fileprovider/temp/\d{8}-\d{6}\.png", Share("png"));
                 Assert.Equal(4, Directory.GetFiles(Path.Combine(phone.DataFolder, "cache"), "*-*.*").Length);

@@ -49,7 +49,7 @@ namespace PelvoTia.Tests.Phone
         [Fact]
         public void SavesListsLoadsAndDeletesOnServer()
         {
-            string folder = NewServerFolder();
+            string folder = NewServerFolder(), data;
             using (var phone = new Phone())
             using (var device = FilesTests.Demo())
             {
@@ -85,6 +85,14 @@ namespace PelvoTia.Tests.Phone
                 phone.Do("tap Delete");
                 Assert.NotNull(phone.WaitFor(s => !s.Contains("w1.labm")));
                 Assert.Equal(HttpStatusCode.NotFound, Get(folder + "/Series/w1.labm"));
+                data = phone.DataFolder;
+            }
+
+            // the storage chosen is kept over a restart
+            using (var phone = new Phone(dataFolder: data))
+            {
+                phone.Do("tap save-off.png");
+                Assert.Contains("SimplePicker #storagePicker \"WebDAV\"", phone.Screen());
             }
         }
     }
