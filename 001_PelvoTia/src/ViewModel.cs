@@ -109,6 +109,7 @@ namespace PelvoTia
             valueList.Add(InputB);
 
             CurveSettingsVM = new ChannelsCurvesViewModel(Inputs, Timing);
+            Worker.Curves = CurveSettingsVM.Curves;
 
             QuantitiesTuples = new QuantitiesTupleList(CurveSettingsVM);
 

@@ -64,6 +64,11 @@ namespace PelvoTia
         /// </summary>
         public bool Running { get; private set; }
 
+        /// <summary>
+        /// The diagram's curves, whose time axes follow the values (Channel.UpdateAutoTimeRange).
+        /// </summary>
+        public Curves Curves { get; set; }
+
         CASSYIOs Inputs
         {
             get { return device.Inputs; }
@@ -152,6 +157,8 @@ namespace PelvoTia
         /// </summary>
         int Record()
         {
+            // At every scan, so values taken by a tap and cleared ones count too.
+            Curves?.UpdateAutoRanges();
             var status = Inputs.OscilloscopeStatus;
             if (status == OscilloscopeStates.Stopped)
                 return ScanInterval;

@@ -54,6 +54,8 @@ namespace PelvoTia.Tests.Phone
                 Assert.Contains("<i>U</i>", Section(phone.Screen(), "#y2Scale"));
                 phone.Do("tap n");
                 Assert.Contains("\"<i>n</i>\"", Section(phone.Screen(), "#xScale"));
+                // with no measuring time the axis of n follows its some 15 values past its default 0 .. 10 (at the next scan)
+                Assert.NotNull(phone.WaitFor(s => Numbers(Section(s, "#xScale"), "TextView").Max() > 10, 3000));
             }
         }
 
