@@ -89,6 +89,7 @@ namespace PelvoTia
             {
                 ResetOpenDocument(this, null);
                 OnPropertyChanged("TimeDisplay");
+                ReceiveUpdate?.Execute(null);
             };
 
             Timing = new TimeParameters();
