@@ -972,8 +972,6 @@ namespace PelvoTia
                 {
                     foreach (CASSYQuantity quantity in cassyio)
                     {
-                        // A Reset handled late has already taken the inputs added after it.
-                        quantity.SelectedChanged -= quantity_SelectedChanged;
                         quantity.SelectedChanged += quantity_SelectedChanged;
                         if (quantity.Selected)
                         {
@@ -1022,7 +1020,7 @@ namespace PelvoTia
             // removes it from its A or B group and from AB.
             if (quantity.Selected)
             {
-                if (quantity.Visible && !InputAll.Any(x => x.Quantity == quantity))
+                if (quantity.Visible)
                 {
                     group.Add(new CASSYQuantitiyNotifyer(quantity));
                     InputAll.Add(new CASSYQuantitiyNotifyer(quantity));
