@@ -43,7 +43,7 @@ namespace PelvoTia
             int fittedWidth = BitmapConverter.fittedWidth(aspectRatio, width, height);
             int fittedHeight = BitmapConverter.fittedHeight(aspectRatio, width, height);
 
-            long fileSize = headerLength + ((bitsPerPixel * (long)fittedWidth + 31) / 32 * 4) * fittedHeight * bytesPerPixel;
+            long fileSize = headerLength + ((bitsPerPixel * (long)fittedWidth + 31) / 32 * 4) * fittedHeight;
             // This long value is what the int expression below computes, so rejecting it above
             // int.MaxValue keeps the allocation from overflowing.
             if (fittedWidth <= 0 || fittedHeight <= 0 || fileSize > int.MaxValue)
@@ -51,8 +51,8 @@ namespace PelvoTia
                 throw new ArgumentOutOfRangeException("width");
             }
 
-            // file size = header length + row length * height * bytes per pixel
-            byte[] bmpBytes = new byte[headerLength + rowLength(fittedWidth) * fittedHeight * bytesPerPixel];
+            // file size = header length + row length (in bytes) * height
+            byte[] bmpBytes = new byte[headerLength + rowLength(fittedWidth) * fittedHeight];
 
             // create BMP header in memory stream
             using (MemoryStream ms = new MemoryStream(bmpBytes))
@@ -76,7 +76,7 @@ namespace PelvoTia
                     writer.Write((short)1);                                 // planes INT16
                     writer.Write((short)bitsPerPixel);                      // bits per pixel INT16
                     writer.Write((int)0);                                   // compression INT32
-                    writer.Write(bytesPerPixel * rowLength(fittedWidth) * fittedHeight);  // data size INT32
+                    writer.Write(rowLength(fittedWidth) * fittedHeight);  // data size INT32
                     writer.Write((int)0);                                   // xpels per meter INT32
                     writer.Write((int)0);                                   // ypels per meter INT32
                     writer.Write((int)0);                                   // color indices INT32
@@ -93,6 +93,10 @@ namespace PelvoTia
                         {
                             // write invisible
                             writeTransparentPixel(writer);
+                        }
+                        for (int x = fittedWidth * bytesPerPixel; x < rowLength(fittedWidth); x++)
+                        {
+                            writer.Write((byte)0x00);
                         }
                     }
                     for (int y = 1; y <= height; y++)
