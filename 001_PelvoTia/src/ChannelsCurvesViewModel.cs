@@ -232,7 +232,7 @@ namespace PelvoTia {
             var selectedQuantities = from io in inputs.Cassyios from quantity in io.SelectedQuantities select quantity;
 
             // This is set before Channels.Write so the written settings carry the current x index.
-            Channels.LoadedXIndex = Channels.IndexOf(XScaleChannel);
+            Channels.LoadedXIndex = XChannels.IndexOf(currentXChannelItem);
             xml.WriteStartElement("channels");
             Channels.Write(xml, "channels");
             //N
