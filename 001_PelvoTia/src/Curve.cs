@@ -722,7 +722,7 @@ namespace PelvoTia
                 for (int i = 0; i < this.xAxis.ValueCount; i++)
                 {
                     ChannelValue xv = (this.XValues != null) ? this.XValues[i] : this.XAxis[i];
-                    ChannelValue yv = this.YAxis[i];
+                    ChannelValue yv = (this.YValues != null) ? this.YValues[i] : this.YAxis[i];
 
                     if (ChannelValue.Valid(xv, yv))
                     {
@@ -934,7 +934,7 @@ namespace PelvoTia
                 // we did not draw this values in the last draw cycle
                 Xamarin.Forms.Point pos = this.lastCoordinate;
                 bool realPoints = this.lastIndex >= 0;
-                ChannelValue lastX = null;
+                ChannelValue lastX = this.lastIndex >= 0 ? ((this.XValues != null) ? this.XValues[this.lastIndex] : this.XAxis[this.lastIndex]) : null;
                 // Every accepted point writes exactly two entries, either the pair p and p+1 px or
                 // the pair previous and p. Example: lastIndex 4 and count 10 give 5 new values and
                 // 10 slots.
@@ -1064,7 +1064,10 @@ namespace PelvoTia
                     }
                 }
 
-                this.DrawPointMarks(g, points, style);
+                if (lastPoint > 0)
+                {
+                    this.DrawPointMarks(g, points, style, 0, lastPoint);
+                }
 
                 if ((this.Style & CurveStyles.Lines) != 0)
                 {
@@ -1085,7 +1088,10 @@ namespace PelvoTia
                     // is set.
                     if (this.Style != CurveStyles.Lines)
                     {
-                        this.DrawPointMarks(g, selectedPoints, style, 2, selectedPoints.Length - 2);
+                        if (lastSelectedPoint > 2)
+                        {
+                            this.DrawPointMarks(g, selectedPoints, style, 2, lastSelectedPoint - 2);
+                        }
                         g.DrawLines(selectedPoints, 0, 2);
                         g.DrawLines(selectedPoints, lastSelectedPoint - 2, 2);
                     }
@@ -1320,6 +1326,20 @@ namespace PelvoTia
                 this.yAxis.Changed -= Axis_Changed;
                 this.yAxis.CollectionChanged -= Axis_CollectionChanged;
                 this.yAxis.Disposed -= Axis_Disposed;
+            }
+
+            if (this.xValues != null)
+            {
+                this.xValues.Changed -= Axis_Changed;
+                this.xValues.CollectionChanged -= Axis_CollectionChanged;
+                this.xValues.Disposed -= Axis_Disposed;
+            }
+
+            if (this.yValues != null)
+            {
+                this.yValues.Changed -= Axis_Changed;
+                this.yValues.CollectionChanged -= Axis_CollectionChanged;
+                this.yValues.Disposed -= Axis_Disposed;
             }
 
             // Clearing Changed stops any further notifications to the owner after disposal.
