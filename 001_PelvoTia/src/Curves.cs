@@ -458,9 +458,10 @@ namespace PelvoTia
         #region  listeners
         void Curves_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only single-item Add and Remove are handled, and only the first item is read. Any
-            // other action, such as the Reset raised by Clear, throws NotSupportedException after
-            // the collection has already changed.
+            // Only single-item Add, Remove and Replace are handled, and only the first item is
+            // read. The Reset raised by Clear clears the active curves; ClearItems has already
+            // detached their handlers. Any other action throws NotSupportedException after the
+            // collection has already changed.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -492,9 +493,23 @@ namespace PelvoTia
                         activeCurve2 = null;
                     curve2.Changed -= Curve_Changed;
                     break;
+                case NotifyCollectionChangedAction.Replace:
+                    Curves_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems[0], e.OldStartingIndex));
+                    Curves_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems[0], e.NewStartingIndex));
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    activeCurve = null;
+                    activeCurve2 = null;
+                    break;
                 default:
                     throw new NotSupportedException();
             }
+        }
+        protected override void ClearItems()
+        {
+            foreach (Curve curve in this)
+                curve.Changed -= Curve_Changed;
+            base.ClearItems();
         }
         #endregion
         #region  private & internal
