@@ -108,9 +108,8 @@ namespace PelvoTia
         }
 
         /// <summary>
-        /// Rebinding can change both the requested-type match and the label text, so all three
-        /// bound properties are raised again here. IsWLANConfigCASSY is not raised and keeps
-        /// whatever value was read first.
+        /// Rebinding can change both the requested-type match and the label text, so all four
+        /// bound properties are raised again here, including IsWLANConfigCASSY.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
@@ -118,6 +117,7 @@ namespace PelvoTia
             OnPropertyChanged(nameof(IsValidCASSY));
             OnPropertyChanged(nameof(IsInvalidCASSY));
             OnPropertyChanged(nameof(NameAndType));
+            OnPropertyChanged(nameof(IsWLANConfigCASSY));
         }
 
         /// <summary>
