@@ -53,16 +53,17 @@ namespace PelvoTia
         }
 
         /// <summary>
-        /// The AttachBehavior flag guards the hook: once true, later changes skip it, so the
-        /// handler is added only once per view by this path.
+        /// The handler is removed before it is added, so it is hooked only once per view by this
+        /// path.
         /// </summary>
         private static void OnAttachBehaviorChanged(BindableObject view, object oldValue, object newValue)
         {
             if (!GetAttachBehavior(view))
             {
                 SetAttachBehavior(view, true);
-                view.PropertyChanged += view_PropertyChanged;
             }
+            view.PropertyChanged -= view_PropertyChanged;
+            view.PropertyChanged += view_PropertyChanged;
         }
 
         /// <summary>
