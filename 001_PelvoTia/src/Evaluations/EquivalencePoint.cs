@@ -91,7 +91,7 @@ namespace PelvoTia.Evaluations
             // Calculate derivative, return validation result:
             m = (ch2.ConvertedValue - ch1.ConvertedValue) / (cv2.ConvertedValue - cv1.ConvertedValue);
             // Equal neighbour X values give an infinite slope, which is reported as undefined.
-            return !Double.IsInfinity(m);
+            return !Double.IsInfinity(m) && !Double.IsNaN(m);
         }
 
         /// <summary>
