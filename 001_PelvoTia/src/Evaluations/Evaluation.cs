@@ -593,7 +593,9 @@ namespace PelvoTia.Evaluations
 			double t, t1, dt;
 			GetPaintRange(out t, out t1, out dt);
 
-			int n = (int) Math.Ceiling(Math.Abs(t - t1) / dt);
+			int n = (XAxis.Conversion == Conversion.Log && dt != 1)
+				? (int) Math.Ceiling(Math.Abs(Math.Log(t1 / t) / Math.Log(dt)))
+				: (int) Math.Ceiling(Math.Abs(t - t1) / dt);
 			Point[] p = new Point[2 * n + 2];
 			int j = 0;
 
