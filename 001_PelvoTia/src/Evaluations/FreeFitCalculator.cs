@@ -196,6 +196,10 @@ namespace PelvoTia.Evaluations
 				// After termination the parameters fall back to the starting values, so the caller
 				// never receives a half-fitted state.
 				actualValues = (double[])initialValues.Clone();
+				for (int k = 0; k < translate.Length; k++)
+				{
+					parser.AllChannels[translate[k]].Value = initialValues[k];
+				}
 			}
 			if (powell.Terminated)
 			{
@@ -224,7 +228,7 @@ namespace PelvoTia.Evaluations
 				if (ChannelValue.Valid(channelValue, channelValue2))
 				{
 					double num2 = parser[i] - channelValue2.ConvertedValue;
-					if (!double.IsNaN(num2) && !double.IsNaN(num2))
+					if (!double.IsNaN(num2) && !double.IsInfinity(num2))
 					{
 						num += num2 * num2;
 						flag = true;
