@@ -28,12 +28,12 @@ namespace PelvoTia.Evaluations
                 n = N;
                 m = µ / Curve.BarWidth;
                 x0 = (int)Math.Floor(x);
-                double dx = 1;
-                // dx = x0!; for x0 of 0 or 1 the loop does not run and dx stays 1.
+                double dx = 0;
+                // dx = ln(x0!); for x0 of 0 or 1 the loop does not run and dx stays 0.
                 for (int i = 2; i <= x0; i++)
-                    dx *= i;
+                    dx += Math.Log(i);
                 // P(k) = N·m^k·e^(−m)/k!; for m = 2, k = 3, N = 100: 100·8/6·0.135 ≈ 18.0.
-                p0 = n * Math.Pow(m, x0) / dx * Math.Exp(-m);
+                p0 = n * Math.Exp((x0 == 0 ? 0 : x0 * Math.Log(m)) - dx - m);
                 // P(k+1) − P(k) = P(k)·(m/(k+1) − 1), so no second factorial is needed.
                 dp = p0 * (m / (x0 + 1) - 1);
             }
