@@ -312,13 +312,16 @@ namespace PelvoTia.Evaluations
     {
       Curve = curve;
       FirstIndex = 0;
-      // Leading and trailing invalid points are skipped; a curve with no valid point would run off
-      // the axis here.
-      while (!ChannelValue.Valid(XAxis[FirstIndex], YAxis[FirstIndex]))
+      // Leading and trailing invalid points are skipped; a curve with no valid point leaves no
+      // selection.
+      int n = Math.Min(XAxis.ValueCount, YAxis.ValueCount);
+      while (FirstIndex < n && !ChannelValue.Valid(XAxis[FirstIndex], YAxis[FirstIndex]))
         FirstIndex++;
       LastIndex = curve.ValueCount - 1;
-      while (!ChannelValue.Valid(XAxis[LastIndex], YAxis[LastIndex]))
+      while (LastIndex >= FirstIndex && !ChannelValue.Valid(XAxis[LastIndex], YAxis[LastIndex]))
         LastIndex--;
+      if (FirstIndex >= n)
+        firstIndex = lastIndex = -1;
       Curve.SetRange(MinIndex, MaxIndex);
       Visible = Calculate();
       StartPendingEvaluation();
@@ -348,11 +351,19 @@ namespace PelvoTia.Evaluations
     // Methoden für das Löschen oder Verändern von (Teilen der) Kurven, welche die Berechnung betreffen
     protected override void Curve_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
     {
-      // After removal, a range whose start lies at or beyond the new end shrinks to the last point
-      // before the base reacts.
+      // After removal, a range whose start lies at or beyond the new end shrinks to the last point,
+      // and a range end beyond the new end moves to the last point, before the base reacts.
       if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove &&
         MinIndex >= Curve.ValueCount - 1)
         FirstIndex = LastIndex = Curve.ValueCount - 1;
+      else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove &&
+        MaxIndex >= Curve.ValueCount)
+      {
+        if (FirstIndex >= Curve.ValueCount)
+          FirstIndex = Curve.ValueCount - 1;
+        else
+          LastIndex = Curve.ValueCount - 1;
+      }
       base.Curve_CollectionChanged(sender, e);
     }
   }
