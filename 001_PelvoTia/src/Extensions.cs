@@ -359,6 +359,10 @@ namespace PelvoTia
             // it from the channel when the attribute is absent.
             if (Dec != dec)
                 xml.WriteAttributeString("dec", XmlConvert.ToString(Dec));
+            if (TimeScale != ts)
+                xml.WriteAttributeString("timescale", XmlConvert.ToString((int)TimeScale));
+            if (Conversion != conv)
+                xml.WriteAttributeString("conversion", XmlConvert.ToString((int)Conversion));
             xml.WriteValue(val);
             xml.WriteEndElement();
         }
