@@ -37,7 +37,7 @@ namespace PelvoTia
         {
             // HasFlag is true for WebDav and for any value whose bits it contains, so only those
             // stay here; the rest go to the platform.
-            if(!globalStorageOption.HasFlag(storage))
+            if(!globalStorageOption.HasFlag(storage) || storage == StorageOptions.None)
             {
                 return IFileCreator.CreateFile(fileName, storage);
             }
@@ -53,7 +53,7 @@ namespace PelvoTia
         
         public static Task<IList> GetFiles(StorageOptions storage, string filter, bool group, Action<double> increment = null)
         {
-            if (!globalStorageOption.HasFlag(storage))
+            if (!globalStorageOption.HasFlag(storage) || storage == StorageOptions.None)
             {
                 return IFileCreator.GetFiles(storage, filter, group, increment);
             }
@@ -190,7 +190,7 @@ namespace PelvoTia
             { 
                 // Loaded once for the whole path so the list is not fetched again for every
                 // folder.
-                IList translationFiles = await DependencyService.Get<IFileCreator>().GetFiles(storage, "FolderName.xml", false); 
+                IList translationFiles = await FileCreator.GetFiles(storage, "FolderName.xml", false); 
                 string[] folders = directoryPath.Split(FileCreator.Separator(storage));
                 for(int i = 0; i < folders.Length; i++)
                 {
@@ -305,11 +305,16 @@ namespace PelvoTia
                 // Waits for a connection slot or for a forced read, whichever comes first.
                 Task[] tasks = { connectionCount.WaitAsync(), forceTask.Task };
                 await Task.WhenAny(tasks);
-                var str = await client.Download(Href, length);
-                // The slot is released only once the wait has finished. A forced read therefore
-                // still releases a slot it gets later, so the count stays balanced.
-                await tasks[0].ContinueWith(t => connectionCount.Release());
-                return str;
+                try
+                {
+                    return await client.Download(Href, length);
+                }
+                finally
+                {
+                    // The slot is released only once the wait has finished. A forced read therefore
+                    // still releases a slot it gets later, so the count stays balanced.
+                    tasks[0].ContinueWith(t => connectionCount.Release());
+                }
             }
             // Files that were never uploaded or listed have no Href, so there is nothing to read.
             return null;
