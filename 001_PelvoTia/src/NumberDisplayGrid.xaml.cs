@@ -124,8 +124,17 @@ namespace PelvoTia
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Reset:
-                    // Reset drops every view but keeps the nested lists subscribed.
+                    // Reset rebuilds every view and subscription from the current Quantities tree.
+                    if (Quantities != null)
+                        await DoCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, Quantities));
                     views.Clear();
+                    if (Quantities != null)
+                        await DoCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, Quantities));
+                    break;
+
+                case NotifyCollectionChangedAction.Replace:
+                    await DoCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems));
+                    await DoCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems));
                     break;
 
                 case NotifyCollectionChangedAction.Add:
