@@ -36,7 +36,7 @@ namespace PelvoTia
             base.OnParentSet();
 
             // Once removed from its parent, the cell stops listening for value changes.
-            if (Parent == null)
+            if (Parent == null && Quantity != null)
             {
                 Quantity.ValueChanged -= OutputFormulaCell_ValueChanged;
             }
