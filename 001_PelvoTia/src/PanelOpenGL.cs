@@ -23,7 +23,7 @@ namespace PelvoTia
             };
             // A platform IOpenGLCanvas must be registered with DependencyService, since the next
             // line dereferences it.
-            nativeGL = DependencyService.Get<IOpenGLCanvas>();
+            nativeGL = DependencyService.Get<IOpenGLCanvas>(DependencyFetchTarget.NewInstance);
             nativeGL.Panel = this;
             nativeGL.Invalidated += nativeGL_Invalidated;
             view.OnDisplay = OnDisplay;
