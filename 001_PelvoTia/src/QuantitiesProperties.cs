@@ -57,7 +57,7 @@ namespace PelvoTia
 			{
 				// Seeds only an unset value of a non-nullable type, e.g. 0 for int; int? stays
 				// null. Writes the field, so PropertyChanged is not raised.
-				if (value == null && Nullable.GetUnderlyingType(typeof(T)) == null)
+				if (value == null && Nullable.GetUnderlyingType(typeof(T)) == null && (typeof(T).IsValueType || typeof(T).GetConstructor(Type.EmptyTypes) != null))
 				{
 					value = System.Activator.CreateInstance(typeof(T));
 				}
