@@ -71,9 +71,13 @@ namespace PelvoTia
 			// collection ever drives this panel.
 			if (oldValue != null){
 				((ObservableCollection<CASSYQuantity>)oldValue).CollectionChanged -= setting.Quantities_CollectionChanged;
+				foreach (CASSYQuantity quantity in (ObservableCollection<CASSYQuantity>)oldValue)
+					setting.RemoveQuantity(quantity);
 			}
 			if (newValue != null) {
 				((ObservableCollection<CASSYQuantity>)newValue).CollectionChanged += setting.Quantities_CollectionChanged;
+				foreach (CASSYQuantity quantity in (ObservableCollection<CASSYQuantity>)newValue)
+					setting.AddQuantity(quantity);
 			}
 		}
 
@@ -137,6 +141,14 @@ namespace PelvoTia
 					}
 					break;
 				case NotifyCollectionChangedAction.Replace:
+					foreach (CASSYQuantity quantity in e.OldItems)
+					{
+						RemoveQuantity(quantity);
+					}
+					foreach (CASSYQuantity quantity in e.NewItems)
+					{
+						AddQuantity(quantity);
+					}
 					break;
 				// Reset carries no OldItems, so every view and every SelectedChanged handler is
 				// dropped from the dictionary instead.
