@@ -250,6 +250,8 @@ namespace PelvoTia
             string ret = string.Empty;
             foreach (var t in this)
             {
+                if (t == null)
+                    continue;
                 string curline = string.Empty;
                 bool first = true;
                 foreach (var thetuple in t)
