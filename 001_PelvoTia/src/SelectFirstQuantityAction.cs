@@ -16,7 +16,7 @@ namespace PelvoTia
 
 		protected override void Invoke(VisualElement visual)
 		{
-			if (Model != null && Model.Inputs != null && Model.Inputs.Cassyios.All(c => c.All(q => !q.Selected)))
+			if (Model != null && Model.Inputs != null && Model.Inputs.Cassyios.Any() && Model.Inputs.Cassyios.All(c => c.All(q => !q.Selected)))
 			{
 				Model.Inputs.Cassyios[0][0].Selected = true;
 			}
