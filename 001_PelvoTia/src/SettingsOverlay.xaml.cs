@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 
 using Xamarin.Forms;
@@ -48,6 +49,32 @@ namespace PelvoTia {
 		/// </summary>
 		double keyboardTopPosition = Double.PositiveInfinity;
 
+		/// <summary>
+		/// Scroll views whose Scrolled event is handled for the current SelectedView.
+		/// </summary>
+		readonly List<ScrollView> scrolledParents = new List<ScrollView>( );
+
+		/// <summary>
+		/// Forwards keyboard changes while the overlay is alive, and detaches itself once it is gone.
+		/// </summary>
+		private sealed class KeyboardRelay {
+			readonly WeakReference<SettingsOverlay> owner;
+			readonly IKeyboardStateListener listener;
+
+			public KeyboardRelay( SettingsOverlay owner, IKeyboardStateListener listener ) {
+				this.owner = new WeakReference<SettingsOverlay>( owner );
+				this.listener = listener;
+			}
+
+			public void Relay( object sender, KeyboardStateChangedEventArgs e ) {
+				SettingsOverlay target;
+				if ( owner.TryGetTarget( out target ) )
+					target.IKeyboardStateListener_IsVisibleChanged( sender, e );
+				else
+					listener.IsVisibleChanged -= Relay;
+			}
+		}
+
 		public SettingsOverlay( ) {
 			InitializeComponent( );
 
@@ -56,8 +83,8 @@ namespace PelvoTia {
 			Offset = new Rectangle( -5, 7, 10, 0 );
 
 			// Reevaluate layout when future virtual keyboards appear or disappear.
-			DependencyService.Get<IKeyboardStateListener>( ).IsVisibleChanged +=
-			     IKeyboardStateListener_IsVisibleChanged;
+			var keyboardListener = DependencyService.Get<IKeyboardStateListener>( );
+			keyboardListener.IsVisibleChanged += new KeyboardRelay( this, keyboardListener ).Relay;
 
 
 			// The connector polygon joins the item's top edge to the panel's bottom edge.
@@ -239,16 +266,12 @@ namespace PelvoTia {
 			if ( oldValue != null ) {
 				oldValue.PropertyChanged -= SelectedView_PropertyChanged;
 				oldValue.SizeChanged -= SelectedView_SizeChanged;
-				// This walks the same ancestor chain as the subscription below. It only detaches
-				// the handlers if the item's parents are still the ones it had when it was
-				// selected.
-				var parent = oldValue.Parent;
-				while ( parent != null ) {
-					if ( parent is ScrollView ) {
-						( (ScrollView)parent ).Scrolled -= parent_Scrolled;
-					}
-					parent = parent.Parent;
+				// This detaches from the scroll views recorded by the subscription below, even if
+				// the item's parents have changed since it was selected.
+				foreach ( var scrollView in scrolledParents ) {
+					scrollView.Scrolled -= parent_Scrolled;
 				}
+				scrolledParents.Clear( );
 			}
 
 			if ( newValue != null ) {
@@ -258,6 +281,7 @@ namespace PelvoTia {
 				while ( parent != null ) {
 					if ( parent is ScrollView ) {
 						( (ScrollView)parent ).Scrolled += parent_Scrolled;
+						scrolledParents.Add( (ScrollView)parent );
 					}
 					parent = parent.Parent;
 				}
