@@ -25,6 +25,7 @@ namespace PelvoTia
 				if (Quantity == null) return;
 				Quantity.Threshold01.TriggerQuantity = trigger01Quantity.Value;
 				Quantity.Threshold01.TriggerActive = Quantity.Threshold01.TriggerQuantity != null;
+				UpdateEntryVisibility();
 			}
 		}
 
@@ -39,6 +40,7 @@ namespace PelvoTia
 				if (Quantity == null) return;
 				Quantity.Threshold10.TriggerQuantity = trigger10Quantity.Value;
 				Quantity.Threshold10.TriggerActive = Quantity.Threshold10.TriggerQuantity != null;
+				UpdateEntryVisibility();
 			}
 		}
 
