@@ -34,7 +34,7 @@ namespace PelvoTia
 			{
 				// Skipping unchanged values keeps the two-way binding from re-raising change
 				// notifications.
-				if (Quantity != null && value != TimerStopIndex)
+				if (Quantity != null && value >= 0 && value != TimerStopIndex)
 				{
 					if (value == 0)
 						Quantity.TimerStop = false;
