@@ -867,10 +867,9 @@ namespace PelvoTia
                     ShowConnectingPopup = connectNewCassy;
                     Worker.Cancel();
 
-                    // With ConfigureAwait(false), the rest of this method may run off the main
-                    // thread. OpenCassy and ShowConnectingPopup can then raise PropertyChanged
-                    // from that thread.
-                    await DeviceManager.Instance.CloseAsync(openDevice).ConfigureAwait(false);
+                    // The rest of this method continues on the calling context, so OpenCassy and
+                    // ShowConnectingPopup raise PropertyChanged there.
+                    await DeviceManager.Instance.CloseAsync(openDevice);
                 }
                 catch (Exception)
                 {
@@ -891,7 +890,7 @@ namespace PelvoTia
 
                 try
                 {
-                    await DeviceManager.Instance.OpenAsync(value, openTimeout_ms).ConfigureAwait(false);
+                    await DeviceManager.Instance.OpenAsync(value, openTimeout_ms);
                     newDevice = value;
                 }
                 catch (Exception)
