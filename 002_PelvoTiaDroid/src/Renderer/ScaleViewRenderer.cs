@@ -27,7 +27,7 @@ namespace PelvoTia.Droid.Renderer
                     SetNativeControl(new ScaleViewNative(Context));
                 }
 
-                // Holds text rebuilds while the eight properties are copied, so the labels are
+                // Holds text rebuilds while the nine properties are copied, so the labels are
                 // rebuilt once when updates are re-enabled.
                 Control.DisableUpdate(true);
 
@@ -38,8 +38,8 @@ namespace PelvoTia.Droid.Renderer
                 Control.Mirror = Element.Mirror;
                 Control.Orientation = Element.Orientation;
                 Control.ShowAxis = Element.ShowAxis;
-                // The StringFormatter is not copied here; it reaches the native view only through
-                // a later property change.
+                // The StringFormatter is copied here and again on each later property change.
+                Control.StringFormatter = Element.StringFormatter;
                 Control.FontSize = (float) Element.FontSize;
 
                 Control.DisableUpdate(false);
