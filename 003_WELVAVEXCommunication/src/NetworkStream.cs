@@ -69,7 +69,7 @@ namespace WELVAVEX.Communication
 
         private void DiscardBytesInBuffer(int bytes)
         {
-            DeleteFromBuffer(ref asyncReadBuffer, discardBytes, ref asyncBytesRead);
+            DeleteFromBuffer(ref asyncReadBuffer, bytes, ref asyncBytesRead);
         }
 
         public override int Read(byte[] buffer, int offset, int maxLength)
@@ -95,6 +95,10 @@ namespace WELVAVEX.Communication
             {
                 mutex.WaitOne();
 
+                int skipBytes = Math.Min(discardBytes, asyncBytesRead);
+                DiscardBytesInBuffer(skipBytes);
+                discardBytes -= skipBytes;
+
                 int copyBytes = Math.Min(asyncBytesRead, maxLength);
 
                 Array.Copy(asyncReadBuffer, 0, buffer, offset, copyBytes);
@@ -119,7 +123,7 @@ namespace WELVAVEX.Communication
                 // Stops on end of stream or after Close clears readStream; any exception also ends
                 // reading without reporting.
                 while (readStream != null && (read = await readStream.ReadAsync(pendingReadBuffer, 0, pendingReadBuffer.Length).ConfigureAwait(false)) != 0)
-                    CopyPendingBytesToAsyncReadBuffer(read);
+                    CopyPendingBytesToAsyncReadBuffer(VncFilter(read));
             }
             catch { }
         }
