@@ -63,7 +63,7 @@ namespace WELVAVEX.Api {
 			this.outputBufferCommandStartIndex = this.outputBufferSize;
 
 			this.outputBuffer[this.outputBufferSize++] = 27;
-			this.outputBuffer[this.outputBufferSize++] = this.codes[cassy.Index];
+			this.outputBuffer[this.outputBufferSize++] = cassy.Index >= 0 && cassy.Index < this.codes.Length ? this.codes[cassy.Index] : (byte)0;
 			this.outputBuffer[this.outputBufferSize++] = (byte)command;
 
 			// A command value of 27 would look like an escape, so it is doubled like payload
