@@ -62,6 +62,7 @@ namespace WELVAVEX.Api
                     case 33:
                     case 34:
                     case 36:
+                        reader.ReadLine();
                         break;
                     case -1:
                         ReadProfiInput(reader, writer);
