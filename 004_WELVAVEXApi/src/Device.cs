@@ -115,7 +115,7 @@ namespace WELVAVEX.Api
         /// Initializes a new instance of the <see cref="AnsiStreamReader"/> class.
         /// </summary>
         /// <param name="stream">Stream.</param>
-        public AnsiStreamReader(Stream stream) : base(stream, System.Text.Encoding.UTF8)
+        public AnsiStreamReader(Stream stream) : base(stream, System.Text.CodePagesEncodingProvider.Instance.GetEncoding(1252))
         {
         }
         
