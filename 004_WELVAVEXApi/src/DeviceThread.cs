@@ -482,8 +482,9 @@ namespace WELVAVEX.Api
 				Add(item);
 			}
 			suppressNotification = false;
-			// A single Reset replaces the individual notifications; anything batched before the
-			// call is not flushed here.
+			adding = new List<T>();
+			// A single Reset replaces the individual notifications; anything batched is dropped
+			// because the Reset covers it.
 			OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
 		}
 
