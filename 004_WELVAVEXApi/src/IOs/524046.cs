@@ -237,7 +237,7 @@ namespace WELVAVEX.Api.IOs
 		internal override bool Select(BoxGraphics g, Point pos, bool set)
 		{
 			// With nothing selected, a click selects the signal quantity.
-			Select(SelectedQuantities.Count > 0 ? SelectedQuantities[0] : QuantityTSignal, set);
+			Select(SelectedQuantities.Count > 0 ? SelectedQuantities[0] : (QuantityTSignal ?? QuantityT), set);
 			return true;
 		}
 	}
