@@ -82,6 +82,8 @@ namespace WELVAVEX.Api.IOs
         public override bool ConvertQuantitiesToLabm()
         {
             // If the box was already built in labm mode, both angle fields are null here.
+            if (quantityBetaInMM == null && quantityBetaInCM == null)
+                return false;
             if (quantityBetaInMM.Selected || quantityBetaInCM.Selected)
                 return false;
 
