@@ -301,6 +301,18 @@ namespace WELVAVEX.Api.IOs
                     GMCoincidencePossibleChanged(this, EventArgs.Empty);
             }
 
+            // The other inputs on the same CASSY share the same state.
+            foreach (Box524033 input in myInputs)
+            {
+                if (input != this && input.CASSY == CASSY && input.gmCoincidencePossible != value)
+                {
+                    input.gmCoincidencePossible = value;
+
+                    if (input.GMCoincidencePossibleChanged != null)
+                        input.GMCoincidencePossibleChanged(input, EventArgs.Empty);
+                }
+            }
+
             if (!gmCoincidencePossible)
                 GMCoincidence = false;
 
