@@ -14,7 +14,7 @@ namespace WELVAVEX.Api.IOs
 		private CASSYQuantity quantityTK2;
 		private CASSYQuantity quantityDT;
 		const double InCelsius = 0;
-		const double InKelvin = 273.16;
+		const double InKelvin = 273.15;
 		/// <summary>
 		/// Quantity Temperature (Celsius) 1
 		/// </summary>
