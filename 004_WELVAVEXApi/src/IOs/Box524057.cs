@@ -190,7 +190,6 @@ namespace WELVAVEX.Api.IOs
       AddConfiguration(quantityT2);
       AddConfiguration(quantityE);
       AddConfiguration(quantityP);
-      AddConfiguration(quantityRH, quantityT1, quantityT2, quantityE, quantityP);
     }
 
     #endregion
