@@ -1387,7 +1387,8 @@ namespace WELVAVEX.Api.IOs
               newSettings.Counts = 0;
               settingsList.Insert(i, newSettings);
             }
-            settings = settingsList[i++];
+            i++;
+            settings = settingsList[System.Math.Min(i, settingsList.Count - 1)];
           }
         }
       }
