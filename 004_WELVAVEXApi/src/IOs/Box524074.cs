@@ -106,11 +106,14 @@ namespace WELVAVEX.Api.IOs
         }
 
         /// <summary>
-        /// QuantityBeta is taken out of sensorQuantities2 before the base conversion runs, even
-        /// when the conversion later fails. After a false return the list no longer contains it.
+        /// Refused, changing nothing, while either angle quantity is selected.
         /// </summary>
         public override bool ConvertQuantitiesToLabm()
         {
+            if (quantityBetaInMM != null && (quantityBetaInMM.Selected || QuantityBeta.Selected))
+            {
+                return false;
+            }
             sensorQuantities2.Remove(QuantityBeta);
             if (base.ConvertQuantitiesToLabm())
             {
