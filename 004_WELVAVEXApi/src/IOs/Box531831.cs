@@ -404,13 +404,13 @@ namespace WELVAVEX.Api.IOs
             bool selectU = pos.X < (g.JwmOutput.X + g.JwmSocketU.X) / 2;
             Select(selectU ? QuantityU : QuantityU230V, set);
             // If no voltage was selected before, the click selects the whole measuring set of I, P
-            // and cos φ, then toggles the chosen voltage off again.
+            // and cos φ, then selects the chosen voltage again.
             if (noneSelected)
             {
                 Select(QuantityI, set);
                 Select(QuantityP, set);
                 Select(QuantityCosPhi, set);
-                Select(selectU ? QuantityU : QuantityU230V, false);
+                Select(selectU ? QuantityU : QuantityU230V, true);
             }
             return true;
         }
