@@ -386,6 +386,8 @@ namespace WELVAVEX.Api.IOs
             myVectorQuantities.Add(QuantityI);
             myVectorQuantities.Add(QuantityPhiUI);
             myVectorQuantities.Add(QuantityPhiU);
+            foreach (Box727100 input in myInputs) input.siblingQuantities = null;
+            siblingQuantities = null;
         }
 
         private void RemoveVectorQuantities()
@@ -394,12 +396,13 @@ namespace WELVAVEX.Api.IOs
             myVectorQuantities.Remove(QuantityI);
             myVectorQuantities.Remove(QuantityPhiUI);
             myVectorQuantities.Remove(QuantityPhiU);
+            foreach (Box727100 input in myInputs) input.siblingQuantities = null;
+            siblingQuantities = null;
         }
 
         private System.Collections.ObjectModel.ReadOnlyCollection<WELVAVEX.Components.IQuantity> GetSiblingQuantities()
         {
-            // Built once and cached; being static, the vector list can change later without this
-            // cache being rebuilt.
+            // Built once and cached; the cache is cleared whenever an input is added or removed.
             if (siblingQuantities == null)
             {
                 var list = new List<WELVAVEX.Components.IQuantity>();
@@ -777,9 +780,9 @@ namespace WELVAVEX.Api.IOs
                         // other.
                         if (Input.FirstSelectedRmsVoltage == Input.QuantityU)
                         {
-                            // Only adapt the mean time when this quantity's value is above 1 % of
-                            // its range maximum; otherwise fall back to 0.1 s.
-                            if (MeasuredValue > Range.Max / 100) // filter aliasing
+                            // Only adapt the mean time when the voltage is above 1 % of its range
+                            // maximum; otherwise fall back to 0.1 s.
+                            if (Input.QuantityU.MeasuredValue > Input.QuantityU.Range.Max / 100) // filter aliasing
                             {
                                 double t = f.Frequency;
                                 int n = 1;
