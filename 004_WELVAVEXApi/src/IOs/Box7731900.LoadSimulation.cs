@@ -705,9 +705,9 @@ namespace WELVAVEX.Api.IOs
                             offset = (int)o;
                             ratio = (int)r;
                             // Clearing the UserWaveform bit makes InitRange upload the sample
-                            // array again. The Init bit is kept, so the generator is only
-                            // restarted if the box reports it as not initialized.
-                            InitRange(FunctionGeneratorInitStatus & ~FunctionGeneratorInitStates.UserWaveform);
+                            // array again. The Init bit is cleared as well, so the generator is
+                            // restarted with the new parameters.
+                            InitRange(FunctionGeneratorInitStatus & ~(FunctionGeneratorInitStates.UserWaveform | FunctionGeneratorInitStates.Init));
                         }
                     }
                 }
