@@ -136,7 +136,7 @@ namespace WELVAVEX.Api.IOs
 			get { return this.motorAllowed && MotorCanBeAllowed; }
 			// The device flag has the opposite sense: allowing motor operation switches torque
 			// protection off.
-			set { this.MachineTestCASSY.MachineTorqueProtection = !(this.motorAllowed = value); }
+			set { this.MachineTestCASSY.MachineTorqueProtection = !((this.motorAllowed = value) && this.MotorCanBeAllowed); }
 		}
 
 		public bool MotorCanBeAllowed
