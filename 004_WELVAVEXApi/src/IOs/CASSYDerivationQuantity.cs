@@ -2,7 +2,7 @@ using System;
 using WELVAVEX.Components;
 
 namespace WELVAVEX.Api.IOs {
-  internal abstract class CASSYDerivationQuantity<TInputClass> : CASSYIntegrationQuantity where TInputClass : CASSYIO {
+  internal abstract class CASSYDerivationQuantity<TInputClass> : CASSYDerivationQuantity where TInputClass : CASSYIO {
     private TInputClass input;
 
     public TInputClass Input {
