@@ -2461,9 +2461,9 @@ namespace WELVAVEX.Api.IOs
 						Units.GetUnitFactor(nextRange.Unit, Range.Unit) * 0.8;
 					double nextRangeMin = nextRange.GetDisplayedMin(Measurement, Origin.Center) *
 						Units.GetUnitFactor(nextRange.Unit, Range.Unit) * 0.8;
-					// The peak-to-peak interval counts as under-range when it overlaps the band of
+					// The peak-to-peak interval counts as under-range when it lies within the band of
 					// 80 % of the next range's limits. Any exception clears the flag.
-					UnderRange = Math.Min(min, max) < nextRangeMax && Math.Max(min, max) > nextRangeMin;
+					UnderRange = Math.Min(min, max) > nextRangeMin && Math.Max(min, max) < nextRangeMax;
 				}
 				catch {
 					UnderRange = false;
