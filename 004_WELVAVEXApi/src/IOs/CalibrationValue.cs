@@ -68,6 +68,7 @@ namespace WELVAVEX.Api.IOs {
     /// the next free address.
     /// </summary>
     public int WriteValue(CASSYIO input, int address) {
+      this.input = input;
       valueAddress = address;
       // Narrowed to float so it fits one 32-bit memory word, so precision beyond single precision
       // is lost.
