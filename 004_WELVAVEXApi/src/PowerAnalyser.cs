@@ -283,10 +283,10 @@ namespace WELVAVEX.Api
             if (ioC != null) ioC.DrawGraphic(g, g.PowerAnalyserInputC);
             if (ioD != null) ioD.DrawGraphic(g, g.PowerAnalyserInputD);
 
-            // Retried on every draw until all five outputs exist with at least one channel; the &&
-            // stops at the first one missing.
+            // Retried on every draw until the four outputs U to X (AB 5 to 8) exist with at least
+            // one channel; the && stops at the first one missing.
             if (!uvwxyVisibilityInitialized)
-                uvwxyVisibilityInitialized = SetIOVisibility(ioU, plus) && SetIOVisibility(ioV, plus) && SetIOVisibility(ioW, plus) && SetIOVisibility(ioX, plus) && SetIOVisibility(ioY, plus);
+                uvwxyVisibilityInitialized = SetIOVisibility(ioU, plus) && SetIOVisibility(ioV, plus) && SetIOVisibility(ioW, plus) && SetIOVisibility(ioX, plus);
 
             if (plus)
             {
@@ -335,9 +335,10 @@ namespace WELVAVEX.Api
             StopOscilloscope(false);
             for (int i = 0; i < 4; i++)
                 SetDacMode(i, DacInput.None, DacGain.Off);
-            // These equal the constructor values, so the comparison inside SetLimits skips this
-            // send unless the limits were changed earlier.
-            SetLimits(0, minLimit, maxLimit);
+            // The cached limits are cleared first, so the comparison inside SetLimits always lets
+            // the constructor values through to the device.
+            minLimit = maxLimit = 0;
+            SetLimits(0, -16384, 16383);
             InitFunctionGenerator(Waveforms.Invalid, 0, 0, 0, 0);
             // The visibility of outputs U to Y is reapplied on the next draw, because the board
             // type may have changed.
@@ -927,9 +928,8 @@ namespace WELVAVEX.Api
             using (CASSYBuffer txd = new CASSYBuffer(this, 0x05, 1))
             {
                 txd.AddInt16(-0x17);
-                // Only the millisecond component of the offset (0..999 or its negative) is sent,
-                // not the whole span.
-                txd.AddInt32(offset.Milliseconds);
+                // The whole span of the offset is sent in milliseconds.
+                txd.AddInt32((int)Math.Round(offset.TotalMilliseconds));
                 if (!txd.Send()) throw new CASSYException(SPB.ErrorSettingTime);
             }
         }
