@@ -154,9 +154,12 @@ namespace WELVAVEX.Api
             SetWatchdog(Watchdog.On);
             StopOscilloscope(false);
 
-            // With the cached limits already at these values SetLimits sends nothing, so this only
-            // reaches the device after the limits were narrowed earlier.
-            SetLimits(0, MinLimits[0], MaxLimits[0]);
+            // The cached limits are sent to the new device; the cached minimum is altered first so
+            // SetLimits does not skip the send when nothing changed.
+            int min = MinLimits[0];
+            int max = MaxLimits[0];
+            MinLimits[0] = ~min;
+            SetLimits(0, min, max);
             // Waveforms.Invalid resets the generator on the device and clears
             // FunctionGeneratorInitStatus back to None.
             InitFunctionGenerator(Waveforms.Invalid, 0, 0, 0, 0);
