@@ -15,10 +15,10 @@ namespace WELVAVEX.Api.IOs
         private CASSYQuantity quantityTK;
         private CASSYQuantity quantityR;
         /// <summary>
-        /// The Kelvin offset is 273.16, so T(K) - T(°C) equals exactly 273.16 here. Changing it
+        /// The Kelvin offset is 273.15, so T(K) - T(°C) equals exactly 273.15 here. Changing it
         /// shifts every Kelvin reading.
         /// </summary>
-        private const double InCelsius = 0.0, InKelvin = 273.16;
+        private const double InCelsius = 0.0, InKelvin = 273.15;
 
         #endregion
         #region properties
@@ -93,7 +93,7 @@ namespace WELVAVEX.Api.IOs
             }
             /// <summary>
             /// Square-root curve. With xValue 0, sqrt(68543) is about 261.81, minus 186.81 gives 75
-            /// °C (348.16 K). A negative xValue below about -1.259 makes the root NaN.
+            /// °C (348.15 K). A negative xValue below about -1.259 makes the root NaN.
             /// </summary>
             protected override double GetSensorBoxValue(double xValue, double yValue) { return Math.Sqrt(68543 + xValue * 54434) - 186.81 + offset; }
         }
