@@ -15,9 +15,9 @@ namespace WELVAVEX.Api.IOs
         private CASSYQuantity quantityTC;
         private CASSYQuantity quantityTK;
         /// <summary>
-        /// The Kelvin quantity adds 273.16 to the Celsius value.
+        /// The Kelvin quantity adds 273.15 to the Celsius value.
         /// </summary>
-        private const Double InCelsius = 0.0, InKelvin = 273.16;
+        private const Double InCelsius = 0.0, InKelvin = 273.15;
         #endregion
 
         #region Accessors
@@ -55,7 +55,7 @@ namespace WELVAVEX.Api.IOs
             }
 
             /// <summary>
-            /// Example: 25 °C plus 273.16 gives 298.16 K.
+            /// Example: 25 °C plus 273.15 gives 298.15 K.
             /// </summary>
             protected override Double GetSensorBoxValue(Double xValue, Double yValue)
             {
