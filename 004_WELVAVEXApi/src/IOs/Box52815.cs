@@ -15,10 +15,10 @@ namespace WELVAVEX.Api.IOs
 
         private const double InCelsius = 0;
         /// <summary>
-        /// This offset is added to every value in Celsius, so the Kelvin quantity reads 273.16
+        /// This offset is added to every value in Celsius, so the Kelvin quantity reads 273.15
         /// higher than the Celsius one.
         /// </summary>
-        private const double InKelvin = 273.16;
+        private const double InKelvin = 273.15;
 
         /// <summary>
         /// The temperature in °C.
