@@ -146,10 +146,23 @@ namespace PelvoTia.Evaluations
                         evaluation.Changed -= Evaluation_Changed;
                         break;
                     }
-                // Only Add and Remove are handled. Replace, Move and Reset (which Clear raises)
-                // throw, so items must be taken out one by one with Remove.
+                case NotifyCollectionChangedAction.Replace:
+                    Evaluations_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems[0], e.OldStartingIndex));
+                    Evaluations_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems[0], e.NewStartingIndex));
+                    break;
+                // The Reset raised by Clear needs nothing more; ClearItems has already detached
+                // the handlers. Move throws.
+                case NotifyCollectionChangedAction.Reset:
+                    break;
                 default: throw new NotSupportedException();
             }
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (Evaluation evaluation in this)
+                evaluation.Changed -= Evaluation_Changed;
+            base.ClearItems();
         }
 
         /// <summary>
