@@ -134,6 +134,11 @@ namespace PelvoTia.Tests.Api
             CASSYQuantity relay = Assert.Single(loaded.CASSYIOs[sensor, 2].SelectedQuantities);
             Assert.Equal(1, ((IOutputFormula)relay).Parser.Value);
             Assert.StartsWith("2\n1 0 0 2 0 0 2\nSpannung", echo.ToString().Replace("\r", ""));
+
+            // the old program wrote its files in the Windows code page
+            var umlauts = new StringWriter();
+            new CASSYs(new AnsiStreamReader(new MemoryStream(Encoding.Latin1.GetBytes(file.Replace("Spannung", "Spannung ä °C")))), umlauts, 3, 0.5, null, new Collection<AnsiMcaSettings>());
+            Assert.Contains("Spannung ä °C", umlauts.ToString());
         }
     }
 }

@@ -121,6 +121,16 @@ namespace PelvoTia.Tests.Api
         }
 
         [Fact]
+        public void SelectingAllKeepsTwoQuantitiesOffOneSocket()
+        {
+            // the climate box's second temperature and illuminance share its right socket
+            var box = Assert.IsType<Box524057>(CASSYIO.Create(new SensorCASSY((CASSY)null), 0, 524057, false));
+            foreach (CASSYQuantity quantity in new[] { box.QuantityRH, box.QuantityT1, box.QuantityT2, box.QuantityE, box.QuantityP })
+                quantity.Selected = true;
+            Assert.False(box.QuantityT2.Selected && box.QuantityE.Selected);
+        }
+
+        [Fact]
         public void ConvertCarriesSettingsToTheNewQuantity()
         {
             var sensor = new SensorCASSY((CASSY)null);

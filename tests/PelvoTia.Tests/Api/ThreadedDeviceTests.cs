@@ -138,7 +138,17 @@ namespace PelvoTia.Tests.Api
             standIn.SetBox("A", 524044);
             for (int i = 0; i < 5 && !device.Inputs.Any(x => x is Box524044); i++)
                 await device.Scan();
-            Assert.Equal(0, device.Inputs.Single(x => x is Box524044).AB);
+            var box = (Box524044)device.Inputs.Single(x => x is Box524044);
+            Assert.Equal(0, box.AB);
+            // about 25 °C on the NTC
+            standIn.SetInput("A", "0.775");
+            box.QuantityTC.Selected = true;
+            Assert.True(await device.Scan());
+            double celsius = box.QuantityTC.Value;
+            Assert.InRange(celsius, 20, 30);
+            box.QuantityTK.Selected = true;
+            Assert.True(await device.Scan());
+            Assert.Equal(celsius + 273.15, box.QuantityTK.Value, 6);
         }
 
         [Fact]
