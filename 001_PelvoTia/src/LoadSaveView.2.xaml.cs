@@ -5,7 +5,7 @@ namespace PelvoTia
 {
     public partial class LoadSaveView : ContentView
     {
-        private sealed partial class dd
+        private sealed partial class DocumentCellTemplate
         {
             /// <summary>
             /// Builds one list row: a context menu, an image column 80 units wide and a text
@@ -21,100 +21,100 @@ namespace PelvoTia
                 platform.iOS = 66.0;
                 cell.Height = platform;
 
-                MenuItem item2 = new MenuItem();
-                item2.Text = Translate("LoadSettings");
-                item2.Clicked += new System.EventHandler(root.loadSettings_Clicked);
+                MenuItem loadSettingsItem = new MenuItem();
+                loadSettingsItem.Text = Translate("LoadSettings");
+                loadSettingsItem.Clicked += new System.EventHandler(root.loadSettings_Clicked);
                 // The "." binding passes the whole bound entry to the click handler, so one shared
                 // handler knows which row was pressed.
-                item2.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
-                cell.ContextActions.Add(item2);
+                loadSettingsItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+                cell.ContextActions.Add(loadSettingsItem);
 
-                MenuItem item4 = new MenuItem();
-                item4.Text = Translate("LoadValues");
-                item4.Clicked += new System.EventHandler(root.loadValues_Clicked);
-                item4.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
-                cell.ContextActions.Add(item4);
+                MenuItem loadValuesItem = new MenuItem();
+                loadValuesItem.Text = Translate("LoadValues");
+                loadValuesItem.Clicked += new System.EventHandler(root.loadValues_Clicked);
+                loadValuesItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+                cell.ContextActions.Add(loadValuesItem);
 
-                MenuItem item6 = new MenuItem();
-                item6.Text = Translate("Delete");
+                MenuItem deleteItem = new MenuItem();
+                deleteItem.Text = Translate("Delete");
                 // Marks Delete as destructive so the platform can style it apart from the two load
                 // actions.
-                item6.IsDestructive = true;
-                item6.Clicked += new System.EventHandler(root.delete_Clicked);
-                item6.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
-                cell.ContextActions.Add(item6);
+                deleteItem.IsDestructive = true;
+                deleteItem.Clicked += new System.EventHandler(root.delete_Clicked);
+                deleteItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+                cell.ContextActions.Add(deleteItem);
 
                 Grid grid = new Grid();
                 grid.Padding = new Thickness(10.0, 0.0);
-                ColumnDefinition definition = new ColumnDefinition();
-                definition.Width = new GridLength(80.0);
-                grid.ColumnDefinitions.Add(definition);
-                ColumnDefinition definition2 = new ColumnDefinition();
-                definition2.Width = GridLength.Star;
-                grid.ColumnDefinitions.Add(definition2);
+                ColumnDefinition imageColumn = new ColumnDefinition();
+                imageColumn.Width = new GridLength(80.0);
+                grid.ColumnDefinitions.Add(imageColumn);
+                ColumnDefinition textColumn = new ColumnDefinition();
+                textColumn.Width = GridLength.Star;
+                grid.ColumnDefinitions.Add(textColumn);
 
                 // Looked up once per template load and shared by both height bindings; if no
                 // resource is found the result is null and the bindings use the raw heights.
                 IValueConverter imageSizeConverter = FindImageSizeConverter();
 
-                StackLayout layout = new StackLayout();
-                layout.Orientation = StackOrientation.Vertical;
-                Grid.SetColumn(layout, 0);
-                layout.Spacing = 0.0;
-                layout.Margin = new Thickness(3.0);
-                layout.Padding = new Thickness(0.0);
+                StackLayout imageLayout = new StackLayout();
+                imageLayout.Orientation = StackOrientation.Vertical;
+                Grid.SetColumn(imageLayout, 0);
+                imageLayout.Spacing = 0.0;
+                imageLayout.Margin = new Thickness(3.0);
+                imageLayout.Padding = new Thickness(0.0);
 
                 Image image = new Image();
                 image.SetBinding(Image.SourceProperty, new Binding("ImageAsSource"));
                 image.Margin = new Thickness(0.0);
                 image.SetBinding(VisualElement.HeightRequestProperty, new Binding("ImageHeight", converter: imageSizeConverter));
                 image.HorizontalOptions = LayoutOptions.Start;
-                layout.Children.Add(image);
+                imageLayout.Children.Add(image);
 
-                BoxView view = new BoxView();
-                view.BackgroundColor = Color.Transparent;
-                view.Margin = new Thickness(0.0);
+                BoxView imageSpacer = new BoxView();
+                imageSpacer.BackgroundColor = Color.Transparent;
+                imageSpacer.Margin = new Thickness(0.0);
                 // A transparent spacer sized from RemainingImageHeight, so the image plus the
                 // spacer fill a fixed column height whatever the preview's height.
-                view.SetBinding(VisualElement.HeightRequestProperty, new Binding("RemainingImageHeight", converter: imageSizeConverter));
-                layout.Children.Add(view);
-                grid.Children.Add(layout);
+                imageSpacer.SetBinding(VisualElement.HeightRequestProperty, new Binding("RemainingImageHeight", converter: imageSizeConverter));
+                imageLayout.Children.Add(imageSpacer);
+                grid.Children.Add(imageLayout);
 
-                StackLayout layout2 = new StackLayout();
-                layout2.Orientation = StackOrientation.Vertical;
-                Grid.SetColumn(layout2, 1);
-                layout2.Padding = new Thickness(10.0, 5.0);
-                layout2.HorizontalOptions = LayoutOptions.StartAndExpand;
+                StackLayout textLayout = new StackLayout();
+                textLayout.Orientation = StackOrientation.Vertical;
+                Grid.SetColumn(textLayout, 1);
+                textLayout.Padding = new Thickness(10.0, 5.0);
+                textLayout.HorizontalOptions = LayoutOptions.StartAndExpand;
 
-                Label label = new Label();
-                label.SetBinding(Label.TextProperty, new Binding("Name"));
-                DataTrigger trigger = new DataTrigger(typeof(Label));
-                trigger.Binding = new Binding("Name");
+                Label nameLabel = new Label();
+                nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
+                DataTrigger emptyNameTrigger = new DataTrigger(typeof(Label));
+                emptyNameTrigger.Binding = new Binding("Name");
                 // Hides the name label when Name is exactly the empty string; a null Name does not
                 // match this trigger.
-                trigger.Value = "";
-                Setter setter = new Setter();
-                setter.Property = VisualElement.IsVisibleProperty;
-                setter.Value = false;
-                trigger.Setters.Add(setter);
-                label.Triggers.Add(trigger);
-                layout2.Children.Add(label);
+                emptyNameTrigger.Value = "";
+                Setter hideNameSetter = new Setter();
+                hideNameSetter.Property = VisualElement.IsVisibleProperty;
+                hideNameSetter.Value = false;
+                emptyNameTrigger.Setters.Add(hideNameSetter);
+                nameLabel.Triggers.Add(emptyNameTrigger);
+                textLayout.Children.Add(nameLabel);
 
-                Label label2 = new Label();
-                label2.SetBinding(Label.TextProperty, new Binding("FileName"));
-                label2.FontAttributes = FontAttributes.Italic;
-                DataTrigger trigger2 = new DataTrigger(typeof(Label));
-                trigger2.Binding = new Binding("HasGUID");
+                Label fileNameLabel = new Label();
+                fileNameLabel.SetBinding(Label.TextProperty, new Binding("FileName"));
+                fileNameLabel.FontAttributes = FontAttributes.Italic;
+                DataTrigger hasGuidTrigger = new DataTrigger(typeof(Label));
+                hasGuidTrigger.Binding = new Binding("HasGUID");
                 // The value is the string "True", so the file name is hidden only when HasGUID's
                 // value equals that string.
-                trigger2.Value = "True";
-                Setter setter2 = new Setter();
-                setter2.Property = VisualElement.IsVisibleProperty;
-                setter2.Value = false;
-                trigger2.Setters.Add(setter2);
-                label2.Triggers.Add(trigger2);
-                layout2.Children.Add(label2);
-                grid.Children.Add(layout2);
+                hasGuidTrigger.Value = "True";
+                Setter hideFileNameSetter = new Setter();
+                hideFileNameSetter.Property = VisualElement.IsVisibleProperty;
+                hideFileNameSetter.Value = false;
+                hasGuidTrigger.Setters.Add(hideFileNameSetter);
+                fileNameLabel.Triggers.Add(hasGuidTrigger);
+                textLayout.Children.Add(fileNameLabel);
+                grid.Children.Add(textLayout);
 
                 cell.View = grid;
                 return cell;

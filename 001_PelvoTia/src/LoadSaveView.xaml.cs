@@ -42,10 +42,10 @@ namespace PelvoTia
 			InitializeComponent();
 
 			// The search runs only when the user confirms the search box, not on each keystroke.
-			filterBar.SearchCompleted += (sender2, eventArgs) => DoSearch();
+			filterBar.SearchCompleted += (sender, eventArgs) => DoSearch();
 
 			docListView.GroupHeaderTemplate = CreateGroupHeaderTemplate();
-			docListView.ItemTemplate = new DataTemplate(new dd(this).LoadDataTemplate);
+			docListView.ItemTemplate = new DataTemplate(new DocumentCellTemplate(this).LoadDataTemplate);
 			folderListView.ItemTemplate = CreateFolderItemTemplate();
 			// Documents on screen are read first (see MobileLabFile.ForceRead).
 			docListView.ItemAppearing += (s, e) =>
@@ -66,11 +66,11 @@ namespace PelvoTia
 			SmartphoneLayoutAdaption();
 		}
 
-		private sealed partial class dd
+		private sealed partial class DocumentCellTemplate
 		{
 			readonly LoadSaveView root;
 
-			internal dd(LoadSaveView root)
+			internal DocumentCellTemplate(LoadSaveView root)
 			{
 				this.root = root;
 			}

@@ -221,8 +221,8 @@ namespace PelvoTia
                 double minButtonWidth = loadSettingsButton.Measure(Width, Height, MeasureFlags.IncludeMargins).Request.Width + loadValuesButton.Measure(Width, Height, MeasureFlags.IncludeMargins).Request.Width + backButton.Measure(Width, Height, MeasureFlags.IncludeMargins).Request.Width + 20;
                 // In two columns each column gets half the width, so 900 wide offers 450 to the
                 // buttons.
-                double grapWidth = twoColumnView ? Width / 2 : Width;
-                SetSingleLoadButton(grapWidth < minButtonWidth);
+                double availableWidth = twoColumnView ? Width / 2 : Width;
+                SetSingleLoadButton(availableWidth < minButtonWidth);
             }
         }
 
