@@ -23,7 +23,7 @@ namespace PelvoTia
 
                 MenuItem loadSettingsItem = new MenuItem();
                 loadSettingsItem.Text = Translate("LoadSettings");
-                loadSettingsItem.Clicked += new System.EventHandler(root.loadSettings_Clicked);
+                loadSettingsItem.Clicked += root.loadSettings_Clicked;
                 // The "." binding passes the whole bound entry to the click handler, so one shared
                 // handler knows which row was pressed.
                 loadSettingsItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
@@ -31,7 +31,7 @@ namespace PelvoTia
 
                 MenuItem loadValuesItem = new MenuItem();
                 loadValuesItem.Text = Translate("LoadValues");
-                loadValuesItem.Clicked += new System.EventHandler(root.loadValues_Clicked);
+                loadValuesItem.Clicked += root.loadValues_Clicked;
                 loadValuesItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
                 cell.ContextActions.Add(loadValuesItem);
 
@@ -40,7 +40,7 @@ namespace PelvoTia
                 // Marks Delete as destructive so the platform can style it apart from the two load
                 // actions.
                 deleteItem.IsDestructive = true;
-                deleteItem.Clicked += new System.EventHandler(root.delete_Clicked);
+                deleteItem.Clicked += root.delete_Clicked;
                 deleteItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
                 cell.ContextActions.Add(deleteItem);
 
@@ -126,7 +126,7 @@ namespace PelvoTia
                 extension.Text = key;
                 // Calls the markup extension directly with no service provider to get the
                 // translated text outside XAML.
-                return (string)((IMarkupExtension)extension).ProvideValue(null);
+                return (string)extension.ProvideValue(null);
             }
 
             private IValueConverter FindImageSizeConverter()

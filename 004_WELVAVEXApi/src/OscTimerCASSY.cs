@@ -269,7 +269,7 @@ namespace WELVAVEX.Api
 				{
 					oscilloscopeStatus = (OscilloscopeStates)cassyBuffer.GetByte(1);
 					// The trigger time counter ticks every 0.25 µs.
-					triggerTime = (double)cassyBuffer.GetUInt32(2) * 2.5E-07;
+					triggerTime = cassyBuffer.GetUInt32(2) * 2.5E-07;
 					if (OscilloscopeStatus == OscilloscopeStates.Stopped)
 					{
 						TxdDelay = (NextTxdDelay = 0);
@@ -301,8 +301,8 @@ namespace WELVAVEX.Api
 				{
 					oscilloscopeStatus = (OscilloscopeStates)cassyBuffer.GetByte(1);
 					// The time is in 72 MHz ticks and the delay in microseconds.
-					triggerTime = (double)cassyBuffer.GetInt64(2) / 7.2E+07;
-					triggerDelay = (double)cassyBuffer.GetUInt16(10) / 1000000.0;
+					triggerTime = cassyBuffer.GetInt64(2) / 7.2E+07;
+					triggerDelay = cassyBuffer.GetUInt16(10) / 1000000.0;
 				}
 				else
 				{
@@ -678,7 +678,7 @@ namespace WELVAVEX.Api
 				{
 					timerStatus = TimerStates.Invalid;
 				}
-				return new TimerCounter((double)cassyBuffer.GetUInt32(3) / 100.0, cassyBuffer.GetUInt32(7));
+				return new TimerCounter(cassyBuffer.GetUInt32(3) / 100.0, cassyBuffer.GetUInt32(7));
 			}
 		}
 
@@ -701,7 +701,7 @@ namespace WELVAVEX.Api
 				{
 					timerStatus = TimerStates.Invalid;
 				}
-				return new TimerRecorder((double)cassyBuffer.GetUInt32(3) * 2.5E-07, cassyBuffer.GetInt16(7), cassyBuffer.GetInt16(9));
+				return new TimerRecorder(cassyBuffer.GetUInt32(3) * 2.5E-07, cassyBuffer.GetInt16(7), cassyBuffer.GetInt16(9));
 			}
 		}
 
@@ -725,7 +725,7 @@ namespace WELVAVEX.Api
 				// The raw 32-bit count is in 0.25 µs ticks and wraps every 2^32 × 0.25 µs, which
 				// is 1073.741824 s. A value smaller than the previous one is taken as one more
 				// wrap.
-				double time = ((double)cassyBuffer.GetUInt32(3) + (double)timerOverflows[ab & 1][0] * 65536.0 * 65536.0) * 2.5E-07;
+				double time = (cassyBuffer.GetUInt32(3) + timerOverflows[ab & 1][0] * 65536.0 * 65536.0) * 2.5E-07;
 				if (time < timerTimes[ab & 1][0])
 				{
 					timerOverflows[ab & 1][0]++;
@@ -828,7 +828,7 @@ namespace WELVAVEX.Api
 									timerTimes[ab & 1][ef & 1] = 0.0;
 									position += 4;
 								}
-								double time = (double)buffer.GetUInt32(position + 1) * resolution;
+								double time = buffer.GetUInt32(position + 1) * resolution;
 								position += 5;
 								if (continued && time < timerTimes[ab & 1][ef & 1])
 								{
@@ -836,7 +836,7 @@ namespace WELVAVEX.Api
 								}
 								timerTimes[ab & 1][ef & 1] = time;
 								// The absolute time is the raw time plus overflows × 2^32 ticks.
-								array[decoded++] = new TimerRecord(timerEdges, time + 4.294967296E+09 * resolution * (double)timerOverflows[ab & 1][ef & 1]);
+								array[decoded++] = new TimerRecord(timerEdges, time + 4.294967296E+09 * resolution * timerOverflows[ab & 1][ef & 1]);
 							}
 							else
 							{
@@ -985,7 +985,7 @@ namespace WELVAVEX.Api
 				{
 					// The device reports the total duration in µs, which is averaged per bit. For
 					// example, 500 µs over 50 bits gives 10 µs per bit.
-					canBitTime = 1E-06 * (double)cassyBuffer.GetUInt16(5) / (double)CanBitCount;
+					canBitTime = 1E-06 * cassyBuffer.GetUInt16(5) / CanBitCount;
 				}
 				canSkipped = cassyBuffer.GetUInt16(7);
 				Stopwatch stopwatch = new Stopwatch();
