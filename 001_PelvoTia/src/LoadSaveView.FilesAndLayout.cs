@@ -24,7 +24,7 @@ namespace PelvoTia
             if (documentList is IList<Document>)
             {
                 IList<Document> documents = (IList<Document>)documentList;
-                IEnumerable<MobileLabFile> mfFiles = Enumerable.Cast<MobileLabFile>(fileList);
+                IEnumerable<MobileLabFile> mfFiles = fileList.Cast<MobileLabFile>();
                 var added = new List<Document>();
                 foreach (var file in mfFiles)
                 {
@@ -66,7 +66,7 @@ namespace PelvoTia
             else if (documentList is IList<FileGroup<Document>>)
             {
                 IList<FileGroup<Document>> documentGroups = (IList<FileGroup<Document>>)documentList;
-                var fileGroups = Enumerable.Cast<IFileGroup>(fileList).ToList();
+                var fileGroups = fileList.Cast<IFileGroup>().ToList();
                 var added = new List<FileGroup<Document>>();
                 int i = 0;
                 foreach (var fileGroup in fileGroups)
@@ -144,12 +144,12 @@ namespace PelvoTia
             // local file list.
             if (Parameters.Success == true)
             {
-                var list = Enumerable.OfType<IFileGroup>(files).FirstOrDefault(x => x.FolderName == Parameters.File.DirectoryName);
+                var list = files.OfType<IFileGroup>().FirstOrDefault(x => x.FolderName == Parameters.File.DirectoryName);
                 if (list != null)
                 {
                     // The old entry for the same path is replaced, so a re-save never shows the
                     // file twice.
-                    var oldFile = Enumerable.OfType<MobileLabFile>(list).FirstOrDefault(x => x.FilePath == Parameters.File.FilePath);
+                    var oldFile = list.OfType<MobileLabFile>().FirstOrDefault(x => x.FilePath == Parameters.File.FilePath);
                     list.Remove(oldFile);
                     list.Add(Parameters.File);
                 }

@@ -359,7 +359,7 @@ namespace PelvoTia
 
 		Task UpdateFolderList()
 		{
-			var folders = Enumerable.OfType<IFileGroup>(files).Select(x => x.FolderName).ToList();
+			var folders = files.OfType<IFileGroup>().Select(x => x.FolderName).ToList();
 			if (!folders.Contains(SaveFolder))
 				folders.Add(SaveFolder);
 			folders.Sort();
