@@ -132,7 +132,7 @@ namespace PelvoTia.Evaluations
     /// <summary>
     /// Erzeugt einen leeren ExpFit in der angegebenen Kurvenmenge.
     /// </summary>
-    public ExpFit(Curves curves): base("expfit", curves)
+    public ExpFit(Curves curves): base(XmlName, curves)
     {
     }
 
@@ -244,7 +244,7 @@ namespace PelvoTia.Evaluations
     /// <summary>
     /// Erzeugt einen leeren EnvFit in der angegebenen Kurvenmenge.
     /// </summary>
-    public EnvFit(Curves curves): base("envfit", curves)
+    public EnvFit(Curves curves): base(XmlName, curves)
     {
     }
 

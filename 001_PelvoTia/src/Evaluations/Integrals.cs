@@ -97,7 +97,7 @@ namespace PelvoTia.Evaluations
 		internal override bool IsSelectedBackground (Point pos)
 		{
 			var metric = Curve.ScreenMetric;
-			return metric.Valid && PointInPolygon (pos, GetPolygon (metric), 5);
+			return metric.Valid && PointInPolygon (pos, GetPolygon (metric), MinSelectDistance);
 		}
 
 		internal List<Point> GetPPolygon (Metric2D m)
