@@ -56,11 +56,11 @@ namespace PelvoTia
                 }
                 // ToList takes a copy first, because the loop removes items from the list it would
                 // otherwise be enumerating.
-                foreach (var delFile in documents.Where(x => !added.Contains(x)).ToList())
+                foreach (var droppedDocument in documents.Where(x => !added.Contains(x)).ToList())
                 {
                     // Marks the dropped document as not visible before it leaves the list.
-                    visibleDocuments[delFile] = false;
-                    documentList.Remove(delFile);
+                    visibleDocuments[droppedDocument] = false;
+                    documentList.Remove(droppedDocument);
                 }
             }
             else if (documentList is IList<FileGroup<Document>>)
@@ -92,9 +92,9 @@ namespace PelvoTia
                         i++;
                     }
                 }
-                foreach (var delFolder in documentGroups.Where(x => !added.Contains(x)).ToList())
+                foreach (var droppedGroup in documentGroups.Where(x => !added.Contains(x)).ToList())
                 {
-                    documentList.Remove(delFolder);
+                    documentList.Remove(droppedGroup);
                 }
             }
             return newDoc;

@@ -313,7 +313,7 @@ namespace PelvoTia.Droid
             // Caps the number of labels at 100, whatever LargeTicks says.
             for (var i = 0; i < parameters.LargeTicks && i < 100; i++)
             {
-                var text = (float) (parameters.LowestLargeScale + parameters.LargeScale * i);
+                var scaleValue = (float) (parameters.LowestLargeScale + parameters.LargeScale * i);
                 TextView childTextView;
                 if (ChildCount > childIndexNextTextView)
                 {
@@ -323,17 +323,17 @@ namespace PelvoTia.Droid
                 {
                     childTextView = new TextView(Context);
                     AddView(childTextView);
-                    textViews.Add(childTextView, text);
+                    textViews.Add(childTextView, scaleValue);
                 }
 
                 childIndexNextTextView++;
                 childTextView.TextSize = FontSize;
-                textViews[childTextView] = text;
+                textViews[childTextView] = scaleValue;
 
                 if (stringFormatter != null)
-                    childTextView.Text = stringFormatter(text);
+                    childTextView.Text = stringFormatter(scaleValue);
                 else
-                    childTextView.Text = text.ToString();
+                    childTextView.Text = scaleValue.ToString();
             }
 
             // Dictionary entries are removed before the views so no stale keys stay in textViews.
