@@ -171,12 +171,12 @@ namespace PelvoTia.Evaluations
 			{
 				stepSize *= 2;
 			}
-			int num = initialValues.Length;
-			double[][] p = new double[num][];
-			for (int i = 0; i < num; i++)
+			int parameterCount = initialValues.Length;
+			double[][] p = new double[parameterCount][];
+			for (int i = 0; i < parameterCount; i++)
 			{
-				p[i] = new double[num];
-				for (int j = 0; j < num; j++)
+				p[i] = new double[parameterCount];
+				for (int j = 0; j < parameterCount; j++)
 				{
 					// The start directions are the unit axes, one per fit parameter.
 					p[i][j] = ((i == j) ? 1 : 0);
@@ -219,34 +219,34 @@ namespace PelvoTia.Evaluations
 				// itself.
 				parser.AllChannels[translate[i]].Value = ((xi != null) ? (p[i] + x * xi[i]) : p[i]);
 			}
-			double num = 0.0;
-			bool flag = false;
+			double sumOfSquares = 0.0;
+			bool anyValid = false;
 			for (int i = minIndex; i <= maxIndex; i += stepSize)
 			{
-				ChannelValue channelValue = parser.AllChannels[0][i];
-				ChannelValue channelValue2 = y[i];
-				if (ChannelValue.Valid(channelValue, channelValue2))
+				ChannelValue xValue = parser.AllChannels[0][i];
+				ChannelValue yValue = y[i];
+				if (ChannelValue.Valid(xValue, yValue))
 				{
-					double num2 = parser[i] - channelValue2.ConvertedValue;
-					if (!double.IsNaN(num2) && !double.IsInfinity(num2))
+					double residual = parser[i] - yValue.ConvertedValue;
+					if (!double.IsNaN(residual) && !double.IsInfinity(residual))
 					{
-						num += num2 * num2;
-						flag = true;
+						sumOfSquares += residual * residual;
+						anyValid = true;
 					}
 				}
 			}
 			// With no valid point, infinity steers the minimiser away, and the counter records the
 			// miss.
-			if (!flag)
+			if (!anyValid)
 			{
 				powell.ErrorCount++;
 			}
-			if (!flag)
+			if (!anyValid)
 			{
 				return double.PositiveInfinity;
 			}
 			// The root of the sum has the same minimum as the sum of squares.
-			return Math.Sqrt(num);
+			return Math.Sqrt(sumOfSquares);
 		}
 	}
 }
