@@ -104,8 +104,8 @@ namespace WELVAVEX.Api.IOs
 			this.coincidenceMin2 = reader.PeekParameterAsDouble(16);
 			this.coincidenceMax2 = reader.PeekParameterAsDouble(17);
 			this.dateTime = this.DateTime.FromOADate(reader.PeekParameterAsDouble(19));
-			((TextReader)reader).ReadLine();
-			this.comment = ((TextReader)reader).ReadLine();
+			reader.ReadLine();
+			this.comment = reader.ReadLine();
 		}
 	}
 }
