@@ -72,12 +72,11 @@ namespace PelvoTia.Evaluations
 					++n;
 				}
 			}
-			// The origin line fit y = a*x is taken as sum(y)/sum(x), not by least squares; a zero
-			// x sum fails.
+			// The origin line fit y = a*x by least squares, sum(x*y)/sum(x*x); all x zero fails.
 			if (this is OLineFit) {
-				if (s1 == 0) return false;
-				// Example: points (1,2) and (3,6) give a = 8/4 = 2.
-				a = s2 / s1;
+				if (s11 == 0) return false;
+				// Example: points (1,1) and (2,3) give a = 7/5.
+				a = s12 / s11;
 				b = 0;
 			} else {
 				// Same normal equations as the hyperbola fits; failure leaves a and b unchanged.

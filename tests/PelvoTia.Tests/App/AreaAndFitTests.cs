@@ -31,6 +31,8 @@ namespace PelvoTia.Tests.App
             Assert.Equal(2, line.Get("a"), 9);
             Assert.Equal(1, line.Get("b"), 9);
             Assert.Equal(1.5, Data.Evaluate("olinefit a=\"0\" b=\"0\"", x, x.Select(v => 1.5 * v).ToArray()).Get("a"), 9);
+            // scattered points: least squares, Σxy/Σx² = 7/5
+            Assert.Equal(1.4, Data.Evaluate("olinefit a=\"0\" b=\"0\"", new double[] { 1, 2 }, new double[] { 1, 3 }).Get("a"), 9);
             // x over y: x = y/2 - 1/2
             var inverse = Data.Evaluate("xlinefit a=\"0\" b=\"0\"", x, x.Select(v => 2 * v + 1).ToArray());
             Assert.Equal(0.5, inverse.Get("a"), 9);
