@@ -204,9 +204,9 @@ namespace WELVAVEX.Api.IOs
 				base(input, Properties.Resources.QuantityLevel, "L", dBA ? Units.DecibelA :  Units.Decibel)
 			{
 				buffer = new RingBuffer(5);
-				// The dB(A) variant leaves SD2 clear and the unweighted one sets it, on top of the
-				// bit that picks the range.
-				CASSYRanges dBAOrdBC = dBA ? CASSYRanges.None : CASSYRanges.SD2;
+				// The dB(A) variant leaves SD1 clear and the unweighted one sets it, on top of SD2,
+				// the bit that picks the range.
+				CASSYRanges dBAOrdBC = dBA ? CASSYRanges.None : CASSYRanges.SD1;
 
 				Ranges.Add(new CASSYRange (CASSYRanges.MiniDin3V3Pca9536 | dBAOrdBC, 1, 60, 120, 20, 1, Units.Decibel));
 				Ranges.Add(new CASSYRange (CASSYRanges.MiniDin3V3Pca9536 | CASSYRanges.SD2 | dBAOrdBC, 1, 35, 100, 20, 1, Units.Decibel));

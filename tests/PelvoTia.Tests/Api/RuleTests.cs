@@ -121,6 +121,14 @@ namespace PelvoTia.Tests.Api
         }
 
         [Fact]
+        public void EachLevelRangeAndWeightingSwitchesTheSoundBoxOtherwise()
+        {
+            var box = Assert.IsType<Box524442>(CASSYIO.Create(new MobileCASSY2(), 0, 524442, false));
+            var bits = new[] { box.QuantityLA, box.QuantityL }.SelectMany(q => q.Ranges).Select(r => r.Range1);
+            Assert.Equal(4, bits.Distinct().Count());
+        }
+
+        [Fact]
         public void SelectingAllKeepsTwoQuantitiesOffOneSocket()
         {
             // the climate box's second temperature and illuminance share its right socket
