@@ -122,7 +122,7 @@ namespace WELVAVEX.Api.IOs
             if ((Input.QuantityT as T5240573).Counter == 4)
             {
                // Raw reading scaled by 1/256 with an offset of 24, then a quadratic fit; e.g. a
-               // raw 8192 gives r = 8, then (0.00393*8 + 0.5992)*8 + 4.7844 ≈ 10.07 %.
+               // raw 8192 gives r = 8, then (0.00393*8 + 0.5992)*8 + 4.7844 ≈ 9.83 %.
                double r = (CASSY.GetClimateHumidityOrTemperature(AB, false) / 256) - 24;
                r = (0.00393 * r + 0.5992) * r + 4.7844;
                // Temperature compensation about 30 °C is applied only once a valid temperature
