@@ -505,11 +505,11 @@ namespace PelvoTia
                 case NotifyCollectionChangedAction.Remove:
                     // The removed items are captured before their slots are marked invalid.
                     var oldItems = cachedValues.Skip(e.OldStartingIndex).Take(e.OldItems.Count).ToList();
-                    for (int i = 0; i < e.OldItems.Count; i++)
+                    for (int i = 0; i < e.OldItems.Count && e.OldStartingIndex + i < MaxValues; i++)
                         cachedValuesValid[e.OldStartingIndex + i] = false;
                     // Removal is treated as cutting the series at OldStartingIndex. Everything
-                    // from there on is dropped from the count.
-                    ValueCount = e.OldStartingIndex;
+                    // from there on is dropped from the count; a removal beyond the cache keeps it.
+                    ValueCount = Math.Min(ValueCount, e.OldStartingIndex);
 
                     Device.BeginInvokeOnMainThread(
                         () => OnCollectionChanged(new NotifyCollectionChangedEventArgs(
@@ -557,10 +557,10 @@ namespace PelvoTia
             // Zoom and Reset notifications before any values are added.
             if (startIndex == 0)
             {
-                // On the hour scale, times are shifted by the seconds between midnight and the
-                // oscilloscope start time, so values read as time of day. This reads CASSYIOs, so
-                // a device must be attached when the hour scale is used with values.
-                if (TimeScale == TimeScale.Hour && count > 0)
+                // On the hour scale, the device's times are shifted by the seconds between midnight
+                // and the oscilloscope start time, so values read as time of day. A quantity's times
+                // have no start time and stay unshifted.
+                if (TimeScale == TimeScale.Hour && count > 0 && CASSYIOs != null)
                 {
                     tOffset = CASSYIOs.OscilloscopeStartTime.Subtract(DateTime.Today).TotalSeconds;
                 }
@@ -570,6 +570,18 @@ namespace PelvoTia
                 }                
                 Device.BeginInvokeOnMainThread(() => OnChanged(ChangedEvent.Zoom));
                 Device.BeginInvokeOnMainThread(() => OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
+            }
+
+            // Slots rewritten below the scanned count make the cached bounds stale.
+            if (startIndex < valueCountMaximum)
+            {
+                valueCountMaximum = 0;
+                oldMaximum = Double.NegativeInfinity;
+            }
+            if (startIndex < valueCountMinimum)
+            {
+                valueCountMinimum = 0;
+                oldMinimum = Double.PositiveInfinity;
             }
 
             for (int i = 0; i < count; i++)
@@ -911,11 +923,10 @@ namespace PelvoTia
         /// </summary>
         public Range ZoomedRange
         {
-            // The stored zoom holds untranslated values. tOffset is added on read, so on the hour
-            // scale the view is in time of day.
+            // The stored zoom is in the same values as Range, so on the hour scale in time of day.
             get
             {
-                return zoomedRange + tOffset;
+                return zoomedRange;
             }
             set
             {
