@@ -9,6 +9,8 @@ namespace PelvoTia.Tests.App
     /// <summary>
     /// A channel's copy of the recorded times and of a quantity's values, which the diagram and the table read.
     /// </summary>
+    // its ThreadedDevice answers DeviceManager's openings, so it runs apart from the tests that open devices
+    [Collection("UDP 9001")]
     public class ChannelTests : IDisposable
     {
         private readonly ThreadedDevice device = new ThreadedDevice();
